@@ -1,0 +1,25 @@
+using Localization;
+using UnityEngine;
+using UnityEngine.UI;
+using JDevelopers;
+using WSManager;
+using ControllerView.Manager;
+using ControllerView;
+using SuperScrollView;
+using WelsaRix;
+
+/// <summary>
+/// Scroll tile for the entry shown once every avatar has been bought.
+/// </summary>
+public class AllAvatarBroughtShop : BaseObjectCoverflowScroll
+{
+    private AllAvatarBroughtShopData _allAvatarBroughtShop = null;
+
+    public override void SetData(BaseScrollerObject data)
+    {
+        // Throws InvalidCastException if data is not an AllAvatarBroughtShopData.
+        base.SetData(data);
+
+        _allAvatarBroughtShop = (AllAvatarBroughtShopData)data;
+    }
+}

@@ -1,0 +1,44 @@
+using EnhancedUI.EnhancedScroller;
+using WelsaRix;
+using Opencoding.CommandHandlerSystem;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class AppleCompliancePayementShop : BaseObjectCoverflowScroll {
+
+    public Button termsOfUse;
+    public Button privacyPolicyBtn;
+    private AppleCompliancePayementData _appleCompliancePayementData;
+
+    private string _privacyPolicyLink = "https://legal.example/privacypolicy/";
+    private string _termsOfUseLink = "https://legal.example/termsofuse/";
+
+    public override void SetData(BaseScrollerObject data) {
+        base.SetData(data);
+
+        _appleCompliancePayementData = (AppleCompliancePayementData) data;
+        // Listeners are added on every SetData and never removed, so a reused cell stacks more
+        // sounds and link opens with each use.
+        privacyPolicyBtn.onClick.AddListener(() => {
+            AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
+        });
+        UIManager.Instance.AddDelayedButtonClickAction(privacyPolicyBtn, () => {
+            // The page URL ends with the two-letter language code of the current locale.
+            _OpenLink(_privacyPolicyLink + Localization.LocalizationManager.Instance.TwoLetterLang());
+        }, true);
+        termsOfUse.onClick.AddListener(() => {
+            AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
+        });
+        UIManager.Instance.AddDelayedButtonClickAction(termsOfUse, () => {
+            _OpenLink(_termsOfUseLink + Localization.LocalizationManager.Instance.TwoLetterLang());
+        }, true);
+    }
+    
+    private void _OpenLink(string urlLink) {
+        GenericWebViewPopUp popUp = UIManager.Instance.GetController<GenericWebViewPopUp>(ControllerViewID.GenericWebView);
+        popUp.SetupUrl(urlLink);
+        UIManager.Instance.ShowView(ControllerViewID.GenericWebView);
+    }
+    
+}

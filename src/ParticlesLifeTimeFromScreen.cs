@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class ParticlesLifeTimeFromScreen : MonoBehaviour
+{
+    public float             screenWidthFactor = 1.0f;
+
+    private ParticleSystem   _particles;
+    private float            _ratio;
+
+    //----------------------------------------------------------------
+    void Awake ()
+    {
+        _particles = GetComponent<ParticleSystem>();
+        if ( null == (_particles) )
+        {
+            return;
+        }
+        _ComputeLifeTime();
+    }
+
+    void _ComputeLifeTime()
+    {
+		// Existing particles are cleared and the system stopped so the new lifetime applies to all
+		// restarted particles.
+		_particles.Clear();
+		_particles.Stop();
+		Debug.LogError ( "RATIO " + _ratio );
+		// _ratio is never set here, so this lifetime is zero unless something else assigns it.
+		_particles.startLifetime = screenWidthFactor * _ratio;
+        _particles.Play();
+    }
+}
