@@ -2,9 +2,9 @@ using Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using JDevelopers;
-using WSManager;
-using ControllerView.Manager;
-using ControllerView;
+using static WelsaRix.WSManager;
+using static WelsaRix.ControllerView.Manager;
+using static WelsaRix.ControllerView;
 using SuperScrollView;
 using WelsaRix;
 

@@ -75,7 +75,7 @@ namespace WelsaRix
                     uim.ShowView(meta, null);
                 };
 
-                UIManager.Instance.HideView(this, oncomplete);
+                UIManager.Instance.HideView(this, null, oncomplete);
             });
         }
 

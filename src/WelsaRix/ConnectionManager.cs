@@ -985,7 +985,7 @@ namespace WelsaRix
                     appCoreDatas.Date = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddSeconds(appCoreDatas.ServerTime).ToLocalTime();
                     AppCoreDatas.Instance.SetExpirationDate(dancercard.expiration ,dancercard.renewalDate);
                     appCoreDatas.IsPlayerVIP = dancercard.isPlayerVip;
-                    DNAManager.Instance.SendContextVip(appCoreDatas.Date, appCoreDatas.ExpirationDate);
+                    DNAManager.Instance.SendContextVip(appCoreDatas.Date, appCoreDatas.ExpirationDate, true);
 
                 }
                 #endregion
@@ -1736,7 +1736,7 @@ namespace WelsaRix
                     EventManager.Instance.SendEvent(EventSignal.UpdateWallet, new MonetizationView.CoinsAnimValues(balanceValue, coinRegen.wallet.balance, 0f));
                     // The difference is old minus new, so the change sent here is negative.
                     // Example: 10 to 15 sends -5.
-                    DNAManager.Instance.SendStoreCoinsChange(balanceValue - coinRegen.wallet.balance, DNAManager.StoreCoinsAction.CoinRegeneration);
+                    DNAManager.Instance.SendStoreCoinsChange(balanceValue - coinRegen.wallet.balance, DNAManager.StoreCoinsAction.CoinRegeneration, string.Empty);
                 }
                 EventManager.Instance.SendEvent(EventSignal.CoinsRegenerated, null);
             }

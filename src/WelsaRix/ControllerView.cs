@@ -551,7 +551,7 @@ namespace WelsaRix
 
 			UIManager uim = UIManager.Instance;
 			ControllerViewID viewId = (popupBack == PopupCustomBack.DarkTransparent) ? ControllerViewID.PopUpsCommonView :
-																						ControllerViewID.PopUpsCloudView;
+																						ControllerViewID.BackgroundGenericView;
 			ControllerView comView = uim.GetController( viewId );
 
 			_ShowPopupCommonView( comView.transform );
@@ -575,7 +575,7 @@ namespace WelsaRix
 			PopupCustomBack popupBack = _GetCustomBackgroundType();
 
 			ControllerViewID viewId = (popupBack == PopupCustomBack.DarkTransparent) ? ControllerViewID.PopUpsCommonView :
-																						ControllerViewID.PopUpsCloudView;
+																						ControllerViewID.BackgroundGenericView;
 			ControllerView comView = uim.GetController( viewId );
 
 			if( _HidePopupCommunView( comView.transform, popupBack) == false )

@@ -383,7 +383,7 @@ namespace WelsaRix
                 _fullScreenButton.gameObject.SetActive(!AppCoreDatas.Instance.IsPaired && UIManager.Instance.IsFTUECoverflowLimitedDone());
             }
 
-            if (ConnectionManager.Instance.GetInternetConnectionType() == InternetConnectionType.WIFI || fullScreen)
+            if (ConnectionManager.Instance.GetInternetConnectionType() == ConnectionManager.InternetCnnectionType.WiFi || fullScreen)
             {
                _HandleVideoPreview(fullScreen);
             }

@@ -61,6 +61,7 @@ namespace WelsaRix
         public UnityAction OnPreShowCustomTask { set { _onPreShowCustomTask = value; } }
         private bool _checkMaintenance;
         public bool CheckMaintenance { get { return _checkMaintenance; } set {_checkMaintenance = value; } }
+        private UIManager _uimanager { get { return UIManager.Instance; } }
         // --------------------------------------------------------
         #region Overiding Methods
 

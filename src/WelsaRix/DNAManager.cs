@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using uPromise;
 using SimpleJSON;
-using ControllerView.Manager;
+using static WelsaRix.ControllerView.Manager;
 using UnityEngine;
 using UnityEngine.Events;
 using UbiServices;

@@ -198,7 +198,7 @@ namespace WelsaRix
 
         protected override void _OnPlayerKicked(bool roomClosed) 
         {
-            DNAManager.LevelStopReason reason = roomClosed ? DNAManager.LevelStopReason.RoomClosed : DNAManager.LevelStopReason.PlayerKick;
+            DNAManager.LevelStopReason reason = roomClosed ? DNAManager.LevelStopReason.RoomClosed : DNAManager.LevelStopReason.PlayerKicked;
             DNAManager.Instance.SendLevelStop(null, reason);
         }
 

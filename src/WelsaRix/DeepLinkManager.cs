@@ -43,11 +43,11 @@ namespace WelsaRix
 			Uri uri = null;
 			NameValueCollection2 viewParameters = null;
 			StringProcessor.URLType validURL = StringProcessor.URIType(URLtoParse, out uri);
-			if (validURL == StringProcessor.URLType.Non)
+			if (validURL == StringProcessor.URLType.NotValid)
 			{
 				return;
 			}
-			viewParameters = HttpUtility.ParseQueryString(uri.Query);
+			viewParameters = new NameValueCollection2(System.Web.HttpUtility.ParseQueryString(uri.Query));
 			// Placeholders are substituted before waiting, so the rebuilt URI is the one that gets
 			// displayed.
 			uri = _ReplaceParamsBaseURI(uri, viewParameters);

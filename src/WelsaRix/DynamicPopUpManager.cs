@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
-using UI;
 using UnityEngine;
 
 namespace WelsaRix

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ControllerView;
+using static WelsaRix.ControllerView;
 using WelsaRix;
 using Localization;
 using NowUtils;

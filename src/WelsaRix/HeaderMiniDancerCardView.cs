@@ -1,4 +1,4 @@
-using ControllerView;
+using static WelsaRix.ControllerView;
 using UnityEngine;
 using UnityEngine.UI;
 

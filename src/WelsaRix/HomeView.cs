@@ -237,7 +237,7 @@ namespace WelsaRix
 
             if(!AppCoreDatas.Instance.IsPaired && !chromecastLauncher.IsAppConnected() && chromecastLauncher.HasFoundDevices()) {
                 int deviceCount = chromecastLauncher.GetDeviceCount();
-                UIManager.Instance.ShowView(deviceCount > 1 ? ControllerViewID.SelectDevice : ControllerViewID.FirstConnection);
+                UIManager.Instance.ShowView(deviceCount > 1 ? ControllerViewID.CastMultipleDevicePopup : ControllerViewID.CastSingleDevicePopup);
             } else {
                 _playButtonAction();
             }

@@ -487,8 +487,8 @@ namespace WelsaRix
 			{
 				MetaPopup meta = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
 				string popupMsg = LM.Instance.GetLocalizedString((int)TID.COM_DISCOVERPREMIUM_PPP, null);
-				string markerPopupMsg = popupMsg.RemoveMarkers();
-				string textPopupMsg = markerPopupMsg.RemplaceNewLine();
+				string markerPopupMsg = Utils.StringProcessor.RemoveMarkers(popupMsg);
+				string textPopupMsg = Utils.StringProcessor.RemplaceNewLine(markerPopupMsg);
 
 				System.Collections.Generic.List<int> _settingsPopupIDs = new System.Collections.Generic.List<int>
 				{
@@ -855,7 +855,7 @@ namespace WelsaRix
 			}
 
 			ftueExtraInfo.originalParentObj = gameObject;
-			UIManager.Instance.ManageLockFTUEScreen(Manager.FTUEID.MultipleCoach);
+			UIManager.Instance.ManageLockFTUEScreen(Manager.FTUEID.MultipleCoach, true);
 
 			FTUEBackgroundView ftueBackgroundView = UIManager.Instance.GetController<FTUEBackgroundView>(ControllerViewID.FTUEBackgroundView);
 			ftueBackgroundView.FtueExtraInfoObj = ftueExtraInfo;

@@ -135,7 +135,7 @@ namespace WelsaRix
                 // A sound plays only when there is no delay, so delayed updates animate without
                 // sound.
                 CoinAnimation(coinsAnim.startValue, coinsAnim.endValue, coinsAnim.delayAnim == 0.0f);
-            }, unscaleTime: false);
+            }, blockInput: false);
         }
 
         /// <inheritdoc />

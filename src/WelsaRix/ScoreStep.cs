@@ -113,7 +113,7 @@ namespace WelsaRix
 			// 2 s = 1 s. A max score of 0 would give an infinite or NaN ratio.
 			float perc = (float)score/GameManager.Instance.GetMaxScore();
 
-			LTDescr tween = LeanTween.value( base.gameObject, val =>
+			LTDescr scoreTween = LeanTween.value( base.gameObject, val =>
 			{
 				int tweenScore				= (int)val;
 				_playerScore.text			= StringProcessor.FormatScore( tweenScore );
@@ -134,7 +134,7 @@ namespace WelsaRix
 					_Rank();
 				}
 			);
-			_tweenID = tween.uniqueId;
+			_tweenID = scoreTween.uniqueId;
 		}
 
 		private void _Rank()

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
-using ControllerView.Manager;
+using static WelsaRix.ControllerView.Manager;
 using Localization;
 using OnePF;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Utils;
-using ControllerView;
+using static WelsaRix.ControllerView;
 using JDevelopers;
-using WSManager;
+using static WelsaRix.WSManager;
 using AmaroSDK;
 using SuperScrollView;
 using DG.Tweening;
@@ -701,7 +701,7 @@ namespace WelsaRix
                     quantityPromoCoin = _shopItem.quantity;
 
                     string labelItem = string.Empty;
-                    WSManager.HoustonPrimaryTrade housTrade = WSManager.ShopManager.Instance.GetPrimaryTradeFromShopItem(_shopItem);
+                    WSManager.HoustonPrimaryTrade housTrade = ShopManager.Instance.GetPrimaryTradeFromShopItem(_shopItem);
 
                     labelItem = "Coin_Purchase" + " ID : " + housTrade.trade_id + " name : " + _shopItem.label;
 

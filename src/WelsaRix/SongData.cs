@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using WelsaRix.Localization;
+using Localization;
 
 using uPromise;
 using Random = UnityEngine.Random;
@@ -159,7 +159,7 @@ namespace WelsaRix {
                     (arg) => {
                         AppCoreManager acm = AppCoreManager.Instance;
                         DownloadStateData state = arg as DownloadStateData;
-                        if (state.state == DownloadState.Fail) {
+                        if (state.state == DownloadState.Error) {
                             acm.RejectPromise (dmDefered);
                             return;
                         }

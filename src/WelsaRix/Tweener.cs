@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ControllerView;
+using static WelsaRix.ControllerView;
 
 namespace WelsaRix {
     /// <summary>

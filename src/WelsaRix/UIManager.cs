@@ -1,5 +1,4 @@
-using App;
-using ControllerView;
+using static WelsaRix.ControllerView;
 
 namespace WelsaRix
 {

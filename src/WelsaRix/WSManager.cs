@@ -1,4 +1,3 @@
-using App;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -369,20 +369,13 @@ namespace UnityEngine
 
     // ---- particles ----
 
-    public struct ParticleSystemEmissionModule
-    {
-        public bool enabled { get; set; }
-    }
+    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
 
-    public struct ParticleSystemMinMaxCurve
-    {
-        public float constant;
-        public ParticleSystemMinMaxCurve(float constant) { this.constant = constant; }
-        public static implicit operator ParticleSystemMinMaxCurve(float constant) { return new ParticleSystemMinMaxCurve(constant); }
-    }
-
-    /// <summary>Emits nothing visible; keeps its particles as values so scripts can read and move them.</summary>
-    public class ParticleSystem : Component
+    /// <summary>
+    /// Draws nothing: emits particles at its rate during its duration and ages them each frame, so
+    /// scripts can read and move them.
+    /// </summary>
+    public class ParticleSystem : Behaviour
     {
         public struct Particle
         {
@@ -392,43 +385,90 @@ namespace UnityEngine
             public float startLifetime { get; set; }
             public Color32 startColor { get; set; }
             public float startSize { get; set; }
+            public uint randomSeed { get; set; }
+        }
+
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode { get; set; }
+            public float constant { get; set; }
+            public float constantMin { get; set; }
+            public float constantMax { get; set; }
+            public MinMaxCurve(float constant) : this() { this.constant = constant; constantMin = constant; constantMax = constant; }
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
         public class MainModule
         {
-            public ParticleSystemMinMaxCurve startLifetime { get; set; } = 5f;
-            public ParticleSystemMinMaxCurve startSpeed { get; set; } = 5f;
-            public ParticleSystemMinMaxCurve startSize { get; set; } = 1f;
+            public MinMaxCurve startLifetime { get; set; } = 5f;
+            public MinMaxCurve startSpeed { get; set; } = 5f;
+            public MinMaxCurve startSize { get; set; } = 1f;
             public float duration { get; set; } = 5f;
-            public bool loop { get; set; } = true;
+            public bool loop { get; set; }
             public int maxParticles { get; set; } = 1000;
             public float simulationSpeed { get; set; } = 1f;
         }
 
+        public struct EmissionModule
+        {
+            internal ParticleSystem System;
+            public bool enabled { get { return System._emissionEnabled; } set { System._emissionEnabled = value; } }
+            public MinMaxCurve rateOverTime { get { return System._rate; } set { System._rate = value; } }
+        }
+
         private readonly List<Particle> _particles = new List<Particle>();
+        private bool _emissionEnabled = true;
+        private MinMaxCurve _rate = 10f;
+        private float _emitted;
+        private uint _nextSeed;
+
         public MainModule main { get; } = new MainModule();
-        public ParticleSystemEmissionModule emission { get; set; }
+        public EmissionModule emission { get { return new EmissionModule { System = this }; } }
+        public float startLifetime { get { return main.startLifetime.constant; } set { main.startLifetime = value; } }
         public bool isPlaying { get; private set; }
         public bool isStopped { get { return !isPlaying; } }
-        public bool isEmitting { get { return isPlaying; } }
+        public bool isEmitting { get { return isPlaying && time < main.duration; } }
         public int particleCount { get { return _particles.Count; } }
         public float time { get; set; }
-        public void Play() { isPlaying = true; }
-        public void Play(bool withChildren) { isPlaying = true; }
+        public void Play() { Play(true); }
+        public void Play(bool withChildren) { isPlaying = true; time = 0; _emitted = 0; }
         public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { isPlaying = false; }
         public void Pause() { isPlaying = false; }
         public void Clear() { _particles.Clear(); }
         public void Clear(bool withChildren) { _particles.Clear(); }
         public bool IsAlive() { return isPlaying || _particles.Count > 0; }
-        public void Simulate(float t) { }
+        public void Simulate(float t) { Step(t); }
 
         public void Emit(int count)
         {
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < count && _particles.Count < main.maxParticles; i++)
             {
-                _particles.Add(new Particle { position = transform.position, remainingLifetime = main.startLifetime.constant, startLifetime = main.startLifetime.constant, startSize = main.startSize.constant, startColor = Color.white });
+                float life = main.startLifetime.constant;
+                _particles.Add(new Particle { position = transform.position, remainingLifetime = life, startLifetime = life, startSize = main.startSize.constant, startColor = Color.white, randomSeed = _nextSeed++ });
             }
+        }
+
+        private void Update() { Step(Time.deltaTime * main.simulationSpeed); }
+
+        private void Step(float dt)
+        {
+            for (int i = _particles.Count - 1; i >= 0; i--)
+            {
+                Particle p = _particles[i];
+                p.remainingLifetime -= dt;
+                if (p.remainingLifetime <= 0) { _particles.RemoveAt(i); } else { _particles[i] = p; }
+            }
+            if (!isPlaying) { return; }
+            time += dt;
+            if (_emissionEnabled && (time <= main.duration || main.loop))
+            {
+                _emitted += _rate.constant * dt;
+                int whole = (int)_emitted;
+                _emitted -= whole;
+                Emit(whole);
+            }
+            if (time > main.duration && !main.loop && _particles.Count == 0) { isPlaying = false; }
         }
 
         public int GetParticles(Particle[] particles)
@@ -445,11 +485,29 @@ namespace UnityEngine
         }
     }
 
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public class GUIContent
+    {
+        public string text;
+        public GUIContent(string text) { this.text = text; }
+    }
+
+    /// <summary>Measures text as the Text stand-in lays it out: each character half the font size wide.</summary>
     public class GUIStyle
     {
-        public int fontSize { get; set; }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
+        public bool wordWrap { get; set; }
         public GUIStyleState normal { get; } = new GUIStyleState();
+
+        public Vector2 CalcSize(GUIContent content)
+        {
+            string t = content.text ?? string.Empty;
+            return new Vector2(t.Length * fontSize * 0.5f, fontSize);
+        }
     }
 
     public class GUIStyleState

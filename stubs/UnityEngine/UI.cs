@@ -152,7 +152,6 @@ namespace UnityEngine.UI
         public bool maskable { get; set; } = true;
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 

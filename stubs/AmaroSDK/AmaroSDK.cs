@@ -1,0 +1,8 @@
+// Stand-in for the AmaroSDK plug-in (namespace AmaroSDK). Files in src/ still have its using line
+// but call nothing in it (checked against all of src/), so only the namespace is declared here; the
+// internal class is an anchor for the using line, not an API.
+
+namespace AmaroSDK
+{
+    internal static class NamespaceAnchor { }
+}

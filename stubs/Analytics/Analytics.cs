@@ -1,0 +1,8 @@
+// Stand-in for the Analytics plug-in (namespace Analytics). Files in src/ still have its using line
+// but call nothing in it (checked against all of src/), so only the namespace is declared here; the
+// internal class is an anchor for the using line, not an API.
+
+namespace Analytics
+{
+    internal static class NamespaceAnchor { }
+}
