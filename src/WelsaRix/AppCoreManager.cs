@@ -27,6 +27,28 @@ namespace WelsaRix
         {
             typeof(EventManager),
             typeof(ErrorManager),
+            typeof(DatasManager),
+            typeof(ResourceManager),
+            typeof(DownloadManager),
+            typeof(DownloadContentManager),
+            typeof(JDCZlibWrapper),
+            typeof(ConnectionManager),
+            typeof(MasterNetManager),
+            typeof(FirstPartyManager),
+            typeof(DNAManager),
+            typeof(WSManager),
+            typeof(SongData),
+            typeof(AvatarPlayerData),
+            typeof(LastDancePlayerData),
+            typeof(ShopManager),
+            typeof(IAPManager),
+            typeof(RegenManager),
+            typeof(NotificationManager),
+            typeof(DeepLinkManager),
+            typeof(DynamicPopUpManager),
+            typeof(FPSManager),
+            typeof(JDCScoringManager),
+            typeof(GameManager),
         };
 
         private readonly List<Manager> _managers = new List<Manager>();

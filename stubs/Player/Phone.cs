@@ -15,7 +15,7 @@ namespace PlayerHost
     public class PhoneOptions
     {
         public string DataPath = Path.Combine(Path.GetTempPath(), "welsarix-player");
-        public string Version = "0.0.0";
+        public string Version = "1.0.0";
         public SystemLanguage Language = SystemLanguage.English;
         public bool Tablet;
         public string Server;
@@ -65,6 +65,8 @@ namespace PlayerHost
                 EngineConfig.ScreenDpi = 320f;
                 EngineConfig.DeviceModel = "Tablet";
             }
+            if (string.IsNullOrEmpty(_options.Server)) { PlayerPrefs.DeleteKey(WelsaRix.MasterNetManager.SERVER_SETTING_KEY); }
+            else { PlayerPrefs.SetString(WelsaRix.MasterNetManager.SERVER_SETTING_KEY, _options.Server); }
             Application.UrlOpened += url => _out.WriteLine("open url: " + url);
             Scenes.Register(_options);
             UnityEngine.SceneManagement.SceneManager.LoadNow("Splash");
@@ -152,7 +154,8 @@ namespace PlayerHost
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("== screen (scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + ") ==");
-            foreach (GameObject root in EngineLoop.Roots().Where(r => r.activeInHierarchy))
+            bool hasCanvas = EngineLoop.Roots().Any(r => r.name == "Canvas");
+            foreach (GameObject root in EngineLoop.Roots().Where(r => r.activeInHierarchy && (!hasCanvas || r.name == "Canvas")))
             {
                 IEnumerable<Transform> views = root.name == "Canvas" ? root.transform.Cast<Transform>() : new[] { root.transform };
                 foreach (Transform view in views.Where(v => v.gameObject.activeInHierarchy))

@@ -1,6 +1,9 @@
 // The scenes of the app, built in code: what the editor would have saved. Each scene is a set of
 // GameObjects carrying the real components of src/; SceneData fills their object references.
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -26,12 +29,110 @@ namespace PlayerHost
             SceneData.Set(screen, "_splashImages", new[] { SceneData.BlankSprite("splash_1"), SceneData.BlankSprite("splash_2") });
         }
 
+        /// <summary>
+        /// Scene Main: the core object with the app-wide components (AppCoreManager adds the
+        /// managers itself), the event system, and the canvas with one child per view. Home is the
+        /// only view left active, so it is the one UIManager shows first.
+        /// </summary>
         public static void BuildMain()
         {
+            GameObject core = new GameObject("AppCoreManager");
+            List<Component> components = new List<Component> { core.AddComponent<AppCoreManager>() };
+            foreach (Type type in new[] { typeof(LocalizationManager), typeof(ColorToolManager), typeof(AudioManagerScript), typeof(CoroutineManager), typeof(OpenIABManager), typeof(MainNativeActivity) })
+            {
+                components.Add(Child(core, type == typeof(OpenIABManager) ? "OpenIAB" : type.Name).AddComponent(type));
+            }
+            foreach (string curve in new[] { "CoinsParticulesCurve1", "CoinsParticulesCurve2" })
+            {
+                GameObject go = Child(core, curve);
+                go.AddComponent<ParticleSystem>();
+                components.Add(go.AddComponent<ParticulesCurve>());
+            }
+            components.Add(Child(core, "UIManager").AddComponent<UIManager>());
+
             new GameObject("EventSystem").AddComponent<EventSystem>();
+
             GameObject canvas = new GameObject("Canvas");
             canvas.AddComponent<Canvas>();
             canvas.AddComponent<CanvasScaler>();
+            canvas.AddComponent<GraphicRaycaster>();
+            IEnumerable<Type> viewTypes = typeof(ControllerView).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(ControllerView)) && !t.IsAbstract)
+                .OrderBy(t => t.Name, StringComparer.Ordinal);
+            foreach (Type type in viewTypes)
+            {
+                GameObject view = Child(canvas, type.Name);
+                view.SetActive(type == typeof(HomeView));
+                components.Add(view.AddComponent(type));
+                if (view.GetComponent<Animator>() == null) { view.AddComponent<Animator>(); }
+            }
+
+            ViewData(core, canvas, components);
+            foreach (Component c in components) { SceneData.Fill(c); }
+        }
+
+        private static GameObject Path(GameObject root, string path)
+        {
+            GameObject current = root;
+            foreach (string name in path.Split('/'))
+            {
+                Transform next = current.transform.Find(name);
+                current = next != null ? next.gameObject : Child(current, name);
+            }
+            return current;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>The children that views look up by name or by component, and the prefabs they copy.</summary>
+        private static void ViewData(GameObject core, GameObject canvas, List<Component> components)
+        {
+            GameObject home = canvas.transform.Find("HomeView").gameObject;
+            Child(home, "Rays");
+            components.Add(Child(home, "HomeLoading").AddComponent<HomeLoading>());
+
+            GameObject dance = canvas.transform.Find("DanceView").gameObject;
+            GameObject stars = Child(dance, "_starsContainer");
+            SceneData.Set(dance.GetComponent<DanceView>(), "_starsContainer", stars);
+            for (int i = 1; i <= GameRule.GetMaxStar(); i++) { components.Add(Child(stars, "Star" + i).AddComponent<RacelineStar>()); }
+
+            GameObject ftue = canvas.transform.Find("FTUEBackgroundView").gameObject;
+            ftue.AddComponent<Canvas>();
+            foreach (string part in new[] { "BlockTop", "BlockBottom", "BlockLeft", "BlockRight" }.Concat(Enum.GetNames(typeof(FTUEBackgroundView.ZoneType)))) { Child(ftue, part); }
+            Path(canvas, "MetaPopup/Shadow/Plate/Bottom");
+            Path(canvas, "HeaderView/CoinGainContainer");
+
+            GenericWebViewPopUp web = canvas.GetComponentInChildren<GenericWebViewPopUp>(true);
+            SceneData.Prefab(web, "_webViewObject", typeof(UniWebView));
+            Child(web.gameObject, "_closeViewbutton").AddComponent<Button>();
+            SceneData.Set(web, "_closeViewbutton", web.transform.Find("_closeViewbutton").gameObject);
+            SceneData.Prefab(canvas.GetComponentInChildren<TermsAndPolicyPopUp>(true), "_webViewObject", typeof(UniWebView));
+
+            LobbyView lobby = canvas.GetComponentInChildren<LobbyView>(true);
+            GameObject neverAlone = Child(lobby.gameObject, "_neverDanceAloneObj");
+            neverAlone.AddComponent<Toggle>();
+            SceneData.Set(lobby, "_neverDanceAloneObj", neverAlone);
+            TermsAndPolicyPopUp terms = canvas.GetComponentInChildren<TermsAndPolicyPopUp>(true);
+            SceneData.Set(terms, "_closeViewbutton", Child(terms.gameObject, "_closeViewbutton"));
+            terms.transform.Find("_closeViewbutton").gameObject.AddComponent<Button>();
+
+            OnBoardingView onBoarding = canvas.GetComponentInChildren<OnBoardingView>(true);
+            components.Add(SceneData.Prefab(onBoarding, "_deviceItemPrefab", typeof(DeviceItem)).GetComponent<DeviceItem>());
+            SceneData.Prefab(onBoarding, "_deviceItemLinePrefab");
+
+            UIManager uiManager = core.GetComponentInChildren<UIManager>();
+            Child(uiManager.gameObject, "Loading");
+            GameObject button = Child(uiManager.gameObject, "genericButton");
+            uiManager.genericButton = button.AddComponent<Button>();
+            GameObject label = Child(button, "Content");
+            label.AddComponent<Animator>();
+            label.AddComponent<Text>();
+            components.Add(label.AddComponent<LocalizedText>());
         }
     }
 }

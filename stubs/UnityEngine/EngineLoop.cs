@@ -60,6 +60,9 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetScenes();
         }
 
+        /// <summary>Makes an object stand as a prefab: it does not run, and Instantiate copies it as running objects.</summary>
+        public static void MarkAsPrefab(GameObject go) { go._prefab = true; }
+
         internal static void Register(GameObject go) { if (!s_roots.Contains(go)) { s_roots.Add(go); } }
 
         internal static void Unregister(GameObject go) { s_roots.Remove(go); }

@@ -140,7 +140,10 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool activeInHierarchy { get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        public bool activeInHierarchy { get { return _activeSelf && !_prefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+
+        /// <summary>A prefab stays out of the running scene; its copies (Instantiate) run.</summary>
+        internal bool _prefab;
         public bool isStatic { get; set; }
         public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
 
@@ -195,10 +198,16 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
+        /// <summary>
+        /// Without includeInactive, objects switched off under the searched object are skipped; the
+        /// state of the searched object's own parents is not looked at (views look up their parts
+        /// while still hidden).
+        /// </summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            Collect(this, includeInactive, found);
+            found.AddRange(GetComponents<T>());
+            foreach (Transform child in transform.Children.ToArray()) { Collect(child.gameObject, includeInactive, found); }
             return found.ToArray();
         }
 
@@ -210,7 +219,7 @@ namespace UnityEngine
 
         private static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !go.activeInHierarchy) { return; }
+            if (!includeInactive && !go.activeSelf) { return; }
             found.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.transform.Children.ToArray()) { Collect(child.gameObject, includeInactive, found); }
         }
