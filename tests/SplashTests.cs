@@ -8,12 +8,12 @@ namespace Game.Tests
         [Fact]
         public void Splash_ShowsEachImageForItsTime_ThenLoadsMainOnce()
         {
-            using (AppHarness app = new AppHarness())
+            using (AppHarness app = new AppHarness(withServer: false))
             {
                 Assert.Equal("Splash", SceneManager.GetActiveScene().name);
                 app.Run(3.5f);
                 Assert.Empty(SceneManager.LoadRequests);
-                Assert.Contains("splash_2", app.Phone.Screen());
+                Assert.Contains("splash_2", app.Screen());
 
                 app.Run(1f);
                 Assert.Equal(new[] { "Main" }, SceneManager.LoadRequests);

@@ -143,6 +143,11 @@ namespace PlayerHost
             GameObject go = Find(path);
             if (go == null) { return; }
             Input.AddTouch(Vector2.zero, TouchPhase.Began);
+            if (EventSystem.current == null || !EventSystem.current.isActiveAndEnabled)
+            {
+                _out.WriteLine("(the screen takes no touch right now)");
+                return;
+            }
             PointerEventData data = new PointerEventData(EventSystem.current) { pointerPress = go };
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);

@@ -125,6 +125,16 @@ namespace PlayerHost
             components.Add(SceneData.Prefab(onBoarding, "_deviceItemPrefab", typeof(DeviceItem)).GetComponent<DeviceItem>());
             SceneData.Prefab(onBoarding, "_deviceItemLinePrefab");
 
+            WebViewPopUp settings = canvas.GetComponentInChildren<WebViewPopUp>(true);
+            GameObject toggle = SceneData.Prefab(settings, "_togglePrefabObj", typeof(Button));
+            GameObject toggleButton = Child(toggle, "TogggleButton");
+            toggleButton.AddComponent<Toggle>();
+            toggleButton.AddComponent<Animator>();
+            Child(toggleButton, "Label").AddComponent<Text>();
+            toggleButton.transform.Find("Label").gameObject.AddComponent<LocalizedText>();
+            GameObject link = SceneData.Prefab(settings, "_webViewButtonObj", typeof(Button));
+            Child(link, "Label").AddComponent<Text>();
+
             UIManager uiManager = core.GetComponentInChildren<UIManager>();
             Child(uiManager.gameObject, "Loading");
             GameObject button = Child(uiManager.gameObject, "genericButton");

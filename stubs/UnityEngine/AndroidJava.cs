@@ -29,7 +29,9 @@ namespace UnityEngine
                 case "getPackageName": return Application.identifier;
                 case "firstInstallTime": return (long)(Directory.GetCreationTimeUtc(Application.persistentDataPath) - new DateTime(1970, 1, 1)).TotalMilliseconds;
                 case "HasPermissionGranted": return true;
-                case "moveTaskToBack": return true;
+                case "moveTaskToBack":
+                    Application.MoveToBackground();
+                    return true;
                 case "getUniqueId": return SystemInfo.deviceUniqueIdentifier;
                 case "getFreeSize": return new DriveInfo(Path.GetPathRoot(Application.persistentDataPath)).AvailableFreeSpace;
                 case "getProperty": return Environment.OSVersion.VersionString;

@@ -58,6 +58,9 @@ namespace UnityEngine
             FrameCount = 0;
             DeltaTime = 0;
             SceneManagement.SceneManager.ResetScenes();
+            Application.InBackground = false;
+            Application.OpenedUrls.Clear();
+            AudioSource.Played.Clear();
         }
 
         /// <summary>Makes an object stand as a prefab: it does not run, and Instantiate copies it as running objects.</summary>

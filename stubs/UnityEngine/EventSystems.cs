@@ -87,6 +87,8 @@ namespace UnityEngine.EventSystems
 
         protected override void OnEnable() { current = this; }
 
+        protected override void OnDisable() { if (current == this) { current = null; } }
+
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { currentSelectedGameObject = selected; }
         public bool IsPointerOverGameObject() { return false; }

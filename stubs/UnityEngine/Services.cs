@@ -105,6 +105,15 @@ namespace UnityEngine
             UrlOpened?.Invoke(url);
         }
 
+        /// <summary>True once the phone was asked to put the app in the background (the activity's moveTaskToBack).</summary>
+        public static bool InBackground { get; internal set; }
+
+        internal static void MoveToBackground()
+        {
+            InBackground = true;
+            Debug.Log("Application: moved to the background");
+        }
+
         public static bool QuitRequested { get; private set; }
         public static void Quit() { QuitRequested = true; }
 
