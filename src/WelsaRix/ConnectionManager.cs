@@ -281,9 +281,8 @@ namespace WelsaRix
             StopCallingForAutoPairing();
             if (_receiveThread != null)
             {
-                // The reader is aborted before the socket is closed and nulled, because the reader
-                // dereferences _tcp on every pass.
-                _receiveThread.Abort();
+                // The reader is not aborted: it ends by itself when its read fails on the closed
+                // socket below, or when it finds _tcp nulled.
                 _receiveThread = null;
             }
 
@@ -384,8 +383,8 @@ namespace WelsaRix
                 int pos = 0;
                 while (true)
                 {
-                    // Reads through _tcp on every pass, so this thread depends on Disconnect
-                    // aborting it before _tcp is set to null.
+                    // Reads through _tcp on every pass; once Disconnect has closed and nulled it,
+                    // the read or this access fails and the thread ends.
                     if (_tcp.GetStream().CanRead)
                     {
                         int bufferReadSize = 0;
@@ -400,7 +399,13 @@ namespace WelsaRix
                             if (_tcp != null && !_tcp.Connected)
                             {
                                 _QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);                            }
-                            Thread.CurrentThread.Abort();
+                            break;
+                        }
+
+                        // A read of 0 bytes means the server closed the link.
+                        if (bufferReadSize == 0)
+                        {
+                            _QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);
                             break;
                         }
 
@@ -449,7 +454,6 @@ namespace WelsaRix
             catch (Exception e)
             {
                 UnityEngine.Debug.LogError("ConnectionManager: read exception : " + e);
-                Thread.CurrentThread.Abort();
             }
         }
 

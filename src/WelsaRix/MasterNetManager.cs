@@ -33,7 +33,6 @@ namespace WelsaRix
 
         private const float REPLY_TIMEOUT = 15f;
         private const int NETWORK_ERROR_LOC_ID = 3304;
-        private const int TRY_AGAIN_LOC_ID = 2657;
 
         private static MasterNetManager s_instance;
 
@@ -250,7 +249,7 @@ namespace WelsaRix
                 uim.HideView(popup);
                 _errorPopupShown = false;
                 ManageReboot(States.ConnectedGameServer, false);
-            }, string.Empty, loc.GetLocalizedString(TRY_AGAIN_LOC_ID));
+            }, string.Empty, loc.GetLocalizedString(LocalizationManager.PP_TRY_AGAIN));
             uim.ShowView(popup);
             return deferred.Promise;
         }
@@ -343,7 +342,8 @@ namespace WelsaRix
                 }
                 UIManager uim = UIManager.Instance;
                 MetaPopup popup = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
-                popup.SetErrorPopup(LocalizationManager.Instance.GetLocalizedString(NETWORK_ERROR_LOC_ID));
+                LocalizationManager loc = LocalizationManager.Instance;
+                popup.SetErrorPopup(loc.GetLocalizedString(LocalizationManager.MAINT_MAINTENANCE_BASE), null, loc.GetLocalizedString(LocalizationManager.MAINT_MAINTENANCE_TITLE));
                 uim.ShowView(popup);
             });
         }
