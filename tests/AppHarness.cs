@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public sealed class AppHarness : IDisposable
+    public sealed partial class AppHarness : IDisposable
     {
         public readonly Phone Phone;
         public readonly StringWriter Output = new StringWriter();

@@ -116,6 +116,9 @@ namespace PlayerHost
                     float[] v = arg.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                     Input.acceleration = new Vector3(v[0], v[1], v[2]);
                     break;
+                case "scan":
+                    if (!QRCodeDecodeController.Scan(arg)) { _out.WriteLine("(no camera is reading)"); }
+                    break;
                 case "wait":
                     float seconds = float.Parse(arg, CultureInfo.InvariantCulture);
                     if (realTime) { RunRealTime(seconds); } else { Run(seconds); }

@@ -12,7 +12,7 @@ using WelsaRix;
 
 namespace PlayerHost
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void Register(PhoneOptions options)
         {
@@ -70,6 +70,14 @@ namespace PlayerHost
             ViewData(core, canvas, components);
             foreach (Component c in components) { SceneData.Fill(c); }
         }
+
+        // The scene data of each part of the app, in Scenes.<Part>.cs.
+        static partial void PairingData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void SongsData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void DanceData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void ShopData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void DancerCardData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void PlatformData(GameObject core, GameObject canvas, List<Component> components);
 
         private static GameObject Path(GameObject root, string path)
         {
@@ -134,6 +142,13 @@ namespace PlayerHost
             toggleButton.transform.Find("Label").gameObject.AddComponent<LocalizedText>();
             GameObject link = SceneData.Prefab(settings, "_webViewButtonObj", typeof(Button));
             Child(link, "Label").AddComponent<Text>();
+
+            PairingData(core, canvas, components);
+            SongsData(core, canvas, components);
+            DanceData(core, canvas, components);
+            ShopData(core, canvas, components);
+            DancerCardData(core, canvas, components);
+            PlatformData(core, canvas, components);
 
             UIManager uiManager = core.GetComponentInChildren<UIManager>();
             Child(uiManager.gameObject, "Loading");
