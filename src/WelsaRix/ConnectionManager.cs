@@ -1508,10 +1508,7 @@ namespace WelsaRix
 
         private void _OnResponseCoutdownStart(string json)
         {
-            if (!AppCoreDatas.Instance.PlayerIsMaster)
-            {
-                EventManager.Instance.SendEvent(EventSignal.MapIsLoading, null);
-            }
+            EventManager.Instance.SendEvent(EventSignal.MapIsLoading, null);
         }
 
         void _OnResponseSongStart(string json)

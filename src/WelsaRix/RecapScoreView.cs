@@ -357,8 +357,7 @@ namespace WelsaRix
 		private void _OnSongStart( object obj )
 		{
 			SongStart onSongStart = obj as SongStart;
-			// Passes the stored _songStart field, not the incoming message.
-			GameManager.Instance.GameStart( _songStart );
+			GameManager.Instance.GameStart( onSongStart );
 			UIManager.Instance.ShowView( ControllerViewID.DanceView, null );
 		}
 		#endregion FUNCTIONS CALLBACKS
