@@ -174,7 +174,7 @@ namespace WelsaRix
         }
 
         /// <summary>
-        /// The country sent to the server with the dancer card: the flag the player chose.
+        /// The player's country for the support page: the flag the player chose.
         /// </summary>
         public string CountryCode
         {

@@ -44,6 +44,7 @@ namespace WelsaRix
             // The save is loaded before downloading because _IsNewAvatar reads it to skip avatars
             // already fetched.
             DatasManager.Instance.LoadAvatarSave();
+            FileManager.CreateDirectory(AppCoreDatas.Instance.downLoadPathAvatars);
             return _DownloadAvatars(basepath);
         }
 

@@ -1009,8 +1009,8 @@ namespace WelsaRix
         }
 
         /// <summary>
-        /// Setup for the first hello: web links, tutorial data, the cast receiver, analytics logins
-        /// and the coin regeneration state.
+        /// Setup for the first hello: web links, tutorial data, the cast receiver, analytics logins,
+        /// the coin regeneration state and the push registration (then the in-game messages).
         /// </summary>
         private void _HelloActionsDoneOnce(Hello hello, string id)
         {
@@ -1041,6 +1041,7 @@ namespace WelsaRix
             appCoreDatas.AutoCompensate = dancercard.autoCompensate;
 
             regenMgr.SetCurrentTimeSpan(hello.dancercard.nextRegenInMillisecond);
+            NotificationManager.Instance.RegisterDeviceToHouston();
         }
 
         /// <summary>
@@ -1278,6 +1279,7 @@ namespace WelsaRix
                 }
 
                 AppCoreDatas.Instance.roomNumber = 0;
+                MasterNetManager.Instance.StopTimer(FuncID.joinRoom);
                 EventManager.Instance.SendEvent(EventSignal.RoomWrong, null);
             }
             else
@@ -1301,6 +1303,7 @@ namespace WelsaRix
             if (!string.IsNullOrEmpty(roomController.err))
             {
                 AppCoreDatas.Instance.roomNumber = 0;
+                MasterNetManager.Instance.StopTimer(FuncID.joinRoom);
                 if (_tryAutoPair)
                 {
                     _tryAutoPair = false;
@@ -1928,7 +1931,7 @@ namespace WelsaRix
             data[FuncID.func.ToString()] = FuncID.updateDancercard.ToString();
             data["avatar"] = Convert.ToString(AppCoreDatas.Instance.AvatarID);
             data["pName"] = AppCoreDatas.Instance.PlayerName == null ? string.Empty : AppCoreDatas.Instance.PlayerName;
-            data["country"] = AppCoreDatas.Instance.CountryCode;
+            data["country"] = AppCoreDatas.Instance.FlagID;
             DNAManager.Instance.SendPlayerDancerCard(action);
             _SendMsg(data.ToJson());
             // Uses the getDancerCard timer, which is stopped when the dancer card reply arrives.
@@ -1973,7 +1976,7 @@ namespace WelsaRix
             data[FuncID.func.ToString()] = FuncID.checkRoomController.ToString();
             data["roomID"] = room;
             _SendMsg(data.ToJson());
-            // The join timer starts at the check and is stopped only by playerJoined.
+            // The join timer starts at the check and is stopped by playerJoined or an error answer.
             MasterNetManager.Instance.RegisterTimer(FuncID.joinRoom);
             DNAManager.Instance.CountGameRoom();
         }

@@ -47,7 +47,7 @@ namespace WelsaRix
 			{
 				return;
 			}
-			viewParameters = new NameValueCollection2(System.Web.HttpUtility.ParseQueryString(uri.Query));
+			viewParameters = HttpUtility.ParseQueryString(uri.Query);
 			// Placeholders are substituted before waiting, so the rebuilt URI is the one that gets
 			// displayed.
 			uri = _ReplaceParamsBaseURI(uri, viewParameters);

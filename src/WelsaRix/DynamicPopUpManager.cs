@@ -204,13 +204,14 @@ namespace WelsaRix
             if (_popupsFlow.Count > 0)
             {
                 UIManager uim = UIManager.Instance;
+                // The head is taken now, so a second DisplayPopupFlow within the delay (a popup
+                // closing over Home) finds the flow empty instead of showing it twice.
+                ControllerViewID next = _popupsFlow[0];
+                _popupsFlow.RemoveAt(0);
                 // This delay is useful only when switching from one screen to another, because the refreshing automatic time call is done at the end of the screen changing delay automatic time call;
                 uim.DelayTimeCall(0.5f, () =>
                 {
-                    uim.ShowView( _popupsFlow[0]);
-                    // The head is removed only after it is shown, inside the delayed call; a
-                    // second DisplayPopupFlow within the delay can show the same entry twice.
-                    _popupsFlow.RemoveAt(0);
+                    uim.ShowView( next);
                 }, true);
             }
             else

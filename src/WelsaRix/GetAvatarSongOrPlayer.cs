@@ -72,7 +72,7 @@ namespace WelsaRix
 		private void _OnAvatarDownloadSortOneAvatar(object arg)
 		{
 			int id = AppCoreDatas.Instance.AvatarID;
-			if (AvatarPlayerData.Instance.AvatarExistInFolder(id.ToString()))
+			if (AvatarPlayerData.Instance.AvatarExistInFolder(id.ToString() + ".png"))
 				return;
 
 			List<int> vals = new List<int>();

@@ -98,6 +98,17 @@ namespace WelsaRix
                 AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
                 CastDefaultUI.GetInstance().OnCastButtonTapped();
             });
+            // What the cast button's flow asks for is shown with the app's own popups, and the
+            // cast connection's changes go out as the app's events.
+            CastDefaultUI.GetInstance().DeviceListRequested += () => UIManager.Instance.ShowView(ControllerViewID.CastListDialogPopup);
+            CastDefaultUI.GetInstance().DisconnectDialogRequested += (device) =>
+            {
+                UIManager.Instance.GetController<CastDisconnectDialogPopup>(ControllerViewID.CastDisconnectDialogPopup).Setup(device.DeviceName);
+                UIManager.Instance.ShowView(ControllerViewID.CastDisconnectDialogPopup);
+            };
+            ChromecastLauncher.GetInstance().Connected += (device) => EventManager.Instance.SendEvent(EventSignal.ChromecastConnected, device);
+            ChromecastLauncher.GetInstance().Disconnected += (device) => EventManager.Instance.SendEvent(EventSignal.DisconnectChromecast, device);
+            ChromecastLauncher.GetInstance().ConnectFailed += (reason) => UIManager.Instance.ShowView(ControllerViewID.ConnectErrorPopup);
 
             _chromecastBtnAnim = _chromecastButton.GetComponent<Animator>();
             // Hidden until _ManageNormal finds cast devices.

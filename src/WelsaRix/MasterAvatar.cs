@@ -74,7 +74,7 @@ namespace WelsaRix
 		private void _OnAvatarDownloadSortOneAvatar(object arg)
 		{
 			int id = AppCoreDatas.Instance.MasterAvatarID;
-			if (AvatarPlayerData.Instance.AvatarExistInFolder(id.ToString()))
+			if (AvatarPlayerData.Instance.AvatarExistInFolder(id.ToString() + ".png"))
 				return;
 
 			List<int> vals = new List<int>();
@@ -91,6 +91,7 @@ namespace WelsaRix
 			// Only reloads when the downloaded avatar belongs to the current host.
 			if (id == AppCoreDatas.Instance.MasterAvatarID.ToString())
 			{
+				_avatarId = -1;
 				_OnMasterAvatarUpdated(null);
 			}
 		}

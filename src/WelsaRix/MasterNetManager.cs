@@ -114,6 +114,14 @@ namespace WelsaRix
                 connection.port = hostAndPort.Length > 1 ? int.Parse(hostAndPort[1]) : port;
             }
             Debug.Log("MasterNetManager: connect to " + connection.host + ":" + connection.port);
+            // The analytics session is opened first: the first hello's answer sends the connection
+            // and login events (with the install date taken there). The link waits for it to open
+            // or fail.
+            if (DNAManager.Instance.profileID == null)
+            {
+                DNAManager.Instance.ConnectToUbiServices().Finally(connection.Connect);
+                return;
+            }
             connection.Connect();
         }
 
@@ -168,8 +176,8 @@ namespace WelsaRix
         }
 
         /// <summary>
-        /// The song catalogue, the avatars and the analytics session are loaded once; after a
-        /// reboot only what was reset is loaded again.
+        /// The song catalogue, the avatars and the shop are loaded once; after a reboot only what
+        /// was reset is loaded again.
         /// </summary>
         private void _LoadServerDatas()
         {
@@ -187,10 +195,7 @@ namespace WelsaRix
                     _states |= States.AvatarsJsonDownloaded;
                 });
             }
-            if (DNAManager.Instance.profileID == null)
-            {
-                DNAManager.Instance.ConnectToUbiServices();
-            }
+            ProcessShopDatas(false);
         }
 
         private void _OnDisconnected(object arg)
@@ -370,6 +375,7 @@ namespace WelsaRix
                 .Then((ShopManager.ShopTabs tabs) => CheckIAPInit())
                 .Then((bool iapReady) =>
                 {
+                    IAPManager.Instance.SetShopItemsFormattedPrice(ShopManager.Instance.ShopTabsList);
                     ShopManager.Instance.ComputeVIPPassPriceInfos();
                     return WSManager.Instance.GetUserPurchases();
                 })

@@ -43,6 +43,7 @@ namespace WelsaRix
         private UniWebView webView;
         private bool _isConnected;
         private string _secondScreenURL = "https://release-web-versionNumber.game.example/?minimalUI";
+        private string _connectionCheckURL = "https://www.google.com";
 
         private void Start()
         {          
@@ -70,6 +71,14 @@ namespace WelsaRix
 
             s_instance = this;
             _errorPopup.gameObject.SetActive(false);
+            // The server setting (see MasterNetManager) points the page and the connectivity check
+            // at its host.
+            string address = PlayerPrefs.GetString(MasterNetManager.SERVER_SETTING_KEY, string.Empty);
+            if (!string.IsNullOrEmpty(address))
+            {
+                _secondScreenURL = "http://" + address + "/?minimalUI";
+                _connectionCheckURL = "http://" + address + "/";
+            }
 
             _showWebview();
         }
@@ -140,7 +149,7 @@ namespace WelsaRix
         /// </summary>
         private IEnumerator checkInternetConnection(Action<bool> action)
         {
-            WWW www = new WWW("https://www.google.com");
+            WWW www = new WWW(_connectionCheckURL);
             yield return www;
             if (www.error != null)
             {

@@ -139,6 +139,7 @@ namespace WelsaRix {
         public Promise InitSongData(string basePath){
             //loading song infos and songDB paths/file info 
             DatasManager.Instance.LoadSongSave();
+            FileManager.CreateDirectory(AppCoreDatas.Instance.downloadContentPath + songBigCoversFolderPath);
             //Loading default fav home
             defaultSongCat = new DefaultSongCat();
             //load the song price

@@ -68,13 +68,11 @@ namespace WelsaRix
                 AudioManagerScript.Instance.Play(SoundIDEnum.Snap, 1.0f);
             });
 
-            // Note that this button opens the EULA link and _eulaBtn opens the privacy policy
-            // link.
             UIManager.Instance.AddDelayedButtonClickAction(_privacyPolicyBtn, () =>
             {
                 // The two-letter language code is appended directly to the link, for example
-                // ".../eula/" followed by "fr".
-                _OpenLink(_eulaLink + LocalizationManager.Instance.TwoLetterLang());
+                // ".../privacypolicy/" followed by "fr".
+                _OpenLink(_privacyPolicyLink + LocalizationManager.Instance.TwoLetterLang());
             }, true);
 
             _eulaBtn.onClick.AddListener(() =>
@@ -84,7 +82,7 @@ namespace WelsaRix
 
             UIManager.Instance.AddDelayedButtonClickAction(_eulaBtn, () =>
             {
-                _OpenLink(_privacyPolicyLink + LocalizationManager.Instance.TwoLetterLang());
+                _OpenLink(_eulaLink + LocalizationManager.Instance.TwoLetterLang());
             }, true);
 
             _iAcceptButton.onClick.AddListener(() =>

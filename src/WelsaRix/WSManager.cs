@@ -477,7 +477,17 @@ namespace WelsaRix
         
         private string _ComputeHoustonUrl()
         {
-            return _ComputeHoustonHost(_houstonBaseUrl);
+            return _ComputeHoustonHost(_ApplyServerSetting(_houstonBaseUrl));
+        }
+
+        /// <summary>
+        /// The server setting (MasterNetManager.SERVER_SETTING_KEY) points the store's web services
+        /// at that address too; unset, the URL stays as written.
+        /// </summary>
+        private static string _ApplyServerSetting(string url)
+        {
+            string address = PlayerPrefs.GetString(MasterNetManager.SERVER_SETTING_KEY, string.Empty);
+            return string.IsNullOrEmpty(address) ? url : url.Replace("https://iap.example/", "http://" + address + "/");
         }
 
         private string _ComputeHoustonHost(string baseUrl)
@@ -815,7 +825,7 @@ namespace WelsaRix
             string url = "userPurchaseUrl";
             if (Application.version != "0.0.0")
             {
-                url = "https://iap.example/partners/user_purchases.php?";
+                url = _ApplyServerSetting("https://iap.example/partners/user_purchases.php?");
             }
             // The player ID is appended without URL encoding.
             url += "deviceid="+ AppCoreDatas.Instance.PlayerID;

@@ -2,6 +2,7 @@
 // the TV devices "found" are those in ChromecastLauncher.Devices, a list the Player fills from its
 // option (and a test may fill). A device can be selected and connected to (the Connected event),
 // and the session stopped (the Disconnected event). Everything runs at once on the caller's thread.
+// Connections are printed to the device's log (standard error).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,7 +92,7 @@ public class ChromecastLauncher
         CastDevice left = _connected;
         _connected = null;
         left.Status = "Available";
-        Debug.Log("Cast: disconnected from " + left.DeviceName);
+        Console.Error.WriteLine("[Cast] disconnected from " + left.DeviceName);
         if (Disconnected != null) { Disconnected(left); }
     }
 
@@ -103,7 +104,7 @@ public class ChromecastLauncher
             : string.IsNullOrEmpty(AppId) ? "No cast app id: the launcher was not initialised" : null;
         if (error != null)
         {
-            Debug.LogWarning("Cast: " + error);
+            Console.Error.WriteLine("[Cast] " + error);
             if (ConnectFailed != null) { ConnectFailed(error); }
             return;
         }
@@ -111,7 +112,7 @@ public class ChromecastLauncher
         StopRemoteSession();
         _connected = device;
         device.Status = "Connected";
-        Debug.Log("Cast: connected to " + device.DeviceName);
+        Console.Error.WriteLine("[Cast] connected to " + device.DeviceName);
         if (Connected != null) { Connected(device); }
     }
 }
@@ -145,7 +146,7 @@ public class CastDefaultUI
         }
         else
         {
-            Debug.Log("Cast: no cast device found");
+            Console.Error.WriteLine("[Cast] no cast device found");
         }
     }
 

@@ -259,9 +259,11 @@ namespace EnhancedUI.EnhancedScroller
             return child;
         }
 
+        // A placed view is named after its data index ("Cell 3"), so each cell has its own path.
         private void Place(EnhancedScrollerCellView view, int dataIndex)
         {
             view.DataIndex = dataIndex;
+            view.name = "Cell " + dataIndex;
             if (view.transform.parent != _content) { view.transform.SetParent(_content, false); }
             if (!view.gameObject.activeSelf) { view.gameObject.SetActive(true); }
             LayoutElement element = view.GetComponent<LayoutElement>();

@@ -33,7 +33,7 @@ namespace GameServerStandIn
 			_handlers["updateDnaData"] = (s, m) => s.Player.DnaData = J.Str(m, "dnaData") ?? "";
 			_handlers["setCountry"] = (s, m) => s.Player.Country = J.Str(m, "country") ?? s.Player.Country;
 			_handlers["registerDeviceToHouston"] = (s, m) => _Send(s, new JsonObject { ["func"] = "registeredDeviceToHouston" });
-			_handlers["getInGameMessages"] = (s, m) => _Send(s, new JsonObject { ["func"] = "getInGameMessages", ["data"] = new JsonArray() });
+			_handlers["getInGameMessages"] = _OnGetInGameMessages;
 			_handlers["adViewed"] = (s, m) => { };
 			_handlers["notifyData"] = (s, m) => { };
 			// rooms
@@ -132,9 +132,7 @@ namespace GameServerStandIn
 				["protocolVersion"] = version, ["cdn"] = BaseUrl, ["chromecastAppID"] = "STANDIN0",
 				["songsToFilter"] = new JsonArray(), ["api"] = BaseUrl, ["unlockableSongsAvailable"] = false,
 				["_id"] = p.Id,
-				// One plain link: ConnectionManager._ComputeWebViewLinks sizes its list as routes - 1
-				// and fills fixed slots only for routes of named outside services.
-				["routes"] = J.Array(new[] { "0:" + BaseUrl + "help" }),
+				["routes"] = _Routes(),
 			});
 			_SendSync(s);
 		}
@@ -265,8 +263,13 @@ namespace GameServerStandIn
 			p.LastRegenMs = p.Coins >= _options.RegenCap ? now : p.LastRegenMs + ticks * tick;
 		}
 
+		/// <summary>Time to the next regeneration; 0 when none is pending (a guest, or the wallet at the cap).</summary>
 		private int _NextRegenMs(PlayerRecord p)
 		{
+			if (p.IsGuest || p.Coins >= _options.RegenCap)
+			{
+				return 0;
+			}
 			return (int)Math.Max(0, _options.RegenSeconds * 1000L - (NowMs() - p.LastRegenMs));
 		}
 

@@ -130,7 +130,8 @@ namespace GameServerStandIn
 			{
 				SongEntry e = _catalogue.Find(parts[1]);
 				string rest = string.Join("/", parts.Skip(2));
-				if (e != null && rest == "bundle.zip")
+				// A song without its folder has no bundle: refused (404), as a missing file would be.
+				if (e != null && rest == "bundle.zip" && Directory.Exists(e.Folder))
 				{
 					return new HttpReply { ContentType = "application/zip", Body = _catalogue.Bundle(e) };
 				}
@@ -170,11 +171,7 @@ namespace GameServerStandIn
 				PlayerRecord p = query.TryGetValue("deviceid", out device) ? _players.Find(device) : null;
 				return _Json(new JsonObject { ["packs"] = J.Array(p?.Purchases ?? new List<string>()) }.ToJsonString());
 			}
-			if (path == "help")
-			{
-				return new HttpReply { ContentType = "text/html", Body = Encoding.UTF8.GetBytes("<html><body><h1>Help</h1><p>Test stand-in of the game's server: no real help pages here.</p></body></html>") };
-			}
-			return _Text(404, "not found: /" + path);
+			return _PlatformPage(path, query) ?? _Text(404, "not found: /" + path);
 		}
 
 		/// <summary>The song list as SongData reads it (SongInfo fields; catIds left for the client to fill).</summary>

@@ -668,8 +668,11 @@ namespace GameServerStandIn
 					return GetDancerCard(arg ?? "")?.ToJsonString() ?? "no such player";
 				case "room":
 					return "room " + RoomNumber + ": " + string.Join(", ", PlayersInRoom());
+				case "message":
+					string[] message = (arg ?? "").Split(new[] { '|' }, 2);
+					return message[0].Trim().Length > 0 ? "message " + AddMessage(message[0].Trim(), message.Length > 1 ? message[1].Trim() : null) + " added" : "usage: message TEXT [| LINK]";
 				case "help":
-					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room | quit";
+					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room | message TEXT [| LINK] | quit";
 				default:
 					return "unknown command (help lists them)";
 			}

@@ -60,6 +60,21 @@ namespace OnePF
         private static bool s_initialized;
 
         public static IList<string> PromotionOrder { get { return s_promotionOrder.AsReadOnly(); } }
+
+        /// <summary>
+        /// The plug-in as on a phone just started, for tests that start a new app in the same
+        /// process: no listener of an earlier app, no purchase kept, not initialized, unpaid.
+        /// </summary>
+        public static void NewPhone()
+        {
+            OpenIABEventManager.ForgetListeners();
+            s_owned.Clear();
+            s_finished.Clear();
+            s_promotionOrder = new List<string>();
+            s_promotionVisibility.Clear();
+            s_initialized = false;
+            TestPurchaseOutcome = TestOutcome.NotPaid;
+        }
         public static IReadOnlyDictionary<string, int> PromotionVisibility { get { return s_promotionVisibility; } }
 
         public static void init(List<string> skus, Options options)

@@ -36,6 +36,21 @@ namespace OnePF
         internal static void RaiseTransactionRestored(Purchase p) { _Post(() => transactionRestoredEvent?.Invoke(p)); }
         internal static void RaiseRestoreSucceeded(string message) { _Post(() => restoreSucceededEvent?.Invoke(message)); }
 
+        internal static void ForgetListeners()
+        {
+            billingSupportedEvent = null;
+            billingNotSupportedEvent = null;
+            queryInventorySucceededEvent = null;
+            queryInventoryFailedEvent = null;
+            purchaseSucceededEvent = null;
+            purchaseFailedEvent = null;
+            consumePurchaseSucceededEvent = null;
+            consumePurchaseFailedEvent = null;
+            transactionRestoredEvent = null;
+            restoreSucceededEvent = null;
+            s_pending.Clear();
+        }
+
         private static void _Post(Action raise)
         {
             s_pending.Enqueue(raise);

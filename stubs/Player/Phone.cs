@@ -19,6 +19,10 @@ namespace PlayerHost
         public SystemLanguage Language = SystemLanguage.English;
         public bool Tablet;
         public string Server;
+        /// <summary>The names of the TV devices the cast plug-in finds.</summary>
+        public string[] CastDevices = new string[0];
+        /// <summary>The app is started by tapping a push notification with this deep link.</summary>
+        public string PushUrl;
 
         public static PhoneOptions Parse(string[] args)
         {
@@ -33,6 +37,8 @@ namespace PlayerHost
                     case "--language": o.Language = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), value, true); i++; break;
                     case "--server": o.Server = value; i++; break;
                     case "--tablet": o.Tablet = true; break;
+                    case "--cast-devices": o.CastDevices = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries); i++; break;
+                    case "--push": o.PushUrl = value; i++; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
@@ -65,9 +71,24 @@ namespace PlayerHost
                 EngineConfig.ScreenDpi = 320f;
                 EngineConfig.DeviceModel = "Tablet";
             }
+            else
+            {
+                EngineConfig.ScreenWidth = 1080;
+                EngineConfig.ScreenHeight = 1920;
+                EngineConfig.ScreenDpi = 420f;
+                EngineConfig.DeviceModel = "Phone";
+            }
             if (string.IsNullOrEmpty(_options.Server)) { PlayerPrefs.DeleteKey(WelsaRix.MasterNetManager.SERVER_SETTING_KEY); }
             else { PlayerPrefs.SetString(WelsaRix.MasterNetManager.SERVER_SETTING_KEY, _options.Server); }
             Application.UrlOpened += url => _out.WriteLine("open url: " + url);
+            AudioSource.ClipPlayed += clip => _out.WriteLine("sound: " + clip);
+            Application.FrameRateChanged += fps => _out.WriteLine("frame rate: " + fps);
+            ChromecastLauncher.Devices.Clear();
+            for (int i = 0; i < _options.CastDevices.Length; i++) { ChromecastLauncher.Devices.Add(new CastDevice("tv-" + (i + 1), _options.CastDevices[i].Trim())); }
+            if (_options.PushUrl != null)
+            {
+                UTNotifications.Manager.StartedFrom(new UTNotifications.ReceivedNotification("News", "Tap to open", 1, new Dictionary<string, string> { { "url", _options.PushUrl } }));
+            }
             Scenes.Register(_options);
             UnityEngine.SceneManagement.SceneManager.LoadNow("Splash");
         }
@@ -135,9 +156,27 @@ namespace PlayerHost
 
         private GameObject Find(string path)
         {
-            GameObject go = GameObject.Find(path);
+            GameObject go = GameObject.Find(path) ?? FindRanked(path);
             if (go == null) { _out.WriteLine("nothing at " + path); }
             return go;
+        }
+
+        /// <summary>
+        /// An active object by a path as the screen shows it: among siblings of the same name (rows
+        /// of a list, copies of one prefab) the first is "name", the next "name[1]", "name[2]", ...
+        /// </summary>
+        public static GameObject FindRanked(string path)
+        {
+            string[] parts = path.Split('/');
+            Transform current = EngineLoop.Roots().FirstOrDefault(r => r.activeInHierarchy && r.name == parts[0])?.transform;
+            foreach (string part in parts.Skip(1))
+            {
+                int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+                string name = open > 0 ? part.Substring(0, open) : part;
+                int rank = open > 0 && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out int r) ? r : 0;
+                current = current?.Cast<Transform>().Where(c => c.name == name).Skip(rank).FirstOrDefault();
+            }
+            return current != null && current.gameObject.activeInHierarchy ? current.gameObject : null;
         }
 
         /// <summary>A finger on the object: pointer down, up and click, as the event system sends them.</summary>
@@ -175,10 +214,40 @@ namespace PlayerHost
                     foreach (string l in lines) { sb.AppendLine("  " + l); }
                 }
             }
+            foreach (ParticleSystem ps in EngineLoop.AllGameObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<ParticleSystem>()).Where(p => p != null && p.particleCount > 0))
+            {
+                ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ps.particleCount];
+                ps.GetParticles(particles);
+                sb.AppendLine("[" + PathOf(ps.transform) + "]");
+                sb.AppendLine("  particles " + particles.Length + " at " + string.Join(" ", particles.Take(8).Select(p => string.Format(CultureInfo.InvariantCulture, "({0:0},{1:0})", p.position.x, p.position.y))));
+            }
             return sb.ToString();
         }
 
-        private static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+        /// <summary>The colours of a graphic's mesh, in vertex order, when a mesh effect (a gradient) works on it.</summary>
+        private static string MeshColours(Graphic graphic)
+        {
+            if (!graphic.GetComponents<BaseMeshEffect>().Any(e => e.enabled)) { return string.Empty; }
+            VertexHelper mesh = graphic.BuildMesh();
+            List<string> colours = new List<string>();
+            UIVertex v = new UIVertex();
+            for (int i = 0; i < mesh.currentVertCount; i++)
+            {
+                mesh.PopulateUIVertex(ref v, i);
+                string colour = string.Format("#{0:X2}{1:X2}{2:X2}", v.color.r, v.color.g, v.color.b);
+                if (!colours.Contains(colour)) { colours.Add(colour); }
+            }
+            return " colours " + string.Join(" ", colours);
+        }
+
+        private static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + Segment(t); }
+
+        /// <summary>The object's part of a path: its name, ranked as name[n] after earlier siblings of the same name.</summary>
+        private static string Segment(Transform t)
+        {
+            int rank = t.parent == null ? 0 : t.parent.Cast<Transform>().TakeWhile(s => s != t).Count(s => s.name == t.name);
+            return rank == 0 ? t.name : t.name + "[" + rank + "]";
+        }
 
         private static void Describe(Transform t, string path, List<string> lines)
         {
@@ -189,7 +258,7 @@ namespace PlayerHost
                 switch (c)
                 {
                     case Text text when text.text.Length > 0 && text.color.a > 0:
-                        lines.Add("text \"" + text.text.Replace("\n", "\\n") + "\"");
+                        lines.Add("text \"" + text.text.Replace("\n", "\\n") + "\"" + MeshColours(text));
                         break;
                     case Button button:
                         lines.Add("button " + path + (button.IsInteractable() ? "" : " (disabled)"));
@@ -206,9 +275,15 @@ namespace PlayerHost
                     case RawImage raw when raw.texture != null:
                         lines.Add("image " + path + " " + raw.texture.name);
                         break;
+                    case UnityEngine.Video.VideoPlayer video when video.isPlaying:
+                        lines.Add("video " + path + " " + video.url);
+                        break;
+                    case UniWebView web when web.IsShown:
+                        lines.Add("web page " + web.LoadedUrl + " \"" + System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", "(\\s*<[^>]*>\\s*)+", " ").Trim() + "\"");
+                        break;
                 }
             }
-            foreach (Transform child in t.Cast<Transform>().ToArray()) { Describe(child, path + "/" + child.name, lines); }
+            foreach (Transform child in t.Cast<Transform>().ToArray()) { Describe(child, path + "/" + Segment(child), lines); }
         }
     }
 }

@@ -18,6 +18,7 @@ namespace PlayerHost
         {
             SceneManager.Builders["Splash"] = BuildSplash;
             SceneManager.Builders["Main"] = BuildMain;
+            SceneManager.Builders["Ipad"] = BuildIpad;
         }
 
         /// <summary>The splash: one image showing the splash pictures in turn (blank placeholders).</summary>
@@ -78,6 +79,7 @@ namespace PlayerHost
         static partial void ShopData(GameObject core, GameObject canvas, List<Component> components);
         static partial void DancerCardData(GameObject core, GameObject canvas, List<Component> components);
         static partial void PlatformData(GameObject core, GameObject canvas, List<Component> components);
+        static partial void PolishData(GameObject core, GameObject canvas, List<Component> components);
 
         private static GameObject Path(GameObject root, string path)
         {
@@ -149,9 +151,10 @@ namespace PlayerHost
             ShopData(core, canvas, components);
             DancerCardData(core, canvas, components);
             PlatformData(core, canvas, components);
+            PolishData(core, canvas, components);
 
             UIManager uiManager = core.GetComponentInChildren<UIManager>();
-            Child(uiManager.gameObject, "Loading");
+            Child(uiManager.gameObject, "Loading").AddComponent<Animator>();
             GameObject button = Child(uiManager.gameObject, "genericButton");
             uiManager.genericButton = button.AddComponent<Button>();
             GameObject label = Child(button, "Content");

@@ -1,7 +1,8 @@
 // Plain stand-in for the notifications plug-in (third-party UTNotifications), not its code. Nothing
 // reaches the phone's notification service: posted and scheduled notifications are kept in
 // Manager.Instance.Notifications (readable by tests), and Manager.Tap(...) plays the user tapping
-// one. Events are raised at once on the caller's thread.
+// one. Events are raised at once on the caller's thread. What is posted or scheduled is printed to
+// the device's log (standard error).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +49,7 @@ namespace UTNotifications
 
         private static Manager s_instance;
         private readonly List<ScheduledNotification> _notifications = new List<ScheduledNotification>();
+        private ReceivedNotification _startedFrom;
 
         public event OnSendRegistrationIdHandler OnSendRegistrationId;
         public event OnNotificationClickedHandler OnNotificationClicked;
@@ -74,6 +76,12 @@ namespace UTNotifications
                 Initialized = true;
                 RegistrationId = "local-" + Guid.NewGuid().ToString("N");
                 if (OnSendRegistrationId != null) { OnSendRegistrationId("Local", RegistrationId); }
+            }
+            if (_startedFrom != null)
+            {
+                ReceivedNotification tapped = _startedFrom;
+                _startedFrom = null;
+                if (OnNotificationClicked != null) { OnNotificationClicked(tapped); }
             }
             return true;
         }
@@ -105,6 +113,9 @@ namespace UTNotifications
             if (m.OnNotificationClicked != null) { m.OnNotificationClicked(new ReceivedNotification(title, text, id, userData)); }
         }
 
+        /// <summary>The app is started by the user tapping this notification: OnNotificationClicked is raised for it once Initialize has run.</summary>
+        public static void StartedFrom(ReceivedNotification notification) { Instance._startedFrom = notification; }
+
         /// <summary>Notifications arrive while the app runs: raises OnNotificationsReceived.</summary>
         public static void Receive(IList<ReceivedNotification> notifications)
         {
@@ -120,7 +131,7 @@ namespace UTNotifications
                 id = id, title = title, text = text, userData = userData, notificationProfile = profile, badgeNumber = badge,
                 triggerAt = DateTime.Now.AddSeconds(inSeconds), intervalSeconds = interval
             });
-            Debug.Log("UTNotifications: notification " + id + " \"" + text + "\" " + (inSeconds > 0 ? "in " + inSeconds + " s" : "now") + (interval > 0 ? ", every " + interval + " s" : string.Empty));
+            Console.Error.WriteLine("[UTNotifications] notification " + id + " \"" + text + "\" " + (inSeconds > 0 ? "in " + inSeconds + " s" : "now") + (interval > 0 ? ", every " + interval + " s" : string.Empty));
         }
     }
 }

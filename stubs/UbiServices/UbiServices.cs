@@ -1,7 +1,8 @@
 // Plain stand-in for the analytics and online services SDK (third-party UbiServices) and its mobile
 // toolkit, not their code. No service is reached: configuring checks the game's config, a session
 // opens at once for any non-empty token (with made-up ids), and each pushed event is kept in
-// EventClient.PushedEvents and printed with Debug.Log.
+// EventClient.PushedEvents and printed to the device's log (standard error: the app's own logger
+// switch does not silence a native SDK).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -244,7 +245,7 @@ namespace UbiServices
             SessionInfo session = _auth.getSessionInfo();
             eventInfo.SessionId = session == null ? null : session.getSessionId().getTextUtf8();
             PushedEvents.Add(eventInfo);
-            Debug.Log("UbiServices: event " + eventInfo + (session == null ? " (no session)" : string.Empty));
+            Console.Error.WriteLine("[UbiServices] event " + eventInfo + (session == null ? " (no session)" : string.Empty));
         }
     }
 
@@ -269,7 +270,7 @@ namespace UbiServices
                 return new sdk_AsyncResult_Empty(new ErrorDetails { m_code = 1, m_description = new String(reason), m_filename = "Facade", m_lineNumber = 0 });
             }
             _auth.Session = new SessionInfo(Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), Convert.ToBase64String(Guid.NewGuid().ToByteArray()));
-            Debug.Log("UbiServices: session " + _auth.Session.getSessionId().getTextUtf8() + " opened");
+            Console.Error.WriteLine("[UbiServices] session " + _auth.Session.getSessionId().getTextUtf8() + " opened");
             return new sdk_AsyncResult_Empty(null);
         }
 

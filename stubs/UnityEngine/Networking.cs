@@ -46,7 +46,8 @@ namespace UnityEngine
             {
                 if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("/"))
                 {
-                    string path = url.StartsWith("/") ? url : new Uri(url).LocalPath;
+                    // As the engine does, "file:////path" (file:/// put before an absolute path) reads /path.
+                    string path = url.StartsWith("/") ? url : new Uri(System.Text.RegularExpressions.Regex.Replace(url, "^file:/+", "file:///", System.Text.RegularExpressions.RegexOptions.IgnoreCase)).LocalPath;
                     if (!File.Exists(path)) { error = "Couldn't open file " + path; return null; }
                     return File.ReadAllBytes(path);
                 }

@@ -451,6 +451,8 @@ namespace UnityEngine
                         f.SetValue(copy, newList);
                     }
                     else if (value is ICloneableEvent ev) { f.SetValue(copy, ev.CloneFor(map)); }
+                    // Listeners added from code are not copied: each copy gets its own empty event.
+                    else if (value is Events.UnityEventBase) { f.SetValue(copy, Activator.CreateInstance(value.GetType())); }
                 }
             }
         }

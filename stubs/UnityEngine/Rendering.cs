@@ -327,6 +327,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public static readonly List<string> Played = new List<string>();
+        /// <summary>Raised with each clip's name as it plays: the Player prints it, the stand-in for the speaker.</summary>
+        public static event Action<string> ClipPlayed;
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
@@ -358,6 +360,7 @@ namespace UnityEngine
             if (c == null) { return; }
             Played.Add(c.name);
             Debug.Log("AudioSource: play " + c.name);
+            ClipPlayed?.Invoke(c.name);
         }
     }
 

@@ -25,7 +25,10 @@ namespace UnityEngine
 
     public class ResourceRequest : AsyncOperation
     {
+        internal int readyFrame;
         public Object asset { get; internal set; }
+        /// <summary>As in the engine, an asynchronous load is done on a later frame, never in the frame that asked.</summary>
+        public override bool isDone { get { return base.isDone && EngineLoop.FrameCount >= readyFrame; } protected internal set { base.isDone = value; } }
     }
 
     public static class Resources
@@ -82,7 +85,7 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path, Type type)
         {
-            ResourceRequest request = new ResourceRequest { asset = Load(path, type) };
+            ResourceRequest request = new ResourceRequest { asset = Load(path, type), readyFrame = EngineLoop.FrameCount + 1 };
             request.Complete();
             return request;
         }

@@ -92,7 +92,10 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static RuntimePlatform platform { get { return EngineConfig.Platform; } }
         public static SystemLanguage systemLanguage { get { return EngineConfig.Language; } }
-        public static int targetFrameRate { get; set; } = -1;
+        private static int s_targetFrameRate = -1;
+        public static int targetFrameRate { get { return s_targetFrameRate; } set { if (value != s_targetFrameRate) { s_targetFrameRate = value; FrameRateChanged?.Invoke(value); } } }
+        /// <summary>Raised when the target frame rate changes: the Player prints it, the stand-in for the display.</summary>
+        public static event Action<int> FrameRateChanged;
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         /// <summary>Raised when OpenURL is called: the Player prints it, the stand-in for the phone's browser.</summary>

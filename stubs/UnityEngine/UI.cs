@@ -328,7 +328,8 @@ namespace UnityEngine.UI
         public bool allowSwitchOff { get; set; }
         internal void RegisterToggle(Toggle t) { if (!_toggles.Contains(t)) { _toggles.Add(t); } }
         internal void UnregisterToggle(Toggle t) { _toggles.Remove(t); }
-        internal void NotifyToggleOn(Toggle t) { foreach (Toggle o in _toggles.ToArray()) { if (o != t) { o.isOn = false; } } }
+        // As in the engine, only active toggles belong to the group (a disabled or destroyed one has left it).
+        internal void NotifyToggleOn(Toggle t) { foreach (Toggle o in _toggles.ToArray()) { if (o != t && o != null && o.isActiveAndEnabled) { o.isOn = false; } } }
         public bool AnyTogglesOn() { return _toggles.Any(t => t.isOn); }
         public IEnumerable<Toggle> ActiveToggles() { return _toggles.Where(t => t.isOn); }
         public void SetAllTogglesOff() { bool keep = allowSwitchOff; allowSwitchOff = true; foreach (Toggle t in _toggles.ToArray()) { t.isOn = false; } allowSwitchOff = keep; }
@@ -445,7 +446,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
     }
 
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         public class OptionData
         {
@@ -467,6 +468,31 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> list) { options.AddRange(list); }
         public void ClearOptions() { options.Clear(); }
         public void RefreshShownValue() { if (captionText != null && _value < options.Count) { captionText.text = options[_value].text; } }
+
+        /// <summary>A tap opens the list: a "Dropdown List" child, one toggle per option ("Item 0: text"); tapping one picks it and closes the list.</summary>
+        public void OnPointerClick(PointerEventData eventData) { if (IsInteractable()) { Show(); } }
+
+        public void Show()
+        {
+            Hide();
+            GameObject list = new GameObject("Dropdown List");
+            list.transform.SetParent(transform, false);
+            for (int i = 0; i < options.Count; i++)
+            {
+                int index = i;
+                GameObject item = new GameObject("Item " + i + ": " + options[i].text);
+                item.transform.SetParent(list.transform, false);
+                Toggle toggle = item.AddComponent<Toggle>();
+                toggle.SetIsOnWithoutNotify(i == _value);
+                toggle.onValueChanged.AddListener(on => { value = index; Hide(); });
+            }
+        }
+
+        public void Hide()
+        {
+            Transform list = transform.Find("Dropdown List");
+            if (list != null) { list.gameObject.SetActive(false); Destroy(list.gameObject); }
+        }
     }
 
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IInitializePotentialDragHandler, IScrollHandler

@@ -1,6 +1,6 @@
-// Stand-in for the uPromise library's PromiseFactory (the member the scripts call): a promise
-// resolved after a delay, timed by a hidden "~PromiseFactory" object on the engine stand-in's
-// frames.
+// Stand-in for the uPromise library's PromiseFactory (the members the scripts call): a promise
+// resolved after a delay, or a typed deferred handed to an action after a delay, timed by a hidden
+// "~PromiseFactory" object on the engine stand-in's frames.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -35,6 +35,14 @@ namespace uPromise
             }
             Deferred deferred = new Deferred();
             s_timer.Pending.Add(new KeyValuePair<Deferred, float>(deferred, Time.time + seconds));
+            return deferred.Promise;
+        }
+
+        /// <summary>A typed deferred handed to the action once the delay has passed; the action settles it.</summary>
+        public static Promise<T> StartNewDeferred<T>(System.Action<Deferred<T>> action, float seconds)
+        {
+            Deferred<T> deferred = new Deferred<T>();
+            StartNewDelayed(seconds).Done(() => action(deferred));
             return deferred.Promise;
         }
     }

@@ -1,6 +1,7 @@
-// Plain stand-in for the billing plug-in's (third-party, modified OpenIAB) product records, not its
-// code. They are the plug-in's: its finishTransaction takes a StoreProduct and the products are
-// built from the JSON its inventory answers; the callers name them in the global namespace.
+// The app's own store product records (global namespace, beside OpenIABManager and UserInventory
+// that keep them): a product the shop offers, filled from the store's inventory JSON, and its
+// introductory price. The modified billing plug-in takes them in its calls (finishTransaction), so
+// this file is built into stubs/Stubs.csproj with the billing stand-in, not into Game.csproj.
 using System;
 using Newtonsoft.Json;
 

@@ -1,0 +1,156 @@
+// Scene data of the shop (what the editor would have saved): the wallet module's regeneration tick,
+// the shop's tab button and tab prefabs, the rows its scroller copies (header, separator, a grid of
+// three shop items, expiration note, notices), the shop item with its price texts and image, and
+// the texts of the purchase confirmation and coin popups.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using EnhancedUI.EnhancedScroller;
+using Localization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using WelsaRix;
+
+namespace PlayerHost
+{
+    public static partial class Scenes
+    {
+        static partial void ShopData(GameObject core, GameObject canvas, List<Component> components)
+        {
+            // The wallet module: coins, cap, and the regeneration tick scrolling in its box.
+            MonetizationView wallet = canvas.GetComponentInChildren<MonetizationView>(true);
+            GameObject tick = Child(wallet.gameObject, "_tickInfoContainer");
+            SceneData.Set(wallet, "_tickInfoContainer", tick);
+            GameObject scroller = Child(tick, "_textScroller");
+            ((RectTransform)scroller.transform).sizeDelta = new Vector2(400f, 60f);
+            LocalizedText tickText = ShopLabel(scroller, "_tickInfoText");
+            TextScroller textScroller = scroller.AddComponent<TextScroller>();
+            textScroller.ScrolledText = tickText.GetComponent<Text>();
+            SceneData.Set(wallet, "_textScroller", textScroller);
+            SceneData.Set(wallet, "_tickInfoText", tickText);
+
+            // The shop: tab buttons in a toggle group, tab contents, and the prefabs they copy.
+            ShopView shop = canvas.GetComponentInChildren<ShopView>(true);
+            GameObject tabButtons = Child(shop.gameObject, "_tabsBtnContainer");
+            tabButtons.AddComponent<ToggleGroup>();
+            SceneData.Set(shop, "_tabsBtnContainer", tabButtons);
+
+            GameObject tabButton = ShopPrefab(shop.gameObject, "TabButton", typeof(Toggle), typeof(Animator), typeof(TabButton));
+            TabButton tabButtonScript = tabButton.GetComponent<TabButton>();
+            tabButtonScript._buttonShowTab = tabButton.GetComponent<Toggle>();
+            SceneData.Set(shop, "_prefabsTabsBtn", tabButtonScript);
+
+            IntroducPriceItem introPrice = ShopPrefab(shop.gameObject, "IntroducPriceItem", typeof(IntroducPriceItem)).GetComponent<IntroducPriceItem>();
+
+            GameObject item = ShopPrefab(shop.gameObject, "ShopItem", typeof(Button), typeof(Animator), typeof(ShopItem));
+            ((RectTransform)item.transform).sizeDelta = new Vector2(300f, 400f);
+            ShopItem itemScript = item.GetComponent<ShopItem>();
+            RawImage image = Child(item, "_mainImage").AddComponent<RawImage>();
+            image.texture = new Texture2D(4, 4) { name = "shop_item_placeholder" };
+            SceneData.Set(itemScript, "_mainImages", new[] { image });
+            SceneData.Set(itemScript, "_introducPricePrefab", introPrice);
+
+            GameObject grid = ShopPrefab(shop.gameObject, "GridContainerShop", typeof(HorizontalLayoutGroup), typeof(GridContainerShop));
+            ((RectTransform)grid.transform).sizeDelta = new Vector2(960f, 420f);
+            SceneData.Set(grid.GetComponent<GridContainerShop>(), "_shopItem", itemScript);
+
+            GameObject tab = ShopPrefab(shop.gameObject, "ControllerShopTab", typeof(ScrollRect), typeof(EventTrigger), typeof(EnhancedScroller), typeof(ControllerShopTab));
+            ((RectTransform)tab.transform).sizeDelta = new Vector2(1000f, 1500f);
+            SceneData.DefaultParts(tab.GetComponent<ScrollRect>());
+            ControllerShopTab tabScript = tab.GetComponent<ControllerShopTab>();
+            tabScript.headerShopPrefab = ShopRow(shop.gameObject, "HeaderShop", typeof(HeaderShop), 120f);
+            tabScript.gridContainerPrefab = grid.GetComponent<GridContainerShop>();
+            tabScript.expirationDatePrefab = ShopRow(shop.gameObject, "ExpirationDateShop", typeof(ExpirationDateShop), 100f);
+            tabScript.appleCompliancePayementPrefab = ShopRow(shop.gameObject, "AppleCompliancePayementShop", typeof(AppleCompliancePayementShop), 100f);
+            tabScript.allAvatarBroughtPrefab = ShopRow(shop.gameObject, "AllAvatarBroughtShop", typeof(AllAvatarBroughtShop), 200f);
+            tabScript.seperatorRowShopPrefab = ShopRow(shop.gameObject, "SeparatorRowShop", typeof(SeparatorRowShop), 30f);
+            SceneData.Set(shop, "_prefabsShopTabs", tabScript);
+
+            // The purchase confirmation: title, then the item's name, amount or pass duration, its image, and the yes/no buttons.
+            ShopPopupConfirmationBuy confirm = canvas.GetComponentInChildren<ShopPopupConfirmationBuy>(true);
+            GameObject right = Child(confirm.gameObject, "_rightCont");
+            GameObject description = Child(right, "_descriptionContainer");
+            SceneData.Set(confirm, "_rightCont", right.transform);
+            SceneData.Set(confirm, "_descriptionContainer", description.transform);
+            foreach (string text in new[] { "_itemNameTxt", "_descriptionTxt", "_VIPPassDurationText" }) { SceneData.Set(confirm, text, ShopLabel(description, text)); }
+            SceneData.Set(confirm, "_introducPricePrefab", introPrice);
+
+            // The coin regeneration popup's timers and its buy button's label.
+            CoinRegenPopup regen = canvas.GetComponentInChildren<CoinRegenPopup>(true);
+            Button buy = Child(regen.gameObject, "_watchAVideoOrBuyCoins").AddComponent<Button>();
+            ShopLabel(buy.gameObject, "Label");
+            SceneData.Set(regen, "_watchAVideoOrBuyCoins", buy);
+            SceneData.Set(regen, "_tickInfos", new List<LocalizedText> { ShopLabel(regen.gameObject, "_tickInfo") });
+            SceneData.Set(regen, "_fullInInfos", new List<LocalizedText> { ShopLabel(regen.gameObject, "_fullInInfo") });
+
+            // The loading popup and the popups that open the shop fade in and out, so that their hide
+            // ends on a later frame, as with the editor's animations: the popup shown when one has
+            // hidden is then put on the view stack after the hidden one has left it.
+            IntroductoryPricePopup introPopup = canvas.GetComponentInChildren<IntroductoryPricePopup>(true);
+            foreach (ControllerView view in new ControllerView[] { canvas.GetComponentInChildren<LoadingView>(true), regen, introPopup })
+            {
+                view.gameObject.AddComponent<CanvasGroup>();
+                view.gameObject.AddComponent<Tweener>().tweens = new[] { ShopFade(ControllerView.AnimController.In, 0f, 1f), ShopFade(ControllerView.AnimController.Out, 1f, 0f) };
+            }
+
+            foreach (Component c in new Component[] { wallet, shop, tabButtonScript, introPrice, itemScript, confirm, regen, introPopup,
+                canvas.GetComponentInChildren<CompensationSystemPopup>(true) })
+            {
+                ShopTexts(c);
+                components.Add(c);
+            }
+            components.AddRange(new Component[] { grid.GetComponent<GridContainerShop>(), tabScript, tabScript.headerShopPrefab, tabScript.expirationDatePrefab,
+                tabScript.appleCompliancePayementPrefab, tabScript.allAvatarBroughtPrefab, tabScript.seperatorRowShopPrefab });
+        }
+
+        /// <summary>A prefab (it does not run; its copies do) kept under the holder, outside any other prefab.</summary>
+        private static GameObject ShopPrefab(GameObject holder, string name, params Type[] types)
+        {
+            GameObject go = Child(holder, name);
+            EngineLoop.MarkAsPrefab(go);
+            foreach (Type t in types) { go.AddComponent(t); }
+            return go;
+        }
+
+        /// <summary>A row prefab of the shop's scroller, of the given height.</summary>
+        private static EnhancedScrollerCellView ShopRow(GameObject holder, string name, Type type, float height)
+        {
+            GameObject go = ShopPrefab(holder, name, typeof(LayoutElement), type);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(960f, height);
+            return (EnhancedScrollerCellView)go.GetComponent(type);
+        }
+
+        private static Tweener.Tween ShopFade(ControllerView.AnimController when, float from, float to)
+        {
+            Tweener.Tween fade = new Tweener.Tween { animController = when, valueType = Tweener.TweenValueType.Alpha, time = 0.2f };
+            fade.startValue.valueInfo = Tweener.ValueInfo.CustomValue;
+            fade.startValue.Alpha = from;
+            fade.endValue.valueInfo = Tweener.ValueInfo.CustomValue;
+            fade.endValue.Alpha = to;
+            return fade;
+        }
+
+        private static LocalizedText ShopLabel(GameObject parent, string name)
+        {
+            GameObject go = Child(parent, name);
+            go.AddComponent<Text>();
+            return go.AddComponent<LocalizedText>();
+        }
+
+        /// <summary>Each localized text a component names gets its own label child (one of the app's own scripts, never shared).</summary>
+        private static void ShopTexts(Component c)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.FieldType == typeof(LocalizedText) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (LocalizedText)f.GetValue(c) == null)
+                    {
+                        f.SetValue(c, ShopLabel(c.gameObject, f.Name));
+                    }
+                }
+            }
+        }
+    }
+}

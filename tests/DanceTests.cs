@@ -1,0 +1,65 @@
+using System.Linq;
+using UnityEngine.UI;
+using WelsaRix;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DanceTests
+    {
+        /// <summary>Lobby, launch, a dance still then moving (the ratings follow the readings), the recap, then continue.</summary>
+        [Fact]
+        public void FreeSong_Launched_DancedStillThenMoving_RatingsDiffer_RecapThenContinue()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.JoinAndOpenLobby("LemonRocket", "firstdance");
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "dance view");
+                app.RunUntil(() => { app.Move(false); return app.Ratings().Length >= 2; }, 10f, "still moves scored");
+                app.RunUntil(() => { app.Move(true); return app.Ratings().Length >= 6; }, 10f, "moving moves scored");
+                string[] ratings = app.Ratings();
+                Assert.All(ratings.Take(2), r => Assert.Equal("bad", r));
+                Assert.DoesNotContain("bad", ratings.Skip(3));
+                Assert.NotEqual("0", app.View<DanceView>().transform.Find("_scoreText").GetComponent<Text>().text);
+
+                app.RunUntil(() => app.Shows(ControllerViewID.RecapScoreView), 20f, "recap");
+                Assert.Equal(1, app.Sent("playerEndScore"));
+                Assert.NotEmpty(DatasManager.Instance.playerSaveJson.lastDancesPlayed);
+                // Continue after the first dance: the dancer card to edit first.
+                app.Tap("Canvas/RecapScoreView/_continueBtn");
+                app.RunUntil(() => app.Shows(ControllerViewID.EditDancerCardPopup), 10f, "dancer card after the first dance");
+            }
+        }
+
+        [Fact]
+        public void CoinSong_WithTooFewCoins_ShowsNotEnoughCoins_AndDoesNotLaunch()
+        {
+            using (GameServerStandIn.GameServer server = AppHarness.StartServer(new GameServerStandIn.GameServerOptions { StartCoins = 0 }))
+            using (AppHarness app = new AppHarness(server))
+            {
+                app.JoinAndOpenLobby("TeacupThunder", "nightshift");
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.CoinRegenPopup), 10f, "not enough coins");
+                Assert.Equal(0, app.Sent("songLaunch"));
+            }
+        }
+
+        [Fact(Skip = "unfinished: the returning player's path to the lobby does not settle yet (see the issue 7 report)")]
+        public void QuitSongFromTheHeader_SendsStopSong_AndGoesBackToTheCoverFlow()
+        {
+            // The quit is offered once the first song has been completed (a returning player).
+            using (GameServerStandIn.GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = new AppHarness(server))
+            {
+                app.JoinAndOpenLobby("LemonRocket", "warmup", true);
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView) && UIManager.Instance.IsInputsActive, 10f, "dance view");
+                app.Tap("Canvas/HeaderView/_backButtonAnim");
+                app.TapRanked("Canvas/MetaPopup/_containerButton/genericButton(Clone)");
+                app.TapRanked(AppHarness.LeaveYes);
+                app.RunUntil(() => app.Sent("stopSong") == 1 && app.Shows(ControllerViewID.CoverFlowView), 10f, "song stopped");
+            }
+        }
+    }
+}

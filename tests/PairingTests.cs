@@ -1,0 +1,141 @@
+using GameServerStandIn;
+using Localization;
+using WelsaRix;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PairingTests
+    {
+        private static string Loc(int id) { return LocalizationManager.Instance.GetLocalizedString(id); }
+
+        [Fact]
+        public void RoomCodeOnTheKeyPad_JoinsAsController_AndSavesPairingDone()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                app.WaitJoined();
+                Assert.Equal(app.Server.RoomNumber, AppCoreDatas.Instance.roomNumber);
+                Assert.True(AppCoreDatas.Instance.PlayerIsMaster);
+                Assert.True(UIManager.Instance.IsFTUEPairingDone());
+                Assert.Equal(app.Server.RoomNumber, DatasManager.Instance.playerSaveJson.lastRoomNumber);
+            }
+        }
+
+        /// <summary>A wrong room is an answer: the join timer stops, so the link is not dropped 15 s later.</summary>
+        [Fact]
+        public void WrongRoomCode_ShowsWrongRoom_KeepsTheLink_AndTheKeyPadTriesAgain_AnEmptyCodeSendsNothing()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.Tap(AppHarness.OnBoarding + "_joinRoomButton");
+                app.Run(0.5f);
+                Assert.Equal(0, app.Sent("checkRoomController"));
+
+                app.JoinOnKeyPad((app.Server.RoomNumber + 1).ToString());
+                app.RunUntil(() => app.JoinFeedback() == Loc(2768), 10f, "wrong room shown");
+                Assert.False(AppCoreDatas.Instance.IsPaired);
+                Assert.Equal(0, app.Sent("joinRoom"));
+
+                app.Run(16f);
+                Assert.True(ConnectionManager.Instance.Connected);
+                Assert.False(app.Shows(ControllerViewID.MetaPopup));
+                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                app.WaitJoined();
+            }
+        }
+
+        [Fact]
+        public void QRCodeWithARoom_Joins_AndACodeWithoutOneIsRefused()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.Phone.Execute("scan https://example.invalid/pair", false);
+                Assert.Equal(Loc(3316), app.JoinFeedback());
+                Assert.Equal(0, app.Sent("checkRoomController"));
+
+                app.Run(3.5f);
+                app.Phone.Execute("scan https://example.invalid/pair?r=" + app.Server.RoomNumber, false);
+                app.WaitJoined();
+                Assert.Equal(app.Server.RoomNumber, AppCoreDatas.Instance.roomNumber);
+            }
+        }
+
+        [Fact]
+        public void LeaveFromTheRoomView_SendsLeaveRoom_AndGoesHome()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                app.WaitJoined();
+                app.RunUntil(() => app.Shows(ControllerViewID.LobbyView) && UIManager.Instance.IsInputsActive, 10f, "the song's lobby");
+                app.Tap("Canvas/HeaderView/_roomView/_unboardButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.MetaPopup) && UIManager.Instance.IsInputsActive, 5f, "leave confirmation");
+                app.TapRanked(AppHarness.LeaveYes);
+                app.RunUntil(() => app.Sent("leaveRoom") == 1, 5f, "leaveRoom sent");
+                app.RunUntil(() => app.View<HomeView>().IsShowed, 5f, "Home");
+                Assert.False(AppCoreDatas.Instance.IsPaired);
+                Assert.Empty(app.Server.PlayersInRoom());
+            }
+        }
+
+        [Theory]
+        [InlineData("kick")]
+        [InlineData("close")]
+        public void KickedOrRoomClosed_GoesHome_AndForgetsTheRoom(string command)
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                app.WaitJoined();
+                app.Server.RunCommand(command);
+                app.RunUntil(() => !AppCoreDatas.Instance.IsPaired && app.View<HomeView>().IsShowed, 5f, "Home after " + command);
+                Assert.Equal(0, DatasManager.Instance.playerSaveJson.lastRoomNumber);
+            }
+        }
+
+        [Fact]
+        public void JoinWhileAnotherControls_IsNotController_UntilControllerChanged()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.Server.RunCommand("controller Bob");
+                app.OpenOnBoarding();
+                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                app.WaitJoined();
+                Assert.False(AppCoreDatas.Instance.PlayerIsMaster);
+                Assert.Equal("Bob", AppCoreDatas.Instance.MasterName);
+
+                app.Server.RunCommand("controller " + AppCoreDatas.Instance.PlayerName);
+                app.RunUntil(() => AppCoreDatas.Instance.PlayerIsMaster, 5f, "controller changed");
+            }
+        }
+
+        [Fact]
+        public void NextStart_AutoPairsIntoTheLastRoom()
+        {
+            string data = AppHarness.NewDataPath();
+            using (GameServer server = AppHarness.StartServer())
+            {
+                using (AppHarness first = new AppHarness(server, data))
+                {
+                    first.OpenOnBoarding();
+                    first.JoinOnKeyPad(server.RoomNumber.ToString());
+                    first.WaitJoined();
+                }
+                using (AppHarness again = new AppHarness(server, data))
+                {
+                    again.StartToHome();
+                    again.RunUntil(() => AppCoreDatas.Instance.roomNumber == server.RoomNumber, 10f, "auto-paired");
+                    Assert.Equal(2, again.Sent("registerForAutoPairing"));
+                }
+            }
+        }
+    }
+}
