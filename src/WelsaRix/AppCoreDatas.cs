@@ -448,7 +448,8 @@ namespace WelsaRix
         public string FTUE_CATEGORY_ID = string.Empty;
 
         /// <summary>
-        /// The video preview shared by the song views, looked up in the scene on first use.
+        /// The video preview shared by the song views, looked up in the scene on first use (it may
+        /// be switched off with the expanded cover that holds it).
         /// </summary>
         public VideoPreviewHandler videoPreviewHandler
         {
@@ -456,7 +457,7 @@ namespace WelsaRix
             {
                 if (_videoPreviewHandler == null)
                 {
-                    _videoPreviewHandler = UnityEngine.Object.FindObjectOfType<VideoPreviewHandler>();
+                    _videoPreviewHandler = UnityEngine.Object.FindObjectOfType<VideoPreviewHandler>(true);
                 }
                 return _videoPreviewHandler;
             }

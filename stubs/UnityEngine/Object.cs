@@ -96,16 +96,26 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return FindObjectsOfType(typeof(T), includeInactive).Cast<T>().FirstOrDefault(); }
+
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
-        public static Object[] FindObjectsOfType(Type type)
+        private static bool IsInPrefab(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent) { if (t.gameObject._prefab) { return true; } }
+            return false;
+        }
+
+        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
+
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             List<Object> found = new List<Object>();
             foreach (GameObject go in EngineLoop.AllGameObjects())
             {
-                if (!go.activeInHierarchy) { continue; }
+                if (!go.activeInHierarchy && !(includeInactive && !IsInPrefab(go))) { continue; }
                 if (type.IsInstanceOfType(go)) { found.Add(go); }
                 found.AddRange(go.Components.Where(c => type.IsInstanceOfType(c)));
             }
