@@ -44,16 +44,16 @@ namespace Game.Tests
         {
             ShopItem shown = null;
             RunUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.Item != null && which(i.Item))) != null, 10f, "shop item");
-            TapShown(PathOf(shown.transform));
+            TapShown(ShopPath(shown.transform));
             RunUntil(() => Shows(ControllerViewID.ShopPopupConfirmationBuy), 5f, "purchase confirmation");
             TapShown(ConfirmYes);
         }
 
-        private static string PathOf(Transform t)
+        private static string ShopPath(Transform t)
         {
             if (t.parent == null) { return t.name; }
             int rank = t.parent.Cast<Transform>().TakeWhile(s => s != t).Count(s => s.name == t.name);
-            return PathOf(t.parent) + "/" + t.name + (rank == 0 ? "" : "[" + rank + "]");
+            return ShopPath(t.parent) + "/" + t.name + (rank == 0 ? "" : "[" + rank + "]");
         }
     }
 }

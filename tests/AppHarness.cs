@@ -110,6 +110,7 @@ namespace Game.Tests
         private static void ResetStatics()
         {
             EngineLoop.Reset();
+            OnePF.OpenIAB.NewPhone();
             UnityEngine.Debug.unityLogger.logEnabled = true;
             foreach (Type type in typeof(AppCoreManager).Assembly.GetTypes())
             {

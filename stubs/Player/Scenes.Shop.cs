@@ -18,17 +18,21 @@ namespace PlayerHost
     {
         static partial void ShopData(GameObject core, GameObject canvas, List<Component> components)
         {
-            // The wallet module: coins, cap, and the regeneration tick scrolling in its box.
+            // The wallet module: coins, cap, and the regeneration tick, the label of the text
+            // scroller in the tick's box (the view's own scroller, made here if none was made yet).
             MonetizationView wallet = canvas.GetComponentInChildren<MonetizationView>(true);
             GameObject tick = Child(wallet.gameObject, "_tickInfoContainer");
             SceneData.Set(wallet, "_tickInfoContainer", tick);
-            GameObject scroller = Child(tick, "_textScroller");
-            ((RectTransform)scroller.transform).sizeDelta = new Vector2(400f, 60f);
-            LocalizedText tickText = ShopLabel(scroller, "_tickInfoText");
-            TextScroller textScroller = scroller.AddComponent<TextScroller>();
-            textScroller.ScrolledText = tickText.GetComponent<Text>();
-            SceneData.Set(wallet, "_textScroller", textScroller);
-            SceneData.Set(wallet, "_tickInfoText", tickText);
+            TextScroller textScroller = wallet.GetComponentInChildren<TextScroller>(true);
+            if (textScroller == null)
+            {
+                textScroller = Child(wallet.gameObject, "_textScroller").AddComponent<TextScroller>();
+                textScroller.ScrolledText = Child(textScroller.gameObject, "Text").AddComponent<Text>();
+                SceneData.Set(wallet, "_textScroller", textScroller);
+            }
+            textScroller.transform.SetParent(tick.transform, false);
+            ((RectTransform)textScroller.transform).sizeDelta = new Vector2(400f, 60f);
+            SceneData.Set(wallet, "_tickInfoText", textScroller.ScrolledText.gameObject.AddComponent<LocalizedText>());
 
             // The shop: tab buttons in a toggle group, tab contents, and the prefabs they copy.
             ShopView shop = canvas.GetComponentInChildren<ShopView>(true);
@@ -94,14 +98,12 @@ namespace PlayerHost
                 view.gameObject.AddComponent<Tweener>().tweens = new[] { ShopFade(ControllerView.AnimController.In, 0f, 1f), ShopFade(ControllerView.AnimController.Out, 1f, 0f) };
             }
 
-            foreach (Component c in new Component[] { wallet, shop, tabButtonScript, introPrice, itemScript, confirm, regen, introPopup,
-                canvas.GetComponentInChildren<CompensationSystemPopup>(true) })
+            foreach (Component c in new Component[] { wallet, shop, confirm, regen, introPopup, canvas.GetComponentInChildren<CompensationSystemPopup>(true), tabButtonScript, introPrice, itemScript })
             {
                 ShopTexts(c);
-                components.Add(c);
             }
-            components.AddRange(new Component[] { grid.GetComponent<GridContainerShop>(), tabScript, tabScript.headerShopPrefab, tabScript.expirationDatePrefab,
-                tabScript.appleCompliancePayementPrefab, tabScript.allAvatarBroughtPrefab, tabScript.seperatorRowShopPrefab });
+            components.AddRange(new Component[] { tabButtonScript, introPrice, itemScript, grid.GetComponent<GridContainerShop>(), tabScript, tabScript.headerShopPrefab,
+                tabScript.expirationDatePrefab, tabScript.appleCompliancePayementPrefab, tabScript.allAvatarBroughtPrefab, tabScript.seperatorRowShopPrefab });
         }
 
         /// <summary>A prefab (it does not run; its copies do) kept under the holder, outside any other prefab.</summary>
