@@ -16,14 +16,14 @@ namespace Game.Tests
         public void JoinAndOpenLobby(string songId, string category, bool returning = false)
         {
             if (returning) { OpenCoverFlow(); } else { StartToHome(); FinishFirstRun(); }
-            TapCoverUntil("LemonRocket", returning ? "warmup" : "firstdance", () => Shows(ControllerViewID.OnBoardingView) || Shows(ControllerViewID.LobbyView), "onboarding popup");
+            TapCoverUntil("LemonRocket", returning ? "warmup" : "firstdance", () => Shows(ControllerViewID.OnBoardingView) || Shows(ControllerViewID.LobbyView) || AppCoreDatas.Instance.IsPaired, "onboarding popup", returning);
             if (!AppCoreDatas.Instance.IsPaired) { JoinOnKeyPad(Server.RoomNumber.ToString()); }
             RunUntil(() => AppCoreDatas.Instance.IsPaired, 10f, "room joined");
             Run(1f);
-            TapCoverUntil(songId, category, () => Shows(ControllerViewID.LobbyView), "lobby of " + songId);
+            TapCoverUntil(songId, category, () => Shows(ControllerViewID.LobbyView), "lobby of " + songId, returning);
         }
 
-        private void TapCoverUntil(string songId, string category, System.Func<bool> shown, string what)
+        private void TapCoverUntil(string songId, string category, System.Func<bool> shown, string what, bool expands)
         {
             for (int i = 0; i < 6 && !shown(); i++)
             {
@@ -31,9 +31,18 @@ namespace Game.Tests
                 if (shown()) { break; }
                 TapSong(songId, category);
                 Run(0.5f);
-                RunUntil(() => shown() || UIManager.Instance.IsInputsActive, 5f, "inputs back");
+                // Outside the first-run tutorial a first tap centres and expands the cover; the next one selects it.
+                RunUntil(() => shown() || (UIManager.Instance.IsInputsActive && (!expands || SongItem(songId, category)?.Selected == true)), 5f, "inputs back");
             }
             RunUntil(shown, 5f, what);
+        }
+
+        /// <summary>A button of the meta popup once the popup has settled (its buttons take touches only then).</summary>
+        public void TapPopupButton(string path)
+        {
+            RunUntil(() => View<MetaPopup>().IsReady && UIManager.Instance.IsInputsActive, 5f, "popup settled");
+            TapRanked(path);
+            Run(0.1f);
         }
 
         /// <summary>The phone turned the other way every tenth of a second (moving), or held still.</summary>

@@ -45,7 +45,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact(Skip = "unfinished: the returning player's path to the lobby does not settle yet (see the issue 7 report)")]
+        [Fact]
         public void QuitSongFromTheHeader_SendsStopSong_AndGoesBackToTheCoverFlow()
         {
             // The quit is offered once the first song has been completed (a returning player).
@@ -56,8 +56,8 @@ namespace Game.Tests
                 app.Tap("Canvas/LobbyView/_startButton");
                 app.RunUntil(() => app.Shows(ControllerViewID.DanceView) && UIManager.Instance.IsInputsActive, 10f, "dance view");
                 app.Tap("Canvas/HeaderView/_backButtonAnim");
-                app.TapRanked("Canvas/MetaPopup/_containerButton/genericButton(Clone)");
-                app.TapRanked(AppHarness.LeaveYes);
+                app.TapPopupButton("Canvas/MetaPopup/_containerButton/genericButton(Clone)");
+                app.TapPopupButton(AppHarness.LeaveYes);
                 app.RunUntil(() => app.Sent("stopSong") == 1 && app.Shows(ControllerViewID.CoverFlowView), 10f, "song stopped");
             }
         }

@@ -13,6 +13,8 @@ namespace PlayerHost
         static partial void DanceData(GameObject core, GameObject canvas, List<Component> components)
         {
             LobbyView lobby = canvas.GetComponentInChildren<LobbyView>(true);
+            // The ghost toggle plays its on/off state through its own animator.
+            lobby.transform.Find("_neverDanceAloneObj").gameObject.AddComponent<Animator>();
             SceneData.Set(lobby, "_lines", new[] { Child(lobby.gameObject, "Line0"), Child(lobby.gameObject, "Line1") });
             SceneData.Set(lobby, "_songSprite", new[] { SceneData.BlankSprite("Free"), SceneData.BlankSprite("ComPremium") });
             GameObject coach = SceneData.Prefab(lobby, "_coachItemPrefab", typeof(Toggle), typeof(Canvas), typeof(Animator));

@@ -65,6 +65,7 @@ namespace PlayerHost
 
             // The coin curves: coins fly from the header's coin counter along a curved path.
             Path(canvas, "HeaderView/CoinGainContainer").transform.position = new Vector3(900f, 1800f, 0f);
+            SceneData.Set(canvas.GetComponentInChildren<LobbyView>(true), "_startButton", Path(canvas, "LobbyView/_startButton/BtnCont/Background").transform.parent.parent.gameObject.AddComponent<Button>());
             foreach (ParticulesCurve curve in core.GetComponentsInChildren<ParticulesCurve>(true))
             {
                 curve.values = new[]
