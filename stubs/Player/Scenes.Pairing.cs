@@ -30,10 +30,10 @@ namespace PlayerHost
             SceneData.Set(onBoarding, "_roomNumberText", Child(roomNumberContainer, "_roomNumberText").AddComponent<Text>());
 
             // A localized text is one of the app's own scripts: each gets its own label.
-            SceneData.Set(onBoarding, "_joinFeedbackText", PairingLabel(onBoarding.gameObject, "_joinFeedbackText"));
-            SceneData.Set(onBoarding, "_masterFeedbackText", PairingLabel(onBoarding.gameObject, "_masterFeedbackText"));
+            SceneData.Set(onBoarding, "_joinFeedbackText", Label(onBoarding.gameObject, "_joinFeedbackText"));
+            SceneData.Set(onBoarding, "_masterFeedbackText", Label(onBoarding.gameObject, "_masterFeedbackText"));
             DeviceItem deviceItem = onBoarding.GetComponentInChildren<DeviceItem>(true);
-            SceneData.Set(deviceItem, "_deviceNameText", PairingLabel(deviceItem.gameObject, "_deviceNameText"));
+            SceneData.Set(deviceItem, "_deviceNameText", Label(deviceItem.gameObject, "_deviceNameText"));
 
             // The keypad types into the room number text that the join reads; its validation is
             // the join button.
@@ -64,13 +64,6 @@ namespace PlayerHost
             // the frame is hidden when there is no picture.
             MetaPopup meta = canvas.GetComponentInChildren<MetaPopup>(true);
             SceneData.Set(meta, "_bodyImg", Child(Child(meta.gameObject, "BodyImage"), "_bodyImg").AddComponent<RawImage>());
-        }
-
-        private static LocalizedText PairingLabel(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name);
-            go.AddComponent<Text>();
-            return go.AddComponent<LocalizedText>();
         }
     }
 }

@@ -60,9 +60,7 @@ namespace PlayerHost
 
         private static LocalizedText LocalizedLabel(GameObject parent, string name, int locId)
         {
-            GameObject go = Child(parent, name);
-            go.AddComponent<Text>();
-            LocalizedText text = go.AddComponent<LocalizedText>();
+            LocalizedText text = Label(parent, name);
             SceneData.Set(text, "_locId", locId);
             return text;
         }

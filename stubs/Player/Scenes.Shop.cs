@@ -77,16 +77,16 @@ namespace PlayerHost
             GameObject description = Child(right, "_descriptionContainer");
             SceneData.Set(confirm, "_rightCont", right.transform);
             SceneData.Set(confirm, "_descriptionContainer", description.transform);
-            foreach (string text in new[] { "_itemNameTxt", "_descriptionTxt", "_VIPPassDurationText" }) { SceneData.Set(confirm, text, ShopLabel(description, text)); }
+            foreach (string text in new[] { "_itemNameTxt", "_descriptionTxt", "_VIPPassDurationText" }) { SceneData.Set(confirm, text, Label(description, text)); }
             SceneData.Set(confirm, "_introducPricePrefab", introPrice);
 
             // The coin regeneration popup's timers and its buy button's label.
             CoinRegenPopup regen = canvas.GetComponentInChildren<CoinRegenPopup>(true);
             Button buy = Child(regen.gameObject, "_watchAVideoOrBuyCoins").AddComponent<Button>();
-            ShopLabel(buy.gameObject, "Label");
+            Label(buy.gameObject, "Label");
             SceneData.Set(regen, "_watchAVideoOrBuyCoins", buy);
-            SceneData.Set(regen, "_tickInfos", new List<LocalizedText> { ShopLabel(regen.gameObject, "_tickInfo") });
-            SceneData.Set(regen, "_fullInInfos", new List<LocalizedText> { ShopLabel(regen.gameObject, "_fullInInfo") });
+            SceneData.Set(regen, "_tickInfos", new List<LocalizedText> { Label(regen.gameObject, "_tickInfo") });
+            SceneData.Set(regen, "_fullInInfos", new List<LocalizedText> { Label(regen.gameObject, "_fullInInfo") });
 
             // The loading popup and the popups that open the shop fade in and out, so that their hide
             // ends on a later frame, as with the editor's animations: the popup shown when one has
@@ -133,12 +133,6 @@ namespace PlayerHost
             return fade;
         }
 
-        private static LocalizedText ShopLabel(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name);
-            go.AddComponent<Text>();
-            return go.AddComponent<LocalizedText>();
-        }
 
         /// <summary>Each localized text a component names gets its own label child (one of the app's own scripts, never shared).</summary>
         private static void ShopTexts(Component c)
@@ -149,7 +143,7 @@ namespace PlayerHost
                 {
                     if (f.FieldType == typeof(LocalizedText) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (LocalizedText)f.GetValue(c) == null)
                     {
-                        f.SetValue(c, ShopLabel(c.gameObject, f.Name));
+                        f.SetValue(c, Label(c.gameObject, f.Name));
                     }
                 }
             }

@@ -244,12 +244,5 @@ namespace PlayerHost
             components.Add(item);
             return item;
         }
-
-        private static LocalizedText Label(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name);
-            go.AddComponent<Text>();
-            return go.AddComponent<LocalizedText>();
-        }
     }
 }

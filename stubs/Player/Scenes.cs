@@ -92,6 +92,14 @@ namespace PlayerHost
             return current;
         }
 
+        /// <summary>A child carrying a text and the localized text that fills it.</summary>
+        private static LocalizedText Label(GameObject parent, string name)
+        {
+            GameObject go = Child(parent, name);
+            go.AddComponent<Text>();
+            return go.AddComponent<LocalizedText>();
+        }
+
         private static GameObject Child(GameObject parent, string name)
         {
             GameObject go = new GameObject(name);
