@@ -29,6 +29,8 @@ namespace Game.Tests
                 // Continue after the first dance: the dancer card to edit first.
                 app.Tap("Canvas/RecapScoreView/_continueBtn");
                 app.RunUntil(() => app.Shows(ControllerViewID.EditDancerCardPopup), 10f, "dancer card after the first dance");
+                app.Tap("Canvas/EditDancerCardPopupView/_saveBtn");
+                app.RunUntil(() => app.Shows(ControllerViewID.CoverFlowView) && !app.Shows(ControllerViewID.EditDancerCardPopup), 10f, "song choice after the dancer card");
             }
         }
 

@@ -36,6 +36,9 @@ namespace PlayerHost
                 }
             }
             UnityEngine.EngineLoop.Broadcast("OnApplicationQuit");
+            // The engine ends the process on quit, whatever threads the app still runs (the
+            // connection's reader waits on its socket).
+            Environment.Exit(0);
             return 0;
         }
     }

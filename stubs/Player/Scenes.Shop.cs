@@ -95,7 +95,7 @@ namespace PlayerHost
             foreach (ControllerView view in new ControllerView[] { canvas.GetComponentInChildren<LoadingView>(true), regen, introPopup })
             {
                 view.gameObject.AddComponent<CanvasGroup>();
-                view.gameObject.AddComponent<Tweener>().tweens = new[] { ShopFade(ControllerView.AnimController.In, 0f, 1f), ShopFade(ControllerView.AnimController.Out, 1f, 0f) };
+                view.gameObject.AddComponent<Tweener>().tweens = new[] { FadeTween(ControllerView.AnimController.In, 0f, 1f), FadeTween(ControllerView.AnimController.Out, 1f, 0f) };
             }
 
             foreach (Component c in new Component[] { wallet, shop, confirm, regen, introPopup, canvas.GetComponentInChildren<CompensationSystemPopup>(true), tabButtonScript, introPrice, itemScript })
@@ -123,7 +123,7 @@ namespace PlayerHost
             return (EnhancedScrollerCellView)go.GetComponent(type);
         }
 
-        private static Tweener.Tween ShopFade(ControllerView.AnimController when, float from, float to)
+        private static Tweener.Tween FadeTween(ControllerView.AnimController when, float from, float to)
         {
             Tweener.Tween fade = new Tweener.Tween { animController = when, valueType = Tweener.TweenValueType.Alpha, time = 0.2f };
             fade.startValue.valueInfo = Tweener.ValueInfo.CustomValue;
