@@ -76,6 +76,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ServerPopup_ShopLinkOpensTheShop_WhichBackCloses()
+        {
+            using (GameServer server = AppHarness.StartServer())
+            {
+                server.AddMessage("Coins on sale!", "welsarix://ShopView");
+                using (AppHarness app = AppHarness.Returning(server, o => o.PushUrl = server.BaseUrl + "help/news?displayNextPopup=true"))
+                {
+                    app.Tap(WebClose);
+                    app.WaitShown(V.DynamicPopup);
+                    app.Tap("Canvas/DynamicPopUp/_weblinkOpen");
+                    app.RunUntil(() => app.Shows(V.ShopView) && !app.Shows(V.LoadingView) && UIManager.Instance.IsInputsActive, 15f, "shop open");
+                    Assert.Equal(V.ShopView, UIManager.Instance.CurrentPage);
+                    app.Phone.Execute("key Escape", false);
+                    app.RunUntil(() => !app.Shows(V.ShopView), 5f, "shop closed");
+                    Assert.Equal(V.CoverFlowView, UIManager.Instance.CurrentPage);
+                }
+            }
+        }
+
+        [Fact]
         public void Notifications_TappedPushRunsItsLink_WalletFullIsScheduled()
         {
             using (GameServer server = AppHarness.StartServer())

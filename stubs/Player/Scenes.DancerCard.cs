@@ -55,10 +55,6 @@ namespace PlayerHost
 
             // The edit popup: its profile preview, the avatar and flag tabs and their grids.
             EditDancerCardPopupView edit = canvas.GetComponentInChildren<EditDancerCardPopupView>(true);
-            // It fades out as the editor's animation does, so its hide ends on a later frame: the view
-            // shown from its pre-hide task then finds it still leaving.
-            edit.gameObject.AddComponent<CanvasGroup>();
-            edit.gameObject.AddComponent<Tweener>().tweens = new[] { FadeTween(ControllerView.AnimController.Out, 1f, 0f) };
             SceneData.Set(edit, "_FTUEText", LocText(edit.gameObject, "_FTUEText"));
             GameObject preview = PlayerProfile(Child(edit.gameObject, "Profile"));
             Animator avatarPreview = preview.transform.Find("Avatar").gameObject.AddComponent<Animator>();

@@ -1,7 +1,7 @@
 // Scene data of the shop (what the editor would have saved): the wallet module's regeneration tick,
 // the shop's tab button and tab prefabs, the rows its scroller copies (header, separator, a grid of
-// three shop items, expiration note, notices), the shop item with its price texts and image, and
-// the texts of the purchase confirmation and coin popups.
+// three shop items, expiration note, notices), the shop item with its price texts and image, the
+// texts of the purchase confirmation and coin popups, and the popups' fade out.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -121,6 +121,23 @@ namespace PlayerHost
             GameObject go = ShopPrefab(holder, name, typeof(LayoutElement), type);
             ((RectTransform)go.transform).sizeDelta = new Vector2(960f, height);
             return (EnhancedScrollerCellView)go.GetComponent(type);
+        }
+
+        /// <summary>
+        /// Every popup (the shop too) fades out as the editor's popups do, so that its hide ends on a
+        /// later frame, after UIManager has taken it off the view stack: a popup shown from its hide's
+        /// callback then goes on the stack above the one that left. A view's type is known once
+        /// UIManager has registered it (after the scene's Awake), before its first show.
+        /// </summary>
+        private static void PopupsFadeOut(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+        {
+            if (scene.name != "Main") { return; }
+            foreach (ControllerView view in GameObject.Find("Canvas").GetComponentsInChildren<ControllerView>(true))
+            {
+                if (view.Type != ControllerView.ViewType.Popup || view.GetComponent<Tweener>() != null) { continue; }
+                if (view.GetComponent<CanvasGroup>() == null) { view.gameObject.AddComponent<CanvasGroup>(); }
+                view.gameObject.AddComponent<Tweener>().tweens = new[] { FadeTween(ControllerView.AnimController.Out, 1f, 0f) };
+            }
         }
 
         private static Tweener.Tween FadeTween(ControllerView.AnimController when, float from, float to)

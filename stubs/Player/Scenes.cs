@@ -19,6 +19,8 @@ namespace PlayerHost
             SceneManager.Builders["Splash"] = BuildSplash;
             SceneManager.Builders["Main"] = BuildMain;
             SceneManager.Builders["Ipad"] = BuildIpad;
+            SceneManager.sceneLoaded -= PopupsFadeOut;
+            SceneManager.sceneLoaded += PopupsFadeOut;
         }
 
         /// <summary>The splash: one image showing the splash pictures in turn (blank placeholders).</summary>
