@@ -76,6 +76,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DeepLink_IntoASong_OpensTheListOnItsCategoryWithTheSongSelected()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = AppHarness.Fresh(server, o => o.PushUrl = "welsarix://CoverFlowView?categoryID=nightshift&songID=TeacupThunder"))
+            {
+                app.StartToHome();
+                app.WaitShown(V.CoverExpandView);
+                Assert.True(app.SongItem("TeacupThunder", "nightshift").Selected);
+            }
+        }
+
+        [Fact]
         public void Notifications_TappedPushRunsItsLink_WalletFullIsScheduled()
         {
             using (GameServer server = AppHarness.StartServer())
@@ -104,6 +116,64 @@ namespace Game.Tests
                 app.Tap("Canvas/WebViewPopUp/_webViewButtonParent/Help and FAQ_Button");
                 app.RunUntil(() => app.Active(WebClose), 5f, "page loaded");
                 Assert.Equal(server.BaseUrl + "help/faq?lang=en&dcid=" + id, app.WebView().LoadedUrl);
+            }
+        }
+
+        [Fact]
+        public void SignIn_TurnedOn_SaysHelloAgainAsTheSignedInPlayer_AndClosesTheSettings()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = AppHarness.Fresh(server))
+            {
+                const string Toggle = "Canvas/WebViewPopUp/_webViewButtonParent/_togglePrefabObj(Clone)";
+                app.StartToHome();
+                app.Tap("Canvas/HomeView/_infoButton");
+                app.Tap(Toggle); // signed in at the start: off first
+                app.RunUntil(() => !app.Shows(V.LoadingView), 5f, "signed out");
+                int hellos = server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\""));
+                app.Tap(Toggle);
+                app.RunUntil(() => server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\",") && l.Contains("\"firstPartyId\":\"local-player\"")) > hellos, 5f, "hello again");
+                app.RunUntil(() => !app.Shows(V.WebViewPopup) && !app.Shows(V.LoadingView), 5f, "settings closed");
+                app.Run(1f);
+                Assert.False(app.Shows(V.MetaPopup));
+                Assert.True(AppCoreDatas.Instance.IsGPGAllowed);
+            }
+        }
+
+        [Fact]
+        public void Maintenance_InProgress_ShowsHomeWithItsPopup()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = AppHarness.Fresh(server))
+            {
+                app.StartToHome();
+                server.SetMaintenance(-5, 30, -10);
+                app.View<CoverFlowView>().CheckMaintenance = true; // as the end of a dance sets it
+                app.Tap("Canvas/HomeView/_playButton");
+                app.RunUntil(() => app.Screen().Contains("The game is under maintenance."), 10f, "maintenance popup");
+                Assert.True(app.Shows(V.HomeView));
+            }
+        }
+
+        [Fact]
+        public void Maintenance_OneToComeIsFoundWithItsNoticeAhead_NoneGivesNothing()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = AppHarness.Fresh(server))
+            {
+                app.StartToHome();
+                server.SetMaintenance(20, 50, 10);
+                List<(WSManager.Maintenance, bool)> found = new List<(WSManager.Maintenance, bool)>();
+                MasterNetManager.Instance.ManageMaintenance((m, inProgress) => found.Add((m, inProgress)));
+                app.RunUntil(() => found.Count == 1, 10f, "maintenance asked");
+                Assert.False(found[0].Item2);
+                Assert.True(MasterNetManager.Instance.ComputeMaintenanceNotifDelay());
+
+                server.ClearMaintenance();
+                MasterNetManager.Instance.ManageMaintenance((m, inProgress) => found.Add((m, inProgress)));
+                app.RunUntil(() => found.Count == 2, 10f, "asked again");
+                Assert.Null(found[1].Item1);
+                Assert.False(MasterNetManager.Instance.ComputeMaintenanceNotifDelay());
             }
         }
 
@@ -168,6 +238,11 @@ namespace Game.Tests
                 app.Tap("Canvas/CastListDialogPopUp/contentPanel/listElementPrefab(Clone)/button");
                 app.RunUntil(() => launcher.IsAppConnected(), 5f, "connected");
                 Assert.Equal("Living room TV", launcher.GetSelectedCastDevice().DeviceName);
+
+                app.Tap("Canvas/HomeView/_chromecastButton");
+                app.Tap("Canvas/CastDisconnectDialogPopup/closeButton");
+                app.RunUntil(() => !app.Shows(V.CastDisconnectDialogPopup), 5f, "dialog closed");
+                Assert.True(launcher.IsAppConnected());
 
                 app.Tap("Canvas/HomeView/_chromecastButton");
                 app.Tap("Canvas/CastDisconnectDialogPopup/_disconnectToggle");

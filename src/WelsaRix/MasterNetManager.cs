@@ -169,7 +169,9 @@ namespace WelsaRix
             HomeView home = UIManager.Instance.GetController<HomeView>(ControllerViewID.HomeView);
             if (home != null)
             {
-                home.OnPreShowSecondPart();
+                // Home's second part runs a push's link, which may open the song list: it waits
+                // for the songs.
+                UIManager.Instance.WaitUntil(() => (_states & States.SongsCatsJsonDownloaded) != 0, home.OnPreShowSecondPart);
             }
             connection.ManageAutoPairing();
             _LoadServerDatas();
@@ -206,6 +208,13 @@ namespace WelsaRix
             if (home != null)
             {
                 home.SetAsUnconnected();
+            }
+            // Sent while the link is still open (the sign-in does), it asks for a new link: the
+            // error popup comes only if that one can't be had.
+            if (ConnectionManager.Instance.Connected)
+            {
+                ManageReboot(States.ConnectedGameServer, false);
+                return;
             }
             PromptErrorPopupAndTryAgain();
         }

@@ -481,13 +481,13 @@ namespace WelsaRix
         }
 
         /// <summary>
-        /// The server setting (MasterNetManager.SERVER_SETTING_KEY) points the store's web services
-        /// at that address too; unset, the URL stays as written.
+        /// The server setting (MasterNetManager.SERVER_SETTING_KEY) points the store's and the online
+        /// services' web services at that address too; unset, the URL stays as written.
         /// </summary>
         private static string _ApplyServerSetting(string url)
         {
             string address = PlayerPrefs.GetString(MasterNetManager.SERVER_SETTING_KEY, string.Empty);
-            return string.IsNullOrEmpty(address) ? url : url.Replace("https://iap.example/", "http://" + address + "/");
+            return string.IsNullOrEmpty(address) ? url : url.Replace("https://iap.example/", "http://" + address + "/").Replace("https://services.example/", "http://" + address + "/");
         }
 
         private string _ComputeHoustonHost(string baseUrl)
@@ -814,7 +814,7 @@ namespace WelsaRix
             string url = "maintenanceUrl";
             if (Application.version != "0.0.0")
             {
-                url = "https://services.example/v2/spaces/YOUR_SPACE_ID/entities"; // PROD
+                url = _ApplyServerSetting("https://services.example/v2/spaces/YOUR_SPACE_ID/entities"); // PROD
             }
             Promise<MaintenancesEntities> def = _GetRequest<MaintenancesEntities>(url, string.Empty, reqParams);
             return def;

@@ -1,7 +1,9 @@
 // Stand-in for the game's server (a test stand-in, not the real service): the platform services.
 // The in-game messages (server popups) it keeps, each with a blank image served under images/, the
 // web links the hello answer hands out ("locId:url" routes) and the plain pages behind them, and the
-// game's web page that the tablet second screen shows (the root page).
+// game's web page that the tablet second screen shows (the root page), and the online services'
+// maintenance entities (the planned maintenance the client asks for).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -16,6 +18,35 @@ namespace GameServerStandIn
 		private const int SupportLocId = 3301;
 
 		private readonly List<JsonObject> _messages = new List<JsonObject>();
+		private JsonObject _maintenance;
+
+		/// <summary>
+		/// Plans the maintenance the online services report: its start, end and the time players are
+		/// told of it, in minutes from now (negative for the past). Replaces the one planned before.
+		/// </summary>
+		public void SetMaintenance(double startMinutes, double endMinutes, double notifyMinutes)
+		{
+			lock (_lock)
+			{
+				long now = NowMs();
+				_maintenance = new JsonObject
+				{
+					["type"] = "full", ["startTime"] = now + (long)(startMinutes * 60000),
+					["endTime"] = now + (long)(endMinutes * 60000), ["notifyPlayersTime"] = now + (long)(notifyMinutes * 60000),
+				};
+				Log("maintenance planned: " + _maintenance.ToJsonString());
+			}
+		}
+
+		/// <summary>No maintenance planned any more.</summary>
+		public void ClearMaintenance()
+		{
+			lock (_lock)
+			{
+				_maintenance = null;
+				Log("maintenance cleared");
+			}
+		}
 
 		/// <summary>
 		/// Adds an in-game message sent to every client that asks for them from now on; link is its
@@ -65,6 +96,20 @@ namespace GameServerStandIn
 			if (parts.Length == 2 && parts[0] == "images" && _messages.Any(x => parts[1] == J.Str(x, "id") + ".png"))
 			{
 				return new HttpReply { ContentType = "image/png", Body = Catalogue.BlankPng };
+			}
+			if (parts.Length == 4 && parts[0] == "v2" && parts[1] == "spaces" && parts[3] == "entities")
+			{
+				JsonArray entities = new JsonArray();
+				if (_maintenance != null)
+				{
+					entities.Add(new JsonObject
+					{
+						["entityId"] = "maintenance", ["spaceId"] = parts[2], ["type"] = "maintenance", ["name"] = "maintenance",
+						["obj"] = new JsonObject { ["maintenances"] = new JsonArray(_maintenance.DeepClone()) },
+						["lastModified"] = DateTime.UtcNow.ToString("o"), ["revision"] = 1,
+					});
+				}
+				return _Json(new JsonObject { ["entities"] = entities }.ToJsonString());
 			}
 			if (parts[0] == "help")
 			{

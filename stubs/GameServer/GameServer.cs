@@ -671,8 +671,22 @@ namespace GameServerStandIn
 				case "message":
 					string[] message = (arg ?? "").Split(new[] { '|' }, 2);
 					return message[0].Trim().Length > 0 ? "message " + AddMessage(message[0].Trim(), message.Length > 1 ? message[1].Trim() : null) + " added" : "usage: message TEXT [| LINK]";
+				case "maintenance":
+					if (arg == "none")
+					{
+						ClearMaintenance();
+						return "no maintenance planned";
+					}
+					double[] m = (arg ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)
+						.Select(x => double.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double v) ? v : double.NaN).ToArray();
+					if (m.Length != 3 || m.Any(double.IsNaN))
+					{
+						return "usage: maintenance START END NOTIFY (minutes from now, negative for the past) | maintenance none";
+					}
+					SetMaintenance(m[0], m[1], m[2]);
+					return "maintenance planned";
 				case "help":
-					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room | message TEXT [| LINK] | quit";
+					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room | message TEXT [| LINK] | maintenance START END NOTIFY | maintenance none | quit";
 				default:
 					return "unknown command (help lists them)";
 			}

@@ -32,7 +32,8 @@ namespace GameServerStandIn
 								+ "options: --port N (default 4001, 0 = any free port) --room N --data DIR --protocol-version N\n"
 								+ "         --catalogue DIR --ping-seconds N (30) --regen-seconds N (120) --coins N (30, new players)\n"
 								+ "stdin:   kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room\n"
-								+ "         message TEXT [| LINK] (an in-game message, with its deep link) | help | quit");
+								+ "         message TEXT [| LINK] (an in-game message, with its deep link) | help | quit\n"
+								+ "         maintenance START END NOTIFY (the planned maintenance, minutes from now; negative: past) | maintenance none");
 							return 0;
 						default:
 							throw new ArgumentException("unknown option " + args[i]);

@@ -1,5 +1,6 @@
 // Scene data of the platform services (what the editor would have saved): the server popup's text,
-// the cast device list's row prefab, and scene "Ipad", the tablet's second screen.
+// the cast device list's row prefab, the cast disconnect dialog's toggle, and scene "Ipad", the
+// tablet's second screen.
 using System.Collections.Generic;
 using Localization;
 using UnityEngine;
@@ -28,6 +29,14 @@ namespace PlayerHost
             rowButton.nameLabel = Child(row, "nameLabel").AddComponent<Text>();
             rowButton.statusLabel = Child(row, "statusLabel").AddComponent<Text>();
             rowButton.button = Child(row, "button").AddComponent<Button>();
+
+            // The cast disconnect dialog's toggle is saved on: only turning it off disconnects.
+            CastDisconnectDialogPopup castDisconnect = canvas.GetComponentInChildren<CastDisconnectDialogPopup>(true);
+            Toggle disconnectToggle = Child(castDisconnect.gameObject, "_disconnectToggle").AddComponent<Toggle>();
+            disconnectToggle.gameObject.AddComponent<Animator>();
+            SceneData.DefaultParts(disconnectToggle);
+            disconnectToggle.isOn = true;
+            SceneData.Set(castDisconnect, "_disconnectToggle", disconnectToggle);
         }
 
         /// <summary>
