@@ -547,9 +547,7 @@ public class GameManager : Manager
 
  		long now = _GetGameStartTime() + time + duration + _slidingWindowLength;
 
-		// This is read before _SetScore raises ScoreChanged, so it does not yet include the move
-		// just scored.
-		finalScore = _GetScaledScore();
+		finalScore = _CalcScaledScore(scoreResult.rawScore);
         _SetScore(new ScoreChangedData(scoreResult.rawScore, _CalcScaledScore(scoreResult.rawScore)));
         
         EventManager.Instance.SendEvent(EventSignal.ScoreCalculated, new SimpleObject<int>(scoreResult.rating));

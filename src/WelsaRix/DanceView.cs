@@ -212,8 +212,7 @@ namespace WelsaRix
         private void _OnScoreChanged(object arg)
         {
             ScoreChangedData data = arg as ScoreChangedData;
-            // The payload is not read; the displayed score is always taken from
-            // GameManager.finalScore.
+            // The payload is not read; GameManager.finalScore already holds the move just scored.
             totalScore = GameManager.finalScore;
 
             UpdateScoreInfos();
