@@ -35,12 +35,7 @@ namespace PlayerHost
             {
                 components.Add(Child(popup.gameObject, card.Name).AddComponent(card));
             }
-            // Their localized texts are their own (SceneData would take any LocalizedText of the scene).
-            BiggestGroupDancerCard biggestGroup = popup.GetComponentInChildren<BiggestGroupDancerCard>(true);
-            SceneData.Set(biggestGroup, "_playerLabel", LocText(biggestGroup.gameObject, "_playerLabel"));
             HighScoreDancerCard highScore = popup.GetComponentInChildren<HighScoreDancerCard>(true);
-            SceneData.Set(highScore, "_songTitle", LocText(highScore.gameObject, "_songTitle"));
-            SceneData.Set(highScore, "_artistName", LocText(highScore.gameObject, "_artistName"));
             SceneData.Set(popup, "_highScoreDancerCard", highScore);
             LatestDancesDancerCard latestDances = popup.GetComponentInChildren<LatestDancesDancerCard>(true);
             SceneData.Set(popup, "_latestDancesDancerCard", latestDances);
@@ -59,7 +54,6 @@ namespace PlayerHost
             // shown from its pre-hide task then finds it still leaving.
             edit.gameObject.AddComponent<CanvasGroup>();
             edit.gameObject.AddComponent<Tweener>().tweens = new[] { FadeTween(ControllerView.AnimController.Out, 1f, 0f) };
-            SceneData.Set(edit, "_FTUEText", LocText(edit.gameObject, "_FTUEText"));
             GameObject preview = PlayerProfile(Child(edit.gameObject, "Profile"));
             Animator avatarPreview = preview.transform.Find("Avatar").gameObject.AddComponent<Animator>();
             Animator flagPreview = preview.transform.Find("Flag").gameObject.AddComponent<Animator>();

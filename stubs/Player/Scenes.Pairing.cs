@@ -29,12 +29,6 @@ namespace PlayerHost
             SceneData.Set(onBoarding, "_roomNumberContainer", roomNumberContainer.transform);
             SceneData.Set(onBoarding, "_roomNumberText", Child(roomNumberContainer, "_roomNumberText").AddComponent<Text>());
 
-            // A localized text is one of the app's own scripts: each gets its own label.
-            SceneData.Set(onBoarding, "_joinFeedbackText", Label(onBoarding.gameObject, "_joinFeedbackText"));
-            SceneData.Set(onBoarding, "_masterFeedbackText", Label(onBoarding.gameObject, "_masterFeedbackText"));
-            DeviceItem deviceItem = onBoarding.GetComponentInChildren<DeviceItem>(true);
-            SceneData.Set(deviceItem, "_deviceNameText", Label(deviceItem.gameObject, "_deviceNameText"));
-
             // The keypad types into the room number text that the join reads; its validation is
             // the join button.
             Text roomInput = Child(onBoarding.gameObject, "_joinedRoomInput").AddComponent<Text>();

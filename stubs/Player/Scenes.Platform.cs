@@ -1,5 +1,5 @@
-// Scene data of the platform services (what the editor would have saved): the server popup's text,
-// the cast device list's row prefab, and scene "Ipad", the tablet's second screen.
+// Scene data of the platform services (what the editor would have saved): the cast device list's
+// row prefab, and scene "Ipad", the tablet's second screen.
 using System.Collections.Generic;
 using Localization;
 using UnityEngine;
@@ -13,14 +13,6 @@ namespace PlayerHost
     {
         static partial void PlatformData(GameObject core, GameObject canvas, List<Component> components)
         {
-            // A localized text is one of the app's own scripts: each gets its own child.
-            DynamicPopUp dynamicPopUp = canvas.GetComponentInChildren<DynamicPopUp>(true);
-            SceneData.Set(dynamicPopUp, "_dynamicPopupText", LocalizedLabel(dynamicPopUp.gameObject, "_dynamicPopupText", 0));
-            // The message popup that tells of a cast disconnection (and of other events) gets its own texts too.
-            MetaPopup meta = canvas.GetComponentInChildren<MetaPopup>(true);
-            SceneData.Set(meta, "_headerText", LocalizedLabel(meta.gameObject, "_headerText", 0));
-            SceneData.Set(meta, "_bodyText", LocalizedLabel(meta.gameObject, "_bodyText", 0));
-
             // One row of the cast device list: the device's name and status, and the button that picks it.
             CastListDialogPopUp castList = canvas.GetComponentInChildren<CastListDialogPopUp>(true);
             GameObject row = SceneData.Prefab(castList, "listElementPrefab", typeof(CastListButton));

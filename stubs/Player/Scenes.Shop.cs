@@ -97,11 +97,6 @@ namespace PlayerHost
                 view.gameObject.AddComponent<CanvasGroup>();
                 view.gameObject.AddComponent<Tweener>().tweens = new[] { FadeTween(ControllerView.AnimController.In, 0f, 1f), FadeTween(ControllerView.AnimController.Out, 1f, 0f) };
             }
-
-            foreach (Component c in new Component[] { wallet, shop, confirm, regen, introPopup, canvas.GetComponentInChildren<CompensationSystemPopup>(true), tabButtonScript, introPrice, itemScript })
-            {
-                ShopTexts(c);
-            }
             components.AddRange(new Component[] { tabButtonScript, introPrice, itemScript, grid.GetComponent<GridContainerShop>(), tabScript, tabScript.headerShopPrefab,
                 tabScript.expirationDatePrefab, tabScript.appleCompliancePayementPrefab, tabScript.allAvatarBroughtPrefab, tabScript.seperatorRowShopPrefab });
         }
@@ -131,22 +126,6 @@ namespace PlayerHost
             fade.endValue.valueInfo = Tweener.ValueInfo.CustomValue;
             fade.endValue.Alpha = to;
             return fade;
-        }
-
-
-        /// <summary>Each localized text a component names gets its own label child (one of the app's own scripts, never shared).</summary>
-        private static void ShopTexts(Component c)
-        {
-            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.FieldType == typeof(LocalizedText) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (LocalizedText)f.GetValue(c) == null)
-                    {
-                        f.SetValue(c, Label(c.gameObject, f.Name));
-                    }
-                }
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
 // Scene data of the songs part (what the editor would have saved): the cover flow's vertical
 // scroller of category rows, each row a horizontal scroller of song items; the expanded cover with
 // its texts, favourite button, click zone, video preview and full-screen video container; the
-// search view's grid of results and its filter; and every view's text scrollers.
+// search view's grid of results and its filter.
 using System.Collections.Generic;
 using System.Reflection;
 using EnhancedUI.EnhancedScroller;
@@ -24,7 +24,6 @@ namespace PlayerHost
             CoverFlowData(canvas, components);
             CoverExpandData(canvas, components);
             SearchData(canvas, components);
-            TextScrollersData(canvas);
         }
 
         /// <summary>
@@ -170,24 +169,6 @@ namespace PlayerHost
             filter.AddOptions(new List<string> { "All songs", "Never played", "Near a reward" });
             filter.RefreshShownValue();
             SceneData.Set(search, "_dropDownFilter", filter);
-        }
-
-        /// <summary>
-        /// Every text scroller a view leaves to the editor gets its own, over its own label: the
-        /// scene data would never share one scroller between two views.
-        /// </summary>
-        private static void TextScrollersData(GameObject canvas)
-        {
-            foreach (ControllerView view in canvas.GetComponentsInChildren<ControllerView>(true))
-            {
-                foreach (FieldInfo f in view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-                {
-                    if (f.FieldType != typeof(TextScroller) || f.GetValue(view) as TextScroller != null) { continue; }
-                    TextScroller scroller = Child(view.gameObject, f.Name).AddComponent<TextScroller>();
-                    scroller.ScrolledText = Child(scroller.gameObject, "Text").AddComponent<Text>();
-                    f.SetValue(view, scroller);
-                }
-            }
         }
 
         /// <summary>
