@@ -164,6 +164,8 @@ namespace GameServerStandIn
 		public string Song = "";
 		public string Category = "";
 		public bool GhostsDisabled;
+		/// <summary>A VIP room (console command vip): any song starts without payment.</summary>
+		public bool Vip;
 		public int SongNr;
 		public bool Playing;
 		public SongEntry Current;

@@ -189,7 +189,9 @@ namespace GameServerStandIn
 			JsonArray highscores = new JsonArray();
 			foreach (KeyValuePair<string, int> h in p.Highscores)
 			{
-				highscores.Add(new JsonObject { ["score"] = h.Value, ["song"] = h.Key, ["level"] = Math.Min(5, h.Value / 2000), ["prevXPLevel"] = 0, ["nextXPLevel"] = 0, ["completed"] = 0.0, ["xp"] = h.Value / 10 });
+				// A song's level is its stars (2000 points each); completed is the way through it to the next.
+				int songLevel = Math.Min(5, h.Value / 2000);
+				highscores.Add(new JsonObject { ["score"] = h.Value, ["song"] = h.Key, ["level"] = songLevel, ["prevXPLevel"] = 0, ["nextXPLevel"] = 0, ["completed"] = songLevel >= 5 ? 1.0 : h.Value % 2000 / 2000.0, ["xp"] = h.Value / 10 });
 			}
 			JsonObject seen = new JsonObject();
 			foreach (KeyValuePair<string, long> kv in p.SeenPopup)
@@ -294,11 +296,17 @@ namespace GameServerStandIn
 		{
 			int gained;
 			_ApplyRegen(s.Player, out gained);
-			_Send(s, new JsonObject
+			_Send(s, _RegenStatus(s.Player, gained));
+		}
+
+		/// <summary>The wallet update of a regeneration tick (also sent when the console sets a wallet).</summary>
+		private JsonObject _RegenStatus(PlayerRecord p, int gained)
+		{
+			return new JsonObject
 			{
-				["func"] = "updateCoinRegenStatus", ["wallet"] = _Wallet(s.Player), ["amount"] = gained,
-				["nextRegenInMillisecond"] = _NextRegenMs(s.Player), ["updated"] = gained > 0,
-			});
+				["func"] = "updateCoinRegenStatus", ["wallet"] = _Wallet(p), ["amount"] = gained,
+				["nextRegenInMillisecond"] = _NextRegenMs(p), ["updated"] = gained > 0,
+			};
 		}
 
 		#endregion
@@ -370,7 +378,7 @@ namespace GameServerStandIn
 			{
 				foreach (Member other in _room.Phones.Where(x => x != me))
 				{
-					_Send(other.Session, new JsonObject { ["func"] = "otherPlayerJoined", ["isRoomVip"] = false, ["otherPlayerVip"] = false });
+					_Send(other.Session, new JsonObject { ["func"] = "otherPlayerJoined", ["isRoomVip"] = _room.Vip, ["otherPlayerVip"] = false });
 				}
 			}
 		}
@@ -385,7 +393,7 @@ namespace GameServerStandIn
 				["controllerAvatar"] = c.Avatar, ["controllerGlobalLevel"] = _Level(c.Xp),
 				["controllerCountry"] = c.Country, ["isController"] = room.Controller == me, ["song"] = room.Song,
 				["isPlayingAd"] = false, ["isPlayingTutorial"] = false, ["lastScreen"] = me.Player.LastScreen,
-				["isRoomVip"] = false, ["isPlayerVip"] = false, ["numberOfPlayersInRoom"] = room.Members.Count,
+				["isRoomVip"] = room.Vip, ["isPlayerVip"] = false, ["numberOfPlayersInRoom"] = room.Members.Count,
 				["secondScreenInfo"] = new JsonObject
 				{
 					["browser"] = new JsonObject { ["name"] = "StandInBrowser", ["version"] = 1, ["major"] = 1 },
@@ -411,7 +419,7 @@ namespace GameServerStandIn
 			room.Members.Remove(m);
 			foreach (Member other in room.Phones)
 			{
-				_Send(other.Session, new JsonObject { ["func"] = tellOthers, ["isRoomVip"] = false, ["otherPlayerVip"] = false });
+				_Send(other.Session, new JsonObject { ["func"] = tellOthers, ["isRoomVip"] = room.Vip, ["otherPlayerVip"] = false });
 			}
 			if (!room.Phones.Any())
 			{
@@ -454,7 +462,7 @@ namespace GameServerStandIn
 			_room.Members.Add(m);
 			foreach (Member other in _room.Phones)
 			{
-				_Send(other.Session, new JsonObject { ["func"] = "otherPlayerJoined", ["isRoomVip"] = false, ["otherPlayerVip"] = false });
+				_Send(other.Session, new JsonObject { ["func"] = "otherPlayerJoined", ["isRoomVip"] = _room.Vip, ["otherPlayerVip"] = false });
 			}
 			Log("guest " + name + " joined room " + _room.Number);
 			return m;
@@ -586,9 +594,9 @@ namespace GameServerStandIn
 			{
 				Log("songLaunch refused: " + s.Player.Name + " is not the room's controller");
 			}
-			else if (!_catalogue.IsFree(e.Id) && !s.Player.UnlockedSongs.Contains(e.Id))
+			else if (!_catalogue.IsFree(e.Id) && !s.Player.UnlockedSongs.Contains(e.Id) && !_room.Vip)
 			{
-				Log("songLaunch refused: " + e.Id + " is not free and was not paid (virtualPayPerPlayPurchase)");
+				Log("songLaunch refused: " + e.Id + " is not free and was not paid (virtualPayPerPlayPurchase) in a room that is not VIP");
 			}
 			else
 			{

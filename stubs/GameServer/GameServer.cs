@@ -599,7 +599,7 @@ namespace GameServerStandIn
 			}
 		}
 
-		/// <summary>Sets a kept player's coins (offered coins; purchased coins go to 0).</summary>
+		/// <summary>Sets a kept player's coins (offered coins; purchased coins go to 0); a connected phone gets the wallet update.</summary>
 		public bool SetCoins(string player, int coins)
 		{
 			lock (_lock)
@@ -613,6 +613,25 @@ namespace GameServerStandIn
 				p.PurchasedCoins = 0;
 				_players.Save();
 				Log("coins of " + p.Name + " set to " + coins);
+				foreach (Session s in _sessions.Where(x => x.Player == p).ToList())
+				{
+					_Send(s, _RegenStatus(p, 0));
+				}
+				return true;
+			}
+		}
+
+		/// <summary>Makes the open room VIP or not; its join and other-player messages carry it from then on.</summary>
+		public bool SetRoomVip(bool vip)
+		{
+			lock (_lock)
+			{
+				if (_room == null || !_room.Open)
+				{
+					return false;
+				}
+				_room.Vip = vip;
+				Log("room " + _room.Number + (vip ? " is VIP" : " is not VIP"));
 				return true;
 			}
 		}
@@ -664,6 +683,8 @@ namespace GameServerStandIn
 				case "coins":
 					string[] a = (arg ?? "").Split(' ');
 					return a.Length == 2 && int.TryParse(a[1], out int coins) && SetCoins(a[0], coins) ? "coins set" : "usage: coins NAME N";
+				case "vip":
+					return arg == "on" || arg == "off" ? (SetRoomVip(arg == "on") ? "room VIP " + arg : "no open room") : "usage: vip on|off";
 				case "card":
 					return GetDancerCard(arg ?? "")?.ToJsonString() ?? "no such player";
 				case "room":
@@ -672,7 +693,7 @@ namespace GameServerStandIn
 					string[] message = (arg ?? "").Split(new[] { '|' }, 2);
 					return message[0].Trim().Length > 0 ? "message " + AddMessage(message[0].Trim(), message.Length > 1 ? message[1].Trim() : null) + " added" : "usage: message TEXT [| LINK]";
 				case "help":
-					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room | message TEXT [| LINK] | quit";
+					return "commands: kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | vip on|off | card NAME | room | message TEXT [| LINK] | quit";
 				default:
 					return "unknown command (help lists them)";
 			}

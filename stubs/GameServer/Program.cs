@@ -32,6 +32,7 @@ namespace GameServerStandIn
 								+ "options: --port N (default 4001, 0 = any free port) --room N --data DIR --protocol-version N\n"
 								+ "         --catalogue DIR --ping-seconds N (30) --regen-seconds N (120) --coins N (30, new players)\n"
 								+ "stdin:   kick [NAME] | close | open [N] | controller [NAME] | end | coins NAME N | card NAME | room\n"
+								+ "         vip on|off (the room is VIP: any song starts unpaid; sent with joins and leaves)\n"
 								+ "         message TEXT [| LINK] (an in-game message, with its deep link) | help | quit");
 							return 0;
 						default:
