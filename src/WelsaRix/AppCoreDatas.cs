@@ -514,6 +514,11 @@ namespace WelsaRix
             {
                 _unlockedAvatars.AddRange(dancercard.unlockedAvatars);
             }
+            // The search filters follow the high scores and the avatars they bring.
+            if (SongData.Instance != null)
+            {
+                SongData.Instance.SetPlayerRewardSong();
+            }
             favoriteSongIds.Clear();
             if (dancercard.favorites != null)
             {

@@ -174,6 +174,8 @@ namespace WelsaRix
             _dropDownFilter.onValueChanged.AddListener((value) =>
             {
                 FilterValue(value);
+                // Another filter searches the whole catalogue again, not only the last hits.
+                _tempSongInfo.Clear();
 
                 SearchSongs();
             });

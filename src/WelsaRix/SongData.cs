@@ -88,6 +88,8 @@ namespace WelsaRix {
         /// </summary>
         public string CAROUSEL_CATEGORY_NAME_FAVORITES = "FAVORITES";
         public const string COVER_BIG_SUFFIX = "_BC";
+        /// <summary>The share of its level a played song has done when it is near a reward.</summary>
+        const double NEAR_REWARD_COMPLETED = 0.5;
 
         public const string songDataFolderPath = "SongData/";
         public const string songBigCoversFolderPath = "SongBigCover/";
@@ -240,7 +242,7 @@ namespace WelsaRix {
 
             // Order matters here: favourites are cleaned against _songInfoById, and category ids
             // are attached to songs only after every id is indexed.
-            _SetPlayerRewardSong();
+            SetPlayerRewardSong();
             _sortedSongInfo.Sort((s1, s2) => string.Compare(s1.name, s2.name));
             _CleanFavoritesDeadSongs();
             // catIds are appended and never cleared, so running this twice on the same SongInfo
@@ -477,7 +479,29 @@ namespace WelsaRix {
             return DatasManager.Instance.songSaveContainer.songSaveList.Find(x => x.IDSong == songId);
         }
 
-        private void _SetPlayerRewardSong() {
+        /// <summary>
+        /// Sets each song's search filters from the player's high scores: a song without one was
+        /// never played. A played song is near a reward while a star is still to gain (its level
+        /// is below the last star), it is at least halfway through its level, and the avatar that
+        /// its stars bring is not the player's yet.
+        /// </summary>
+        public void SetPlayerRewardSong() {
+            if (_songInfos == null) {
+                return;
+            }
+            List<int> unlockedAvatars = AppCoreDatas.Instance.UnlockedAvatars;
+            for (int i = 0; i < _songInfos.Length; i++) {
+                SongInfo song = _songInfos[i];
+                Highscore highscore = GetHighestObjectScoreFromID(song.id);
+                if (highscore == null) {
+                    song.filterValue = FilterValueType.Never_Played;
+                } else if (highscore.level < GameRule.maxStars && highscore.completed >= NEAR_REWARD_COMPLETED
+                    && song.avatars != null && song.avatars.Length > 0 && !unlockedAvatars.Contains(song.avatars[0])) {
+                    song.filterValue = FilterValueType.Near_Reward;
+                } else {
+                    song.filterValue = FilterValueType.NoFilter;
+                }
+            }
         }
 
         public SongInfo GetSong(string songId) {
