@@ -34,6 +34,21 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A moving phone: the last score the dance screen shows is the final score it sends.</summary>
+        [Fact]
+        public void MovingPhone_TheDanceScreensLastScore_IsTheFinalScore()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.JoinAndOpenLobby("LemonRocket", "firstdance");
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "dance view");
+                app.RunUntil(() => { app.Move(true); return app.Sent("playerEndScore") == 1; }, 30f, "song end");
+                string final = app.Server.GetLog().Last(l => l.Contains("\"func\":\"playerEndScore\"")).Split("\"totalScore\":")[1].Split(',')[0];
+                Assert.Equal(Utils.StringProcessor.FormatScore(int.Parse(final)), app.View<DanceView>().transform.Find("_scoreText").GetComponent<Text>().text);
+            }
+        }
+
         [Fact]
         public void CoinSong_WithTooFewCoins_ShowsNotEnoughCoins_AndDoesNotLaunch()
         {
@@ -41,9 +56,32 @@ namespace Game.Tests
             using (AppHarness app = new AppHarness(server))
             {
                 app.JoinAndOpenLobby("TeacupThunder", "nightshift");
+                Assert.Contains("text \"Teacup Thunder\"", app.Screen());
+                Assert.Contains("text \"10\"", app.Screen());
                 app.Tap("Canvas/LobbyView/_startButton");
                 app.RunUntil(() => app.Shows(ControllerViewID.CoinRegenPopup), 10f, "not enough coins");
                 Assert.Equal(0, app.Sent("songLaunch"));
+                // A second controller takes the room: the lobby names who picks the song.
+                server.RunCommand("controller Bob");
+                app.RunUntil(() => app.Screen().Contains("text \"Bob is the room master and picks the song.\""), 5f, "master's name");
+            }
+        }
+
+        /// <summary>In a VIP room a coin song starts without payment, and the lobby shows no price.</summary>
+        [Fact]
+        public void CoinSong_InAVipRoom_StartsWithoutPayment()
+        {
+            using (GameServerStandIn.GameServer server = AppHarness.StartServer(new GameServerStandIn.GameServerOptions { StartCoins = 0 }))
+            using (AppHarness app = new AppHarness(server))
+            {
+                Assert.Equal("room VIP on", server.RunCommand("vip on"));
+                app.JoinAndOpenLobby("TeacupThunder", "nightshift");
+                Assert.True(AppCoreDatas.Instance.IsRoomVIP);
+                Assert.DoesNotContain("text \"10\"", app.Screen());
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "dance view");
+                Assert.Equal(1, app.Sent("songLaunch"));
+                Assert.Equal(0, app.Sent("virtualPayPerPlayPurchase"));
             }
         }
 

@@ -129,7 +129,35 @@ namespace Game.Tests
                 Assert.Equal(3, Results(app).Length);
                 app.TapWhenReady("Canvas/SearchView/_dropDownFilter");
                 app.TapWhenReady("Canvas/SearchView/_dropDownFilter/Dropdown List/Item 2: Near a reward");
-                Assert.Empty(Results(app));
+                Assert.Equal(new[] { "CardboardComet" }, Results(app));
+            }
+        }
+
+        /// <summary>
+        /// After a dance the filters follow the new high scores: the song danced is no longer never
+        /// played; near a reward keeps the song past half its level whose avatar is still to win.
+        /// </summary>
+        [Fact]
+        public void SearchFilters_AfterADance_FollowTheHighScores()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = new AppHarness(server))
+            {
+                app.JoinAndOpenLobby("LemonRocket", "warmup", true);
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "dance view");
+                server.RunCommand("end");
+                app.RunUntil(() => app.Shows(ControllerViewID.RecapScoreView) && AppCoreDatas.Instance.ListHighScore.Count == 2, 10f, "high scores after the dance");
+                app.Tap("Canvas/RecapScoreView/_continueBtn");
+                app.RunUntil(() => app.Shows(ControllerViewID.CoverFlowView), 10f, "cover flow");
+                app.TapWhenReady("Canvas/CoverFlowView/_searchViewButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.SearchView) && Results(app).Length == 4, 5f, "all songs listed");
+                app.TapWhenReady("Canvas/SearchView/_dropDownFilter");
+                app.TapWhenReady("Canvas/SearchView/_dropDownFilter/Dropdown List/Item 1: Never played");
+                Assert.Equal(new[] { "MidnightLaundromat", "TeacupThunder" }, Results(app).OrderBy(s => s));
+                app.TapWhenReady("Canvas/SearchView/_dropDownFilter");
+                app.TapWhenReady("Canvas/SearchView/_dropDownFilter/Dropdown List/Item 2: Near a reward");
+                Assert.Equal(new[] { "CardboardComet" }, Results(app));
             }
         }
 
