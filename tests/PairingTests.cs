@@ -100,6 +100,31 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The server forgets a kicked player's screen, so the next start does not pair again on its own.</summary>
+        [Fact]
+        public void AfterAKick_TheNextStartDoesNotRejoin()
+        {
+            string data = AppHarness.NewDataPath();
+            using (GameServer server = AppHarness.StartServer())
+            {
+                // Not disposed: the phone's data stay for the next start.
+                AppHarness first = new AppHarness(server, data);
+                first.OpenOnBoarding();
+                first.JoinOnKeyPad(server.RoomNumber.ToString());
+                first.WaitJoined();
+                server.RunCommand("kick");
+                first.RunUntil(() => !AppCoreDatas.Instance.IsPaired, 5f, "kicked");
+                using (AppHarness again = new AppHarness(server, data))
+                {
+                    again.StartToHome();
+                    again.RunUntil(() => again.Sent("registerForAutoPairing") == 2, 10f, "auto-pairing asked");
+                    again.Run(2f);
+                    Assert.False(AppCoreDatas.Instance.IsPaired);
+                    Assert.Equal(1, again.Sent("joinRoom"));
+                }
+            }
+        }
+
         [Fact]
         public void JoinWhileAnotherControls_IsNotController_UntilControllerChanged()
         {

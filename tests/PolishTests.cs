@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         [Theory]
         [InlineData(SystemLanguage.English, "PLAY", "Terms of use and privacy policy", "Favorites")]
-        [InlineData(SystemLanguage.French, "JOUER", "Conditions d'utilisation et politique de confidentialité", "<MISSING_PHONE:2936>")]
+        [InlineData(SystemLanguage.French, "JOUER", "Conditions d'utilisation et politique de confidentialité", "Favoris")]
         [InlineData(SystemLanguage.German, "PLAY", "Terms of use and privacy policy", "Favorites")]
         public void Localization_HomeAndPopupTextsComeFromThePhoneLanguage(SystemLanguage language, string play, string title, string favorites)
         {
@@ -94,6 +94,17 @@ namespace Game.Tests
                 Assert.Equal((int)FPSManager.FPSValue.MIN_FPS, Application.targetFrameRate);
                 app.Tap("Canvas");
                 Assert.Equal((int)FPSManager.FPSValue.MAX_FPS, Application.targetFrameRate);
+            }
+        }
+
+        /// <summary>A list never set is saved as an empty one, as the engine writes it, so played songs can be counted.</summary>
+        [Fact]
+        public void SavedData_AListNeverSet_LoadsBackAsAnEmptyList()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.StartToHome();
+                Assert.Empty(DatasManager.Instance.LoadTracking().playedSongs);
             }
         }
 

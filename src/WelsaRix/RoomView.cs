@@ -37,6 +37,7 @@ namespace WelsaRix
 		{
 			EventManager.Instance.RegisterEvent( this, EventSignal.Disconnected, _OnGameServerDisconnected );
 			EventManager.Instance.RegisterEvent( this, EventSignal.MasterChanged, _OnMasterChanged );
+			EventManager.Instance.RegisterEvent( this, EventSignal.RoomJoined, _OnMasterChanged );
 
 			ManageDisplay();
 

@@ -43,6 +43,8 @@ namespace GameServerStandIn
 		public long LastDanceDay;
 		public string FtueDatas = "";
 		public string LastScreen = "";
+		/// <summary>The room the player was kicked from, until it joins again: not suggested for auto-pairing.</summary>
+		public long KickedFrom;
 		public string DnaData = "";
 		public bool GhostOn = true;
 		public bool InputFirst;

@@ -37,7 +37,8 @@ namespace GameServerStandIn
 			_handlers["adViewed"] = (s, m) => { };
 			_handlers["notifyData"] = (s, m) => { };
 			// rooms
-			_handlers["registerForAutoPairing"] = (s, m) => _Send(s, new JsonObject { ["func"] = "suggestedRoom", ["room"] = RoomNumber });
+			// The room is not suggested to a player kicked from it, until it joins again.
+			_handlers["registerForAutoPairing"] = (s, m) => _Send(s, new JsonObject { ["func"] = "suggestedRoom", ["room"] = s.Player.KickedFrom == RoomNumber ? 0 : RoomNumber });
 			_handlers["checkRoomController"] = _OnCheckRoomController;
 			_handlers["joinRoom"] = _OnJoinRoom;
 			_handlers["leaveRoom"] = _OnLeaveRoom;
@@ -364,6 +365,7 @@ namespace GameServerStandIn
 				_room.Controller = me;
 			}
 			p.LastScreen = "screen-" + _room.Number;
+			p.KickedFrom = 0;
 			p.LargestDanceRoom = Math.Max(p.LargestDanceRoom, _room.Members.Count);
 			_Send(s, _PlayerJoined(_room, me));
 			if (isNew)

@@ -556,6 +556,9 @@ namespace GameServerStandIn
 					_Send(m.Session, new JsonObject { ["func"] = "playerKicked", ["roomClosed"] = false, ["isRoomVip"] = false, ["isPlayerVip"] = false });
 				}
 				_RemoveMember(_room, m, "otherPlayerKicked");
+				// A kicked player's next hello must not send it back to the room it was kicked from.
+				m.Player.LastScreen = "";
+				m.Player.KickedFrom = _room.Number;
 				Log("kicked " + m.Player.Name);
 				return true;
 			}

@@ -50,6 +50,8 @@ namespace PlayerHost
     {
         private readonly PhoneOptions _options;
         private readonly TextWriter _out;
+        private readonly System.Diagnostics.Stopwatch _clock = new System.Diagnostics.Stopwatch();
+        private double _lastFrame;
 
         public Phone(PhoneOptions options, TextWriter output)
         {
@@ -99,18 +101,19 @@ namespace PlayerHost
             for (float t = 0; t < seconds; t += step) { EngineLoop.Frame(step); }
         }
 
-        /// <summary>Runs frames at the real clock's pace for the given time.</summary>
+        /// <summary>Runs frames at the real clock's pace for the given time. Each frame lasts the real
+        /// time since the last frame, so the time between calls (waiting for a command) counts too.</summary>
         public void RunRealTime(float seconds)
         {
-            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-            double last = 0;
+            if (!_clock.IsRunning) { _clock.Start(); }
+            double end = _clock.Elapsed.TotalSeconds + seconds;
             do
             {
                 System.Threading.Thread.Sleep(15);
-                double now = watch.Elapsed.TotalSeconds;
-                EngineLoop.Frame((float)(now - last));
-                last = now;
-            } while (last < seconds);
+                double now = _clock.Elapsed.TotalSeconds;
+                EngineLoop.Frame((float)(now - _lastFrame));
+                _lastFrame = now;
+            } while (_lastFrame < end);
         }
 
         /// <summary>Carries out one command line; returns false on quit.</summary>

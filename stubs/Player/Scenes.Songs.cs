@@ -1,7 +1,8 @@
 // Scene data of the songs part (what the editor would have saved): the cover flow's vertical
 // scroller of category rows, each row a horizontal scroller of song items; the expanded cover with
 // its texts, favourite button, click zone, video preview and full-screen video container; the
-// search view's grid of results and its filter; and every view's text scrollers.
+// search view's grid of results and its filter; every view's text scrollers; and the name of the
+// picture shown while a song's cover is not on the phone.
 using System.Collections.Generic;
 using System.Reflection;
 using EnhancedUI.EnhancedScroller;
@@ -21,6 +22,8 @@ namespace PlayerHost
 
         static partial void SongsData(GameObject core, GameObject canvas, List<Component> components)
         {
+            // The picture of a song whose cover is not on the phone yet (Resources/Textures/).
+            SceneData.Set(core.GetComponentInChildren<UIManager>(), "_songCoverBaseName", "SongCoverBase");
             CoverFlowData(canvas, components);
             CoverExpandData(canvas, components);
             SearchData(canvas, components);
@@ -229,7 +232,11 @@ namespace PlayerHost
             Text artist = Child(go, "_artistName").AddComponent<Text>();
             ((RectTransform)artist.transform).sizeDelta = new Vector2(SongItemSize, 40f);
             SceneData.Set(item, "_artistName", artist);
-            RawImage favorite = Child(go, "_favoriteIcon").AddComponent<RawImage>();
+            // The cover picture and the favourite icon are under the button: an empty item hides
+            // the button, and them with it.
+            GameObject button = Child(go, "_button");
+            SceneData.Set(item, "_thumbImg", Child(button, "_thumbImg").AddComponent<RawImage>());
+            RawImage favorite = Child(button, "_favoriteIcon").AddComponent<RawImage>();
             favorite.texture = new Texture2D(4, 4) { name = "favorite" };
             favorite.gameObject.SetActive(false);
             SceneData.Set(item, "_favoriteIcon", favorite);
@@ -238,7 +245,6 @@ namespace PlayerHost
             SceneData.Set(item, "_statsContainer", stats);
             SceneData.Set(item, "_bestScore", Child(stats, "_bestScore").AddComponent<Text>());
             SceneData.Set(item, "_bestStars", Child(stats, "_bestStars").AddComponent<RawImage>());
-            GameObject button = Child(go, "_button");
             button.AddComponent<IPointDownHandlerEvent>();
             SceneData.Set(item, "_button", button.AddComponent<Button>());
             components.Add(item);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources and JsonUtility. Resources reads the files of
-// src/Resources/ that the build copies beside the program; JsonUtility hands on to Newtonsoft.Json
-// with Unity's rules (public fields and [SerializeField] private ones; missing lists made empty).
+// src/Resources/ that the build copies beside the program (a .prefab file loads as a blank prefab);
+// JsonUtility hands on to Newtonsoft.Json with Unity's rules (public fields and [SerializeField]
+// private ones; missing lists made empty, lists never set written as empty ones).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,6 +60,13 @@ namespace UnityEngine
                 Texture2D tex = new Texture2D(2, 2) { name = name };
                 tex.LoadImage(File.ReadAllBytes(file));
                 return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+            }
+            if (Path.GetExtension(file) == ".prefab" && (type == null || type == typeof(GameObject) || type == typeof(Object)))
+            {
+                // A blank prefab: an empty object out of the scene, whose copies (Instantiate) run.
+                GameObject prefab = new GameObject(name, false);
+                EngineLoop.MarkAsPrefab(prefab);
+                return prefab;
             }
             if (!isImage && (type == null || type == typeof(TextAsset) || type == typeof(Object)))
             {
@@ -133,6 +141,7 @@ namespace UnityEngine
                 JsonProperty p = base.CreateProperty(member, memberSerialization);
                 p.Readable = true;
                 p.Writable = true;
+                if (IsList(p.PropertyType)) { p.ValueProvider = new EmptyListValueProvider(p.ValueProvider, p.PropertyType); }
                 return p;
             }
 
@@ -158,6 +167,20 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As the engine, a list or array never set is written as an empty one.</summary>
+        private class EmptyListValueProvider : IValueProvider
+        {
+            private readonly IValueProvider _inner;
+            private readonly Type _type;
+            public EmptyListValueProvider(IValueProvider inner, Type type) { _inner = inner; _type = type; }
+            public void SetValue(object target, object value) { _inner.SetValue(target, value); }
+            public object GetValue(object target) { return _inner.GetValue(target) ?? EmptyList(_type); }
+        }
+
+        private static bool IsList(Type type) { return type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>); }
+
+        private static object EmptyList(Type type) { return type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type); }
+
         private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
         {
             ContractResolver = new UnityContractResolver(),
@@ -174,8 +197,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.GetValue(o) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) { continue; }
-                    if (f.FieldType.IsArray) { f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0)); }
-                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(o, Activator.CreateInstance(f.FieldType)); }
+                    if (IsList(f.FieldType)) { f.SetValue(o, EmptyList(f.FieldType)); }
                     else if (f.FieldType == typeof(string)) { f.SetValue(o, string.Empty); }
                 }
             }
