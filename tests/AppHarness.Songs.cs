@@ -15,7 +15,7 @@ namespace Game.Tests
     public sealed partial class AppHarness
     {
         /// <summary>A server that knows this phone's player: the tutorials done and Cardboard Comet danced (7650).</summary>
-        public static GameServer StartServerWithReturningPlayer(string catalogueDir = null)
+        public static GameServer StartServerWithReturningPlayer(string catalogueDir = null, int xp = 0, int[] unlockedAvatars = null)
         {
             string dir = NewDataPath();
             Directory.CreateDirectory(dir);
@@ -23,7 +23,7 @@ namespace Game.Tests
             var record = new
             {
                 Id = "returning", FirstPartyId = "local-player", Name = "Local Player", OfferedCoins = 30,
-                LastRegenMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), UnlockedAvatars = new[] { 1, 2, 3 },
+                LastRegenMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), UnlockedAvatars = unlockedAvatars ?? new[] { 1, 2, 3 }, Xp = xp,
                 Highscores = new Dictionary<string, int> { { "CardboardComet", 7650 } },
                 FtueDatas = "{\"viewSaves\":[],\"states\":[" + states + "]}",
             };

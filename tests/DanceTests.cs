@@ -7,6 +7,8 @@ namespace Game.Tests
 {
     public class DanceTests
     {
+        private const string Recap = "Canvas/RecapScoreView/";
+
         /// <summary>Lobby, launch, a dance still then moving (the ratings follow the readings), the recap, then continue.</summary>
         [Fact]
         public void FreeSong_Launched_DancedStillThenMoving_RatingsDiffer_RecapThenContinue()
@@ -27,10 +29,40 @@ namespace Game.Tests
                 Assert.Equal(1, app.Sent("playerEndScore"));
                 Assert.NotEmpty(DatasManager.Instance.playerSaveJson.lastDancesPlayed);
                 // Continue after the first dance: the dancer card to edit first.
-                app.Tap("Canvas/RecapScoreView/_continueBtn");
+                app.RunUntil(() => UnityEngine.GameObject.Find(Recap + "_buttonsContainer/_continueBtn") != null, 15f, "the recap's end");
+                app.Tap(Recap + "_buttonsContainer/_continueBtn");
                 app.RunUntil(() => app.Shows(ControllerViewID.EditDancerCardPopup), 10f, "dancer card after the first dance");
                 app.Tap("Canvas/EditDancerCardPopupView/_saveBtn");
                 app.RunUntil(() => app.Shows(ControllerViewID.CoverFlowView) && !app.Shows(ControllerViewID.EditDancerCardPopup), 10f, "song choice after the dancer card");
+            }
+        }
+
+        /// <summary>
+        /// The recap's steps in turn: the score counts up to the server's, the level bar goes from
+        /// the level before the song to the one the server sends, the song's avatar (already owned)
+        /// shows, then the replay button comes back.
+        /// </summary>
+        [Fact]
+        public void Recap_CountsUpTheScore_RaisesTheLevel_ShowsTheAvatar_ThenReplay()
+        {
+            using (GameServerStandIn.GameServer server = AppHarness.StartServerWithReturningPlayer(xp: 990, unlockedAvatars: new[] { 1, 2, 3, 4 }))
+            using (AppHarness app = new AppHarness(server))
+            {
+                app.JoinAndOpenLobby("LemonRocket", "warmup", true);
+                app.Tap("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => { app.Move(true); return app.Shows(ControllerViewID.RecapScoreView); }, 40f, "recap");
+                Text level = app.View<RecapScoreView>().transform.Find("_levelStepScript/levelObjectAnimator/_levelValue").GetComponent<Text>();
+                app.RunUntil(() => level.gameObject.activeInHierarchy && level.text == "1", 10f, "the level before the song");
+                app.RunUntil(() => UnityEngine.GameObject.Find(Recap + "_buttonsContainer/_replayBtn") != null, 10f, "replay at the end");
+
+                Assert.True(AppCoreDatas.Instance.PlayerLevel > 1);
+                Assert.Equal(AppCoreDatas.Instance.PlayerLevel.ToString(), level.text);
+                string score = UnityEngine.GameObject.Find(Recap + "_scoreStepScript/_playerScore").GetComponent<Text>().text;
+                Assert.NotEqual("0", score);
+                Assert.Equal(Utils.StringProcessor.FormatScore(GameManager.Instance.ScoreFromServer), score);
+                Assert.Contains(UnityEngine.AudioSource.Played, c => c.StartsWith("RecapScoreIncrement"));
+                Assert.True(UnityEngine.GameObject.Find(Recap + "_scoreStepScript/Star1").activeSelf);
+                app.RunUntil(() => UnityEngine.GameObject.Find(Recap + "_rewardStepScript/avatarObjectAnimator/Avatar")?.GetComponent<RawImage>().texture != null, 10f, "the song's avatar");
             }
         }
 

@@ -100,6 +100,23 @@ namespace PlayerHost
             return go.AddComponent<LocalizedText>();
         }
 
+        /// <summary>
+        /// A state of an animator's controller, as the editor saves it: entered by the trigger (or
+        /// bool) <paramref name="parameter"/>, showing and hiding the children at the given paths,
+        /// its clip raising the events on the object's scripts.
+        /// </summary>
+        private static AnimatorState State(string parameter, string[] show, string[] hide, params AnimationEvent[] events)
+        {
+            AnimationClip clip = new AnimationClip { name = parameter, length = events.Select(e => e.time).DefaultIfEmpty(0f).Max(), events = events };
+            return new AnimatorState { name = parameter, parameter = parameter, motion = clip, show = show ?? new string[0], hide = hide ?? new string[0] };
+        }
+
+        /// <summary>An event of a clip: the method it calls on the object's scripts at that time of the clip.</summary>
+        private static AnimationEvent Event(string method, float time, string parameter = null)
+        {
+            return new AnimationEvent { functionName = method, time = time, stringParameter = parameter };
+        }
+
         private static GameObject Child(GameObject parent, string name)
         {
             GameObject go = new GameObject(name);

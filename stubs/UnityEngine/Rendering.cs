@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's rendering, animation and sound: nothing is drawn or heard.
-// Textures know their size, an Animator keeps its parameters (its states end at once: no clips),
+// Textures know their size, an Animator keeps its parameters (its states end at once for the scripts
+// that poll them; the states its controller names play their clip's events and show or hide children),
 // an AudioSource records what it plays, a ParticleSystem counts what it emits.
 using System;
 using System.Collections.Generic;
@@ -262,6 +263,24 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        /// <summary>The states the editor's controller holds that scripts wait on (none: parameters only).</summary>
+        public AnimatorState[] states { get; set; } = new AnimatorState[0];
+    }
+
+    /// <summary>
+    /// A state of the editor's controller: entered when its trigger is set or its bool is set to
+    /// <see cref="value"/> (no parameter: the state the animator starts in when enabled). On entry
+    /// it shows and hides the children at the given paths; then its clip's events call the named
+    /// methods of the object's scripts at their times (a looping clip raises them on each loop).
+    /// </summary>
+    public class AnimatorState
+    {
+        public string name { get; set; }
+        public string parameter { get; set; }
+        public bool value { get; set; } = true;
+        public AnimationClip motion { get; set; }
+        public string[] show { get; set; } = new string[0];
+        public string[] hide { get; set; } = new string[0];
     }
 
     public struct AnimatorStateInfo
@@ -271,10 +290,19 @@ namespace UnityEngine
         public bool IsName(string name) { return false; }
     }
 
-    /// <summary>Keeps the parameters it is given; with no clips, each state ends as soon as it is entered.</summary>
+    /// <summary>
+    /// Keeps the parameters it is given; each state ends as soon as it is entered for the scripts
+    /// that poll it. A trigger or bool that enters one of its controller's states plays that state
+    /// (children shown and hidden at once, the clip's events raised from the next LateUpdate on, at
+    /// its speed); being disabled leaves the state, being enabled enters the starting one.
+    /// </summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        private AnimatorState _state;
+        private float _stateTime;
+        private int _fired;
+        private int _entries;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; } = new RuntimeAnimatorController();
         public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
         public float speed { get; set; } = 1f;
@@ -282,10 +310,21 @@ namespace UnityEngine
         public bool isInitialized { get { return true; } }
         public int layerCount { get { return 1; } }
         public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
-        public void SetTrigger(string name) { _values[name] = true; }
+        public void SetTrigger(string name)
+        {
+            _values[name] = true;
+            if (Enter(name, true, true)) { _values.Remove(name); }
+        }
+
         public void SetTrigger(int id) { _values[id.ToString()] = true; }
         public void ResetTrigger(string name) { _values.Remove(name); }
-        public void SetBool(string name, bool value) { _values[name] = value; }
+
+        public void SetBool(string name, bool value)
+        {
+            _values[name] = value;
+            Enter(name, value, false);
+        }
+
         public void SetBool(int id, bool value) { _values[id.ToString()] = value; }
         public bool GetBool(string name) { return _values.TryGetValue(name, out object v) && v is bool b && b; }
         public void SetInteger(string name, int value) { _values[name] = value; }
@@ -298,6 +337,59 @@ namespace UnityEngine
         public void Rebind() { }
         public void Update(float deltaTime) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+
+        /// <summary>Enters the state that the parameter's new value leads to (a bool's only when it is not there already).</summary>
+        private bool Enter(string parameter, bool value, bool trigger)
+        {
+            AnimatorState state = runtimeAnimatorController?.states.FirstOrDefault(s => s.parameter == parameter && s.value == value);
+            if (state == null || (!trigger && state == _state)) { return false; }
+            _state = state;
+            _stateTime = 0f;
+            _fired = 0;
+            _entries++;
+            foreach (string path in state.show) { transform.Find(path)?.gameObject.SetActive(true); }
+            foreach (string path in state.hide) { transform.Find(path)?.gameObject.SetActive(false); }
+            return true;
+        }
+
+        private void OnEnable()
+        {
+            if (runtimeAnimatorController != null && runtimeAnimatorController.states.Any(s => s.parameter == null)) { Enter(null, true, true); }
+        }
+
+        private void OnDisable() { _state = null; }
+
+        private void LateUpdate()
+        {
+            AnimationClip clip = _state?.motion;
+            if (clip == null || speed <= 0f) { return; }
+            int entry = _entries;
+            _stateTime += Time.deltaTime * speed;
+            AnimationEvent[] events = clip.events.OrderBy(e => e.time).ToArray();
+            while (entry == _entries && _fired < events.Length && events[_fired].time <= _stateTime) { Raise(events[_fired++]); }
+            if (entry == _entries && clip.wrapMode == WrapMode.Loop && clip.length > 0f && _stateTime >= clip.length)
+            {
+                _stateTime -= clip.length;
+                _fired = 0;
+            }
+        }
+
+        /// <summary>Calls the event's method on each script of the object, with the parameter its signature takes.</summary>
+        private void Raise(AnimationEvent e)
+        {
+            bool received = false;
+            foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
+            {
+                System.Reflection.MethodInfo m = EngineLoop.FindMethod(mb.GetType(), e.functionName);
+                if (m == null) { continue; }
+                received = true;
+                Type p = m.GetParameters().Select(x => x.ParameterType).FirstOrDefault();
+                object arg = p == null ? null : p == typeof(string) ? e.stringParameter : p == typeof(float) ? e.floatParameter
+                    : p == typeof(int) ? e.intParameter : p.IsEnum ? Enum.ToObject(p, e.intParameter) : (object)e;
+                EngineLoop.CallMessage(mb, e.functionName, arg);
+            }
+            if (!received) { Debug.LogError("AnimationEvent '" + e.functionName + "' on animator " + name + " has no receiver"); }
+        }
     }
 
     public class Animation : Behaviour
