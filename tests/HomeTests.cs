@@ -51,6 +51,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Once the songs and avatars are in, Home's count climbs to the number of songs, once per connection.</summary>
+        [Fact]
+        public void SongCount_ClimbsToTheNumberOfSongs_AgainAfterALostLink()
+        {
+            using (GameServerStandIn.GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = new AppHarness(server))
+            {
+                app.StartToHome();
+                UnityEngine.UI.Text count = app.View<HomeView>().GetComponentInChildren<HomeLoading>()._allSongText;
+                app.RunUntil(() => count.text == "4", 10f, "the song count");
+                app.Run(2f);
+                Assert.Single(AudioSource.Played, "UI_MapCountLoop");
+
+                server.Stop();
+                app.RunUntil(() => app.Shows(ControllerViewID.MetaPopup), 10f, "error popup");
+                server.Start();
+                app.TapPopupButton("Canvas/MetaPopup/_containerButton/genericButton(Clone)");
+                app.RunUntil(() => AudioSource.Played.Count(c => c == "UI_MapCountLoop") == 2 && count.text == "4", 10f, "the count again");
+            }
+        }
+
         [Fact]
         public void BackKey_HidesThePopup_AndOnHomeMovesTheAppToTheBackground()
         {

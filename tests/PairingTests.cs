@@ -65,6 +65,23 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The QR code step is hidden by the result and shown again, so the reader reads the next code.</summary>
+        [Fact]
+        public void QRCodeOfAWrongRoom_ShowsWrongRoom_ThenTheRightRoomsCodeJoins()
+        {
+            using (AppHarness app = new AppHarness())
+            {
+                app.OpenOnBoarding();
+                app.Phone.Execute("scan https://example.invalid/pair?r=" + (app.Server.RoomNumber + 1), false);
+                app.RunUntil(() => app.JoinFeedback() == Loc(2768), 10f, "wrong room shown");
+                app.Run(3.5f);
+                Assert.True(app.Shows(ControllerViewID.OnBoardingView));
+                app.Phone.Execute("scan https://example.invalid/pair?r=" + app.Server.RoomNumber, false);
+                app.WaitJoined();
+                Assert.Equal(app.Server.RoomNumber, AppCoreDatas.Instance.roomNumber);
+            }
+        }
+
         [Fact]
         public void LeaveFromTheRoomView_SendsLeaveRoom_AndGoesHome()
         {

@@ -181,11 +181,14 @@ namespace WelsaRix
         /// </summary>
         private void _LoadServerDatas()
         {
+            EventManager.Instance.SendEvent(EventSignal.DataDownloadingStart);
+            _OnServerDataLoaded();
             if ((_states & States.SongsCatsJsonDownloaded) == 0)
             {
                 SongData.Instance.InitSongData(_apiBasePath).Then(() =>
                 {
                     _states |= States.SongsCatsJsonDownloaded;
+                    _OnServerDataLoaded();
                 });
             }
             if ((_states & States.AvatarsJsonDownloaded) == 0)
@@ -193,9 +196,23 @@ namespace WelsaRix
                 AvatarPlayerData.Instance.InitAvatarPlayerDatas(_apiBasePath).Then(() =>
                 {
                     _states |= States.AvatarsJsonDownloaded;
+                    _OnServerDataLoaded();
                 });
             }
             ProcessShopDatas(false);
+        }
+
+        /// <summary>
+        /// Loading is done once the songs and the avatars are both in (at once when a reconnection
+        /// finds them loaded already).
+        /// </summary>
+        private void _OnServerDataLoaded()
+        {
+            States datas = States.SongsCatsJsonDownloaded | States.AvatarsJsonDownloaded;
+            if ((_states & datas) == datas)
+            {
+                EventManager.Instance.SendEvent(EventSignal.DataDownloadingDone);
+            }
         }
 
         private void _OnDisconnected(object arg)

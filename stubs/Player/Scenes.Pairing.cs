@@ -14,8 +14,13 @@ namespace PlayerHost
         static partial void PairingData(GameObject core, GameObject canvas, List<Component> components)
         {
             OnBoardingView onBoarding = canvas.GetComponentInChildren<OnBoardingView>(true);
-            // The steps are driven by the animator whose controller is named "States".
-            onBoarding.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "States" };
+            // The steps are driven by the animator whose controller is named "States": the result
+            // hides the QR code step (its reader stops) and the QR code step shows it again.
+            onBoarding.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "States",
+                states = new[] { State("ShowResult", null, new[] { "_qrCodeStep" }), State("ShowQRCode", new[] { "_qrCodeStep" }, null) },
+            };
 
             QRCodeStep qrCodeStep = Child(onBoarding.gameObject, "_qrCodeStep").AddComponent<QRCodeStep>();
             SceneData.Set(onBoarding, "_qrCodeStep", qrCodeStep);

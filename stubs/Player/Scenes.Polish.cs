@@ -1,5 +1,5 @@
-// Scene data of the sounds, the localized labels, the gradient texts and the coin curves: what the
-// editor would have saved for them in scene "Main".
+// Scene data of the sounds, the localized labels, the gradient texts, Home's loading animator and the
+// coin curves: what the editor would have saved for them in scene "Main".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +57,15 @@ namespace PlayerHost
             ColorToolManager colors = core.GetComponentInChildren<ColorToolManager>();
             colors.ColorObjectList.Add(new ColorObject { name = "SongCount", gradiantID = default(GradiantColorType), topColor = new Color32(255, 214, 0, 255), bottomColor = new Color32(255, 96, 0, 255) });
             HomeLoading loading = homeView.GetComponentInChildren<HomeLoading>(true);
-            loading.gameObject.AddComponent<Animator>();
+            // Its "Loading" animator shows the loading feedback while the server's data load; once
+            // loaded, its looping clip's event asks for the song count's climb (which runs once).
+            Child(loading.gameObject, "LoadingFeedback").AddComponent<Image>().sprite = SceneData.BlankSprite("Loading");
+            AnimatorState loaded = State("Loading", null, new[] { "LoadingFeedback" }, Event("TweenSongCount", 0.5f));
+            loaded.name = "Loaded";
+            loaded.value = false;
+            loaded.motion.length = 1f;
+            loaded.motion.wrapMode = WrapMode.Loop;
+            loading.gameObject.AddComponent<Animator>().runtimeAnimatorController.states = new[] { State("Loading", new[] { "LoadingFeedback" }, null), loaded };
             GameObject count = Child(loading.gameObject, "_allSongText");
             loading._allSongText = count.AddComponent<Text>();
             loading._allSongText.fontSize = 60;
