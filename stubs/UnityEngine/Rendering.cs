@@ -357,7 +357,11 @@ namespace UnityEngine
             if (runtimeAnimatorController != null && runtimeAnimatorController.states.Any(s => s.parameter == null)) { Enter(null, true, true); }
         }
 
-        private void OnDisable() { _state = null; }
+        private void OnDisable()
+        {
+            _state = null;
+            _entries++;
+        }
 
         private void LateUpdate()
         {
