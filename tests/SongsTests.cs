@@ -148,7 +148,7 @@ namespace Game.Tests
                 app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "dance view");
                 server.RunCommand("end");
                 app.RunUntil(() => app.Shows(ControllerViewID.RecapScoreView) && AppCoreDatas.Instance.ListHighScore.Count == 2, 10f, "high scores after the dance");
-                app.Tap("Canvas/RecapScoreView/_continueBtn");
+                app.Tap("Canvas/RecapScoreView/_buttonsContainer/_continueBtn");
                 app.RunUntil(() => app.Shows(ControllerViewID.CoverFlowView), 10f, "cover flow");
                 app.TapWhenReady("Canvas/CoverFlowView/_searchViewButton");
                 app.RunUntil(() => app.Shows(ControllerViewID.SearchView) && Results(app).Length == 4, 5f, "all songs listed");
