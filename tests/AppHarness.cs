@@ -116,7 +116,7 @@ namespace Game.Tests
             {
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
                 {
-                    if (!f.IsLiteral && !f.IsInitOnly && f.Name == "s_instance") { f.SetValue(null, null); }
+                    if (!f.IsLiteral && !f.IsInitOnly && (f.Name == "s_instance" || f.Name == "<Instance>k__BackingField")) { f.SetValue(null, null); }
                 }
             }
         }
