@@ -176,6 +176,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Maintenance_ToCome_IsAnnouncedOnTheSongListAtItsNoticeTime()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = AppHarness.Fresh(server))
+            {
+                app.StartToHome();
+                server.SetMaintenance(20, 50, 0.05);
+                app.View<CoverFlowView>().CheckMaintenance = true; // as the end of a dance sets it
+                app.Tap("Canvas/HomeView/_playButton");
+                app.RunUntil(() => app.Shows(V.CoverFlowView) && server.GetLog().Any(l => l.Contains("/entities")), 5f, "maintenance asked");
+                Assert.False(app.Shows(V.MetaPopup));
+                app.RunUntil(() => app.Screen().Contains("Maintenance coming up"), 10f, "notice");
+                Assert.True(app.Shows(V.CoverFlowView));
+            }
+        }
+
+        [Fact]
         public void Maintenance_OneToComeIsFoundWithItsNoticeAhead_NoneGivesNothing()
         {
             using (GameServer server = AppHarness.StartServerWithReturningPlayer())

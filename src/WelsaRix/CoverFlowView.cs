@@ -213,7 +213,25 @@ namespace WelsaRix
 
         IEnumerator _RefreshMainenanceNotifTimer()
         {
-            yield break;
+            // Waits for the maintenance's notice time, then asks again and announces the one
+            // still to come.
+            while (MasterNetManager.Instance.ComputeMaintenanceNotifDelay())
+            {
+                yield return new WaitForSeconds(1f);
+            }
+            MasterNetManager.Instance.ManageMaintenance(
+                (maintenance, thereIsMaint) =>
+                {
+                    MetaPopup popup = UIManager.Instance.GetController<MetaPopup>(ControllerViewID.MetaPopup);
+                    if (null == maintenance || thereIsMaint || popup.IsShowed)
+                    {
+                        return;
+                    }
+                    Localization.LocalizationManager loc = Localization.LocalizationManager.Instance;
+                    popup.SetOneButtonPopup(loc.GetLocalizedString(Localization.LocalizationManager.MAINT_UPCOMING_BASE) + "\n" + loc.GetLocalizedString(Localization.LocalizationManager.MAINT_UPCOMING_DURATION),
+                        null, loc.GetLocalizedString(Localization.LocalizationManager.MAINT_UPCOMING_TITLE));
+                    UIManager.Instance.ShowView(popup);
+                });
         }
 
         void _CheckMaintenance()
