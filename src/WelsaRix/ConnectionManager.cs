@@ -282,7 +282,8 @@ namespace WelsaRix
             if (_receiveThread != null)
             {
                 // The reader is not aborted: it ends by itself when its read fails on the closed
-                // socket below, or when it finds _tcp nulled.
+                // socket below, or when it finds _tcp nulled, and, no longer the reader, reports
+                // no disconnection.
                 _receiveThread = null;
             }
 
@@ -396,7 +397,7 @@ namespace WelsaRix
                         {
                             // A failed read is reported as a disconnection only when the socket
                             // says it is no longer connected; the thread ends either way.
-                            if (_tcp != null && !_tcp.Connected)
+                            if (_receiveThread == Thread.CurrentThread && _tcp != null && !_tcp.Connected)
                             {
                                 _QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);                            }
                             break;
@@ -405,7 +406,10 @@ namespace WelsaRix
                         // A read of 0 bytes means the server closed the link.
                         if (bufferReadSize == 0)
                         {
-                            _QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);
+                            if (_receiveThread == Thread.CurrentThread)
+                            {
+                                _QueueFunctionalEvent(MessageType.DISCONNECT_FROM_SERVER, string.Empty);
+                            }
                             break;
                         }
 
