@@ -176,7 +176,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Maintenance_ToCome_IsAnnouncedOnTheSongListAtItsNoticeTime()
+        public void Maintenance_ToCome_IsAnnouncedOnTheSongListAtItsNoticeTime_NoneGivesNothing()
         {
             using (GameServer server = AppHarness.StartServerWithReturningPlayer())
             using (AppHarness app = AppHarness.Fresh(server))
@@ -185,31 +185,16 @@ namespace Game.Tests
                 server.SetMaintenance(20, 50, 0.05);
                 app.View<CoverFlowView>().CheckMaintenance = true; // as the end of a dance sets it
                 app.Tap("Canvas/HomeView/_playButton");
-                app.RunUntil(() => app.Shows(V.CoverFlowView) && server.GetLog().Any(l => l.Contains("/entities")), 5f, "maintenance asked");
+                app.RunUntil(() => app.Shows(V.CoverFlowView) && MasterNetManager.Instance.ComputeMaintenanceNotifDelay(), 5f, "maintenance found with its notice ahead");
                 Assert.False(app.Shows(V.MetaPopup));
                 app.RunUntil(() => app.Screen().Contains("Maintenance coming up"), 10f, "notice");
                 Assert.True(app.Shows(V.CoverFlowView));
-            }
-        }
-
-        [Fact]
-        public void Maintenance_OneToComeIsFoundWithItsNoticeAhead_NoneGivesNothing()
-        {
-            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
-            using (AppHarness app = AppHarness.Fresh(server))
-            {
-                app.StartToHome();
-                server.SetMaintenance(20, 50, 10);
-                List<(WSManager.Maintenance, bool)> found = new List<(WSManager.Maintenance, bool)>();
-                MasterNetManager.Instance.ManageMaintenance((m, inProgress) => found.Add((m, inProgress)));
-                app.RunUntil(() => found.Count == 1, 10f, "maintenance asked");
-                Assert.False(found[0].Item2);
-                Assert.True(MasterNetManager.Instance.ComputeMaintenanceNotifDelay());
 
                 server.ClearMaintenance();
+                List<(WSManager.Maintenance, bool)> found = new List<(WSManager.Maintenance, bool)>();
                 MasterNetManager.Instance.ManageMaintenance((m, inProgress) => found.Add((m, inProgress)));
-                app.RunUntil(() => found.Count == 2, 10f, "asked again");
-                Assert.Null(found[1].Item1);
+                app.RunUntil(() => found.Count == 1, 10f, "asked again");
+                Assert.Null(found[0].Item1);
                 Assert.False(MasterNetManager.Instance.ComputeMaintenanceNotifDelay());
             }
         }
