@@ -96,14 +96,31 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeepLink_IntoASong_OpensTheListOnItsCategoryWithTheSongSelected()
+        public void DeepLink_IntoASong_OnAPairedPhone_OpensTheListOnItsCategoryWithTheSongSelected()
         {
+            string data = AppHarness.NewDataPath();
             using (GameServer server = AppHarness.StartServerWithReturningPlayer())
-            using (AppHarness app = AppHarness.Fresh(server, o => o.PushUrl = "welsarix://CoverFlowView?categoryID=nightshift&songID=TeacupThunder"))
             {
-                app.StartToHome();
-                app.WaitShown(V.CoverExpandView);
-                Assert.True(app.SongItem("TeacupThunder", "nightshift").Selected);
+                using (AppHarness first = new AppHarness(server, data))
+                {
+                    first.StartToHome();
+                    first.Tap("Canvas/HomeView/_playButton");
+                    first.RunUntil(() => first.Shows(V.CoverFlowView) && UIManager.Instance.IsInputsActive, 10f, "song list");
+                    first.Tap("Canvas/HeaderView/_roomView/_onboardButton");
+                    first.RunUntil(() => first.Shows(V.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
+                    first.JoinOnKeyPad(server.RoomNumber.ToString());
+                    first.WaitJoined();
+                }
+                // The phone rejoins its room at start; the list's rest on no song must not undo the link.
+                using (AppHarness app = AppHarness.Fresh(server, o => o.PushUrl = "welsarix://CoverFlowView?categoryID=nightshift&songID=TeacupThunder", data))
+                {
+                    app.StartToHome();
+                    app.WaitShown(V.CoverExpandView);
+                    app.Run(1f);
+                    Assert.True(AppCoreDatas.Instance.IsPaired);
+                    Assert.True(app.Shows(V.CoverExpandView));
+                    Assert.True(app.SongItem("TeacupThunder", "nightshift").Selected);
+                }
             }
         }
 
@@ -271,6 +288,18 @@ namespace Game.Tests
                 app.WaitShown(V.MetaPopup);
                 Assert.False(launcher.IsAppConnected());
                 Assert.Contains("The TV has been disconnected.\\nLiving room TV", app.Screen());
+
+                // Opened again after that disconnect, the dialog shows its toggle on and leaves the new TV connected.
+                app.TapPopupButton("Canvas/MetaPopup/_containerButton/genericButton(Clone)");
+                app.RunUntil(() => !app.Shows(V.MetaPopup) && UIManager.Instance.IsInputsActive, 5f, "popup closed");
+                app.Tap("Canvas/HomeView/_chromecastButton");
+                app.Phone.Tap("Canvas/CastListDialogPopUp/contentPanel/listElementPrefab(Clone)[1]/button");
+                app.RunUntil(() => launcher.IsAppConnected(), 5f, "connected again");
+                app.Tap("Canvas/HomeView/_chromecastButton");
+                app.Run(1f);
+                Assert.True(app.Shows(V.CastDisconnectDialogPopup));
+                Assert.True(launcher.IsAppConnected());
+                Assert.Equal("Bedroom TV", launcher.GetSelectedCastDevice().DeviceName);
             }
         }
 

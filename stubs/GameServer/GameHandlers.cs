@@ -482,6 +482,8 @@ namespace GameServerStandIn
 
 		private void _OnNavRest(Session s, JsonObject m)
 		{
+			// A screen can't rest on no song: a list shown before any song is chosen is not relayed.
+			if (string.IsNullOrEmpty(J.Str(m, "song"))) { return; }
 			foreach (Session to in _Audience(s))
 			{
 				_Send(to, new JsonObject { ["func"] = "navRest", ["song"] = J.Str(m, "song"), ["category"] = J.Str(m, "category"), ["sender"] = J.Str(m, "sender") ?? "app" });
