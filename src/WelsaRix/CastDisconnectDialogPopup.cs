@@ -43,8 +43,8 @@ namespace WelsaRix
 
             });
 
-            // The handler runs on any change of the toggle, so an on-to-off and an off-to-on
-            // change both start a disconnect.
+            // A change made by the user starts a disconnect; the show sets the toggle back on
+            // without raising this.
             _disconnectToggle.onValueChanged.AddListener((value) =>
             {
                 _disconnectButtonAnim(value);
@@ -91,7 +91,7 @@ namespace WelsaRix
         protected override void _OnPreShow(ControllerView contrViewToHide)
         {
             _ButtonSetup();
-            _disconnectToggle.isOn = true;
+            _disconnectToggle.SetIsOnWithoutNotify(true);
             _disconnectButtonAnim(true);
         }
 
