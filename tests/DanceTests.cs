@@ -93,9 +93,14 @@ namespace Game.Tests
                 app.Tap("Canvas/LobbyView/_startButton");
                 app.RunUntil(() => app.Shows(ControllerViewID.CoinRegenPopup), 10f, "not enough coins");
                 Assert.Equal(0, app.Sent("songLaunch"));
-                // A second controller takes the room: the lobby names who picks the song.
+                // A second controller takes the room: the lobby names who picks the song instead of the master's controls.
                 server.RunCommand("controller Bob");
                 app.RunUntil(() => app.Screen().Contains("text \"Bob is the room master and picks the song.\""), 5f, "master's name");
+                Assert.DoesNotContain("button Canvas/LobbyView/_startButton", app.Screen());
+                // Master again: the controls come back and the other master's sentence goes.
+                server.RunCommand("controller");
+                app.RunUntil(() => app.Screen().Contains("button Canvas/LobbyView/_startButton"), 5f, "master's controls");
+                Assert.DoesNotContain("Bob is the room master", app.Screen());
             }
         }
 

@@ -1,5 +1,5 @@
-// Scene data of the dance part (what the editor would have saved): the lobby's coach lines, its coach
-// item prefab (a toggle with its coach images) and its song tag sprites; the dance view's score
+// Scene data of the dance part (what the editor would have saved): the lobby's master and slave
+// states, its coach lines, its coach item prefab (a toggle with its coach images) and its song tag sprites; the dance view's score
 // slider and star animators; the recap's steps (header, score with its stars, level bar, reward),
 // each played by its animator, whose states show its parts and whose clips' events move it on, and
 // the container of its replay and continue buttons.
@@ -15,6 +15,13 @@ namespace PlayerHost
         static partial void DanceData(GameObject core, GameObject canvas, List<Component> components)
         {
             LobbyView lobby = canvas.GetComponentInChildren<LobbyView>(true);
+            // The song card's states show the master's part (the start button, its price and the
+            // song's tag) or the sentence that names the master, and hide the other.
+            string[] masterPart = { "_startButton", "_pppPriceText", "_songTagObject" };
+            lobby.GetComponent<Animator>().runtimeAnimatorController.states = new[]
+            {
+                State("Master", masterPart, new[] { "_slaveMasterRoomTxt" }), State("Slave", new[] { "_slaveMasterRoomTxt" }, masterPart),
+            };
             // The ghost toggle plays its on/off state through its own animator.
             lobby.transform.Find("_neverDanceAloneObj").gameObject.AddComponent<Animator>();
             SceneData.Set(lobby, "_lines", new[] { Child(lobby.gameObject, "Line0"), Child(lobby.gameObject, "Line1") });
