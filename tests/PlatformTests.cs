@@ -103,10 +103,8 @@ namespace Game.Tests
             {
                 using (AppHarness first = new AppHarness(server, data))
                 {
-                    first.StartToHome();
-                    first.Tap("Canvas/HomeView/_playButton");
-                    first.RunUntil(() => first.Shows(V.CoverFlowView) && UIManager.Instance.IsInputsActive, 10f, "song list");
-                    first.Tap("Canvas/HeaderView/_roomView/_onboardButton");
+                    first.OpenCoverFlow();
+                    first.TapWhenReady("Canvas/HeaderView/_roomView/_onboardButton");
                     first.RunUntil(() => first.Shows(V.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
                     first.JoinOnKeyPad(server.RoomNumber.ToString());
                     first.WaitJoined();
