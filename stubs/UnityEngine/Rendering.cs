@@ -300,6 +300,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         private AnimatorState _state;
+        private AnimationEvent[] _events;
         private float _stateTime;
         private int _fired;
         private int _entries;
@@ -344,6 +345,7 @@ namespace UnityEngine
             AnimatorState state = runtimeAnimatorController?.states.FirstOrDefault(s => s.parameter == parameter && s.value == value);
             if (state == null || (!trigger && state == _state)) { return false; }
             _state = state;
+            _events = state.motion?.events.OrderBy(e => e.time).ToArray();
             _stateTime = 0f;
             _fired = 0;
             _entries++;
@@ -369,8 +371,7 @@ namespace UnityEngine
             if (clip == null || speed <= 0f) { return; }
             int entry = _entries;
             _stateTime += Time.deltaTime * speed;
-            AnimationEvent[] events = clip.events.OrderBy(e => e.time).ToArray();
-            while (entry == _entries && _fired < events.Length && events[_fired].time <= _stateTime) { Raise(events[_fired++]); }
+            while (entry == _entries && _fired < _events.Length && _events[_fired].time <= _stateTime) { Raise(_events[_fired++]); }
             if (entry == _entries && clip.wrapMode == WrapMode.Loop && clip.length > 0f && _stateTime >= clip.length)
             {
                 _stateTime -= clip.length;
