@@ -1,3 +1,4 @@
+using System.Linq;
 using GameServerStandIn;
 using Localization;
 using WelsaRix;
@@ -143,18 +144,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void JoinWhileAnotherControls_IsNotController_UntilControllerChanged()
+        public void JoinWhileAnotherControls_IsNotController_ShowsTheHostsCard_UntilControllerChanged()
         {
-            using (AppHarness app = new AppHarness())
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer())
+            using (AppHarness app = new AppHarness(server))
             {
-                app.Server.RunCommand("controller Bob");
-                app.OpenOnBoarding();
-                app.JoinOnKeyPad(app.Server.RoomNumber.ToString());
+                server.RunCommand("controller Bob");
+                app.OpenCoverFlow();
+                app.TapWhenReady("Canvas/HeaderView/_roomView/_onboardButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
+                app.JoinOnKeyPad(server.RoomNumber.ToString());
                 app.WaitJoined();
                 Assert.False(AppCoreDatas.Instance.PlayerIsMaster);
                 Assert.Equal("Bob", AppCoreDatas.Instance.MasterName);
+                // The host's card reads the host when the song list shows again: Home, then Play.
+                app.TapWhenReady("Canvas/HeaderView/_backButtonAnim");
+                app.WaitShown(ControllerViewID.HomeView);
+                app.TapWhenReady("Canvas/HomeView/_playButton");
+                app.RunUntil(() => AppHarness.ShownAt(AppHarness.HostCard + "Name") == "Bob", 5f, "host's card");
+                string sent = server.GetLog().Last(l => l.Contains("\"controllerGlobalLevel\":")).Split("\"controllerGlobalLevel\":")[1].Split(',')[0];
+                Assert.Equal(sent, AppHarness.ShownAt(AppHarness.HostCard + "Level"));
 
-                app.Server.RunCommand("controller " + AppCoreDatas.Instance.PlayerName);
+                server.RunCommand("controller " + AppCoreDatas.Instance.PlayerName);
                 app.RunUntil(() => AppCoreDatas.Instance.PlayerIsMaster, 5f, "controller changed");
             }
         }

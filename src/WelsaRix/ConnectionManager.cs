@@ -1343,6 +1343,7 @@ namespace WelsaRix
             newController.name = player.controllerName;
             newController.avatar = player.controllerAvatar;
             newController.country = player.controllerCountry;
+            newController.globalLevel = player.controllerGlobalLevel;
             change.newController = newController;
 
             appCoreDatas.NbPlayerMap = player.numberOfPlayersInRoom;
