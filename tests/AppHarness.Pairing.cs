@@ -36,6 +36,14 @@ namespace Game.Tests
             RunUntil(() => Shows(ControllerViewID.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
         }
 
+        /// <summary>A returning player's song list, then the header's join button.</summary>
+        public void OpenOnBoardingFromHeader()
+        {
+            OpenCoverFlow();
+            TapWhenReady("Canvas/HeaderView/_roomView/_onboardButton");
+            RunUntil(() => Shows(ControllerViewID.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
+        }
+
         private static Transform FirstCover()
         {
             return Object.FindObjectsOfType<ChooseSongItem>().Select(c => c.transform.Find("_button")).FirstOrDefault(b => b != null && b.gameObject.activeInHierarchy);

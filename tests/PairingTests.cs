@@ -150,9 +150,7 @@ namespace Game.Tests
             using (AppHarness app = new AppHarness(server))
             {
                 server.RunCommand("controller Bob");
-                app.OpenCoverFlow();
-                app.TapWhenReady("Canvas/HeaderView/_roomView/_onboardButton");
-                app.RunUntil(() => app.Shows(ControllerViewID.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
+                app.OpenOnBoardingFromHeader();
                 app.JoinOnKeyPad(server.RoomNumber.ToString());
                 app.WaitJoined();
                 Assert.False(AppCoreDatas.Instance.PlayerIsMaster);

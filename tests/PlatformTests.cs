@@ -103,9 +103,7 @@ namespace Game.Tests
             {
                 using (AppHarness first = new AppHarness(server, data))
                 {
-                    first.OpenCoverFlow();
-                    first.TapWhenReady("Canvas/HeaderView/_roomView/_onboardButton");
-                    first.RunUntil(() => first.Shows(V.OnBoardingView) && UIManager.Instance.IsInputsActive, 5f, "onboarding popup");
+                    first.OpenOnBoardingFromHeader();
                     first.JoinOnKeyPad(server.RoomNumber.ToString());
                     first.WaitJoined();
                 }
