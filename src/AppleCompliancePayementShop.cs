@@ -18,8 +18,10 @@ public class AppleCompliancePayementShop : BaseObjectCoverflowScroll {
         base.SetData(data);
 
         _appleCompliancePayementData = (AppleCompliancePayementData) data;
-        // Listeners are added on every SetData and never removed, so a reused cell stacks more
-        // sounds and link opens with each use.
+        // Listeners are cleared before being added on every SetData, so a reused cell keeps
+        // a single sound and link open per tap.
+        privacyPolicyBtn.onClick.RemoveAllListeners();
+        termsOfUse.onClick.RemoveAllListeners();
         privacyPolicyBtn.onClick.AddListener(() => {
             AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
         });
