@@ -16,6 +16,8 @@ public class ColorCreation : MonoBehaviour
         // Copies the palette colours every frame, in edit mode too; a type with no palette entry
         // gives null here.
         ColorObject color = ColorToolManager.Instance.RetrieveColor(gradiantColorType);
+        if (color == null)
+            return;
         _colorTop = color.topColor;
         _colorBottom = color.bottomColor;
     }
