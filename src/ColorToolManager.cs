@@ -60,7 +60,7 @@ public class ColorToolManager : MonoBehaviour
                 return ColorObjectList[i];
         }       
 
-        // No match gives null, which callers here dereference without checking.
+        // No match gives null; callers then keep their own colours.
         return null;
     }
 

@@ -22,7 +22,8 @@ public class CornersGradientText : GradientText
 	{
 		// Colours are taken once at Start; later palette edits do not reach this text.
 		ColorObject color = ColorToolManager.Instance.RetrieveColor(gradiantColorType);
-		SetColors(color);
+		if (color != null)
+			SetColors(color);
 	}
 
     private void SetColors(ColorObject c)

@@ -22,7 +22,8 @@ public class HorizontalGradientText : GradientText
 	protected override void Start()
 	{
 		ColorObject color = ColorToolManager.Instance.RetrieveColor(gradiantColorType);
-		SetColors(color);
+		if (color != null)
+			SetColors(color);
 	}
 
     private void SetColors(ColorObject c)

@@ -22,7 +22,8 @@ public class VerticalGradientText : GradientText
 			// Read once at Start even though the class runs in edit mode; palette edits need a
 			// restart to show.
 			ColorObject color = ColorToolManager.Instance.RetrieveColor(gradiantColorType);
-			SetColors(color);
+			if (color != null)
+				SetColors(color);
 		}
 
         private void SetColors(ColorObject c)
@@ -35,8 +36,7 @@ public class VerticalGradientText : GradientText
 
 		protected override Color32 GetVertexColorFromPosition(Vector3 vertexPosition, Rect textBounds)
 		{
-			// 0 at the lowest vertex, 1 at the highest; a missing palette entry fails earlier in
-			// SetColors.
+			// 0 at the lowest vertex, 1 at the highest.
 			return Color32.Lerp(_bottomColor, _topColor, (vertexPosition.y - textBounds.yMin) / textBounds.height);
 		}
 
