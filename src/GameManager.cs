@@ -317,6 +317,7 @@ public class GameManager : Manager
         goldMoveCount = 0;
         danceCount = 0;
         _sendGoldMoveOnce = false;
+        _scoreResults.Clear();
     }
 
     private bool _ParseSongMoveInfo(string songId, int coachNumber)

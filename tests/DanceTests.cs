@@ -78,6 +78,16 @@ namespace Game.Tests
                 Assert.Contains(UnityEngine.AudioSource.Played, c => c.StartsWith("RecapScoreIncrement"));
                 Assert.True(UnityEngine.GameObject.Find(Recap + "_scoreStepScript/Star1").activeSelf);
                 app.RunUntil(() => UnityEngine.GameObject.Find(Recap + "_rewardStepScript/avatarObjectAnimator/Avatar")?.GetComponent<RawImage>().texture != null, 10f, "the song's avatar");
+
+                // Replayed, the song's calories count its own moves only: at most 7.2 kcal a
+                // minute over its moves, from 2000 ms to 12500 ms (LemonRocket_moves0.json).
+                app.Tap(Recap + "_buttonsContainer/_replayBtn");
+                app.TapWhenReady("Canvas/LobbyView/_startButton");
+                app.RunUntil(() => app.Shows(ControllerViewID.DanceView), 10f, "the song again");
+                app.RunUntil(() => { app.Move(true); return app.Shows(ControllerViewID.RecapScoreView); }, 40f, "second recap");
+                string endScore = server.GetLog().Last(l => l.Contains("recv") && l.Contains("\"func\":\"playerEndScore\""));
+                int kcal = int.Parse(endScore.Split("\"kcalBurned\":")[1].Split(',', '}')[0]);
+                Assert.InRange(kcal, 0, (int)((12500 - 2000) / 60000f * 7.2f));
             }
         }
 
