@@ -14,11 +14,12 @@ public class JDCStreamReader
 	public byte[] makeReadableMessage(string messageString)
 	{
 		// The compressed size is framed in 17 bits, so 131071 is the largest length a receiver can
-		// read back. A larger message is only logged here and is still framed and returned.
+		// read back. A larger message is logged here and not framed; an empty array is returned.
 		byte[] array = JDCZlibWrapper.Instance.DoCompress(messageString);
-		if (array.Length >= 131071)
+		if (array.Length > 131071)
 		{
 			UnityEngine.Debug.Log("Message is too big to send: " + messageString);
+			return new byte[0];
 		}
 		// The header packs the payload length into the low 17 bits and compressionStrategy above
 		// them. For example, 100 bytes with strategy 2 gives 100 | (2 << 17) = 262244.
