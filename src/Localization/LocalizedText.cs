@@ -56,7 +56,7 @@ namespace Localization
 		void Update()
 		{
 			// In the editor, texts are refreshed every frame so labels preview live. In play mode
-			// they are redrawn only when the manager's debug flag flips, which assumes the
+			// they are redrawn only when the manager's debug flag flips, and only while the
 			// instance exists.
 			if(!Application.isPlaying)
 			{
@@ -64,10 +64,11 @@ namespace Localization
 				_siblingRectTransform=GetComponent<RectTransform>();
 				SetText();   
 			}else{
-				if(this._isDebugModeChanged!=LocalizationManager.Instance.isDebugMode)
+				LocalizationManager loc=LocalizationManager.Instance;
+				if(loc!=null && this._isDebugModeChanged!=loc.isDebugMode)
 				{
 					SetText();
-					this._isDebugModeChanged=LocalizationManager.Instance.isDebugMode;
+					this._isDebugModeChanged=loc.isDebugMode;
 				}
 			}
 		}
