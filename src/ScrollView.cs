@@ -231,12 +231,12 @@ public class ScrollView : MonoBehaviour {
 
         if (!canScrollHorizontal)
         {
-            shouldTransferDrag |= Mathf.Abs(v.x) > dragThreshold;
+            shouldTransferDrag |= Mathf.Abs(v.x) > dragThreshold && Mathf.Abs(v.x) >= Mathf.Abs(v.y);
         }
 
         if (!canScrollVertical)
         {
-            shouldTransferDrag |= Mathf.Abs(v.y) > dragThreshold;
+            shouldTransferDrag |= Mathf.Abs(v.y) > dragThreshold && Mathf.Abs(v.y) > Mathf.Abs(v.x);
         }
 
         // The direction is decided once per drag; later moves are left to the ScrollRect.
