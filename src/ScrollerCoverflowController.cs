@@ -592,10 +592,6 @@ public class ScrollerCoverflowController : UIBehaviour, IEnhancedScrollerDelegat
 				{
 					favListTransform.JumpTodataAndCenter(currentSong);
 				}
-				else
-				{
-					favListTransform.JumpTodataAndCenter(1);
-				}
 			}
 		}	
 	}
