@@ -12,6 +12,7 @@ namespace WelsaRix
     public class AudioManagerScript : MonoBehaviour
     {
         private Dictionary<SoundIDEnum, AudioModel> audioSources;
+        private readonly Dictionary<AudioSource, float> baseVolumes = new Dictionary<AudioSource, float>();
         public enum PlayMode { First, Random, Shuffle, Sequence }
         public enum AudioBUSEnum { UI, MUSIC, VOICE, VIDEO }
         public AudioMixer audioMixer;
@@ -129,7 +130,13 @@ namespace WelsaRix
 
         private void _Play(AudioSource source, float volumeFactor)
         {
-            source.volume *= volumeFactor;
+            float baseVolume;
+            if (!baseVolumes.TryGetValue(source, out baseVolume))
+            {
+                baseVolume = source.volume;
+                baseVolumes[source] = baseVolume;
+            }
+            source.volume = baseVolume * volumeFactor;
             source.Play();
         }
 
