@@ -20,6 +20,7 @@ namespace WelsaRix
         private const string FILE_EXTENSION = ".png";
         private Dictionary<string, string> _avatarsUrlById;
         private int _nbAvatarsToDownload;
+        private HashSet<string> _retriedAvatarIds = new HashSet<string>();
 
         private static AvatarPlayerData s_instance;
 
@@ -82,8 +83,8 @@ namespace WelsaRix
 
                 if (_IsNewAvatar(avatarId))
                 {
-                    // Counts the downloads still pending. It goes back down only when a download
-                    // reaches End.
+                    // Counts the downloads still pending. It goes back down when a download
+                    // reaches End or fails again after its retry.
                     _nbAvatarsToDownload++;
                     _DownloadAvatar(avatarId, avatar.Value);
                 }
@@ -119,14 +120,27 @@ namespace WelsaRix
         {
             DownloadStateData sd = obj as DownloadStateData;
 
-            // Any state other than End retries the same id. The retry looks the URL up again in
-            // _avatarsUrlById.
+            // Any state other than End retries the same id once. The retry looks the URL up again in
+            // _avatarsUrlById. A second failure leaves the id unsaved, so a later init fetches it again.
             if (sd.state != DownloadState.End)
             {
-                _DownloadAvatar(sd.Id);
+                if (_retriedAvatarIds.Add(sd.Id))
+                {
+                    _DownloadAvatar(sd.Id);
+                    return;
+                }
+
+                _retriedAvatarIds.Remove(sd.Id);
+                _nbAvatarsToDownload--;
+                if (_nbAvatarsToDownload == 0)
+                {
+                    _avatarsUrlById.Clear();
+                    _avatarsUrlById = null;
+                }
                 return;
             }
 
+            _retriedAvatarIds.Remove(sd.Id);
             _nbAvatarsToDownload--;
             // The URL map is dropped once the last pending download has ended.
             if (_nbAvatarsToDownload == 0)
