@@ -36,13 +36,13 @@ namespace WelsaRix
 		{
 			// Start time is moved forward by the paused total. So starting at 10, pausing for 5,
 			// then reading at 20 gives 5.
-			float value = _GetTime() - (_time - _finalTimePaused);
+			float value = _GetTime() - (_time + _finalTimePaused);
 			return (int)Math.Round(value, MidpointRounding.AwayFromZero);
 		}
 
 		public float GetDecimalTimer()
 		{
-			return _GetTime() - (_time - _finalTimePaused);
+			return _GetTime() - (_time + _finalTimePaused);
 		}
 
 		public float GetInvertedTimer(float maxValue, bool roundValue)
