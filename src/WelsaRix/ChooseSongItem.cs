@@ -169,6 +169,12 @@ namespace WelsaRix
         {
             if (_IsDummy) return;
 
+            if (_coverPath != null && _coverLoaded)
+            {
+                ResourceManager.Instance.DestroyResource(ResourceManager.coversGroupId, _coverPath, true);
+                _coverLoaded = false;
+            }
+
             SongInfo song = SongData.Instance.GetSong(_songID);
 
             // The real cover loads only once the song files are downloaded; until then the shared
