@@ -301,6 +301,7 @@ namespace WelsaRix
 
         void _Clear()
         {
+            _currentBufferSize = 0;
             _queuedEvents.Clear();
             _executingEvents.Clear();
             _responseDefered.Clear();
