@@ -200,6 +200,7 @@ namespace WelsaRix {
                 _data.Add(allBrought);
             }
 
+            _indexFluidHeightHeader = 0;
             _scrollerCategory.ReloadData();
         }
 
@@ -277,7 +278,7 @@ namespace WelsaRix {
         /// or the cellObject's width (for horizontally scrolling).
         /// </summary>
         public float GetCellViewSize(EnhancedScroller scroller, int dataIndex) {
-            // Header heights are read in order through a running index that is never reset, so
+            // Header heights are read in order through a running index reset at each reload, so
             // this relies on headers being asked for once each in list order; a zero height falls
             // back to the prefab size without moving the index.
             if (_data[dataIndex] is HeaderShopData) {
