@@ -216,6 +216,14 @@ namespace WelsaRix
 
 			_ManageAnimateIn( delegate()
 			{
+				if( _state != ControllerState.AnimIn )
+				{
+					if( lockInput )
+					{
+						_AddLockInput( false );
+					}
+					return;
+				}
 				_state = ControllerState.AnimInDone;
 				checkToGoIdle();
 			});
@@ -1053,7 +1061,11 @@ namespace WelsaRix
 		{
 			// The entry is removed before the callback runs, so a callback that starts the same
 			// clip again can register a new entry.
-			ClipEndInfos cei = _clipEndInfos[clipName];
+			ClipEndInfos cei;
+			if( !_clipEndInfos.TryGetValue( clipName, out cei ) )
+			{
+				return;
+			}
 			_clipEndInfos.Remove( clipName );
 
 			if( cei.onClipComplete != null )
