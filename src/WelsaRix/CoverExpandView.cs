@@ -235,9 +235,9 @@ namespace WelsaRix
         {
             if (_pathCover != null)
             {
-                // Frees under coversGroupId, while loads and swaps in _LoadCoverResource use
-                // bigCoversGroupId.
-                ResourceManager.Instance.DestroyResource(ResourceManager.coversGroupId, _pathCover, true);
+                // Frees at once under bigCoversGroupId, the group that loads and swaps in
+                // _LoadCoverResource use and that no sweep of unused resources reaches.
+                ResourceManager.Instance.DestroyResource(ResourceManager.bigCoversGroupId, _pathCover, false);
                 _pathCover = null;
             }
         }
