@@ -298,7 +298,7 @@ namespace WelsaRix
         {
             // While any FTUE is active, the pending coin and rate-us prompts are dropped, not
             // postponed.
-            if (IsOneFTUEActivated)
+            if (_IsOneFTUEActivated)
             {
                 _RemoveCoverFlowState(
                       CoverFlowState.NotEnoughtCoinPP
