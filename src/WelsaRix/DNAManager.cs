@@ -57,6 +57,8 @@ namespace WelsaRix
 
 		private ScalableTimer _counterTimer;
 
+		private int _lastCountedPlayTime = 0;
+
 		private string _advertisingIdentifier;
 
 		private float noMovementThreshold = 0.05f;
@@ -1787,10 +1789,11 @@ namespace WelsaRix
 		//Our Header Attribute
 		private void _HeaderAttributesEvent(string trackingID, Tracking_HeaderAttribute attribute, bool isContext = false, bool isStart = false)
 		{
-			// Adds the counter timer's rounded value to the stored play time on every event
-			// without resetting that timer, so the stored total grows by the full time since Init
-			// each call; with events at 10 s and 25 s it becomes 10 then 35.
-			trackingInfo.globalPlayTime = _counterTimer.GetRoundTimer() + trackingInfo.globalPlayTime;
+			// Adds only the counter timer's rounded time since the previous event to the stored
+			// play time; with events at 10 s and 25 s it becomes 10 then 25.
+			int counterTime = _counterTimer.GetRoundTimer();
+			trackingInfo.globalPlayTime = counterTime - _lastCountedPlayTime + trackingInfo.globalPlayTime;
+			_lastCountedPlayTime = counterTime;
 
 			attribute.dancerCardID = AppCoreDatas.Instance.PlayerID; // GUID
 			attribute.hardware = SystemInfo.deviceModel;
