@@ -22,7 +22,7 @@ namespace WelsaRix
 		[SerializeField] private Text _scoreText;
 		[SerializeField] private GameObject _starsContainer;
 		[Header("Color")]
-		private Image _playerColorImage;
+		[SerializeField] private Image _playerColorImage;
 		[SerializeField] private Slider _sliderScore;
 
 		[Header("Flag / Color")]
@@ -372,7 +372,11 @@ namespace WelsaRix
 
         private void PlayGoldMoveEffect()
         {
+            _goldMovePrefab.SetActive(false);
             _goldMovePrefab.SetActive(true);
+            UIManager.Instance.DelayTimeCall(GOLDMOVE_EFFECT_TIME, () => {
+                _goldMovePrefab.SetActive(false);
+            });
             AudioManagerScript.Instance.Play(SoundIDEnum.GoldMoveExplo, 1f);
         }
 
