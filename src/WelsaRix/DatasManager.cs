@@ -280,15 +280,17 @@ namespace WelsaRix
 		}
 
 		/// <summary>
-		/// A missing, unreadable or unparsable file gives a new T, and that default is written to
-		/// disk right away. With manageStore, each call appends another entry for OnAppQuit, so
+		/// A missing, unreadable or unparsable file gives a new T. For a missing file that default is
+		/// written to disk right away; an existing file that fails to load is left untouched and the
+		/// default is not stored. With manageStore, each call appends another entry for OnAppQuit, so
 		/// repeated loads register the file again.
 		/// </summary>
 		private T _Deserialize<T>(string folderName, string fileName, bool manageStore = true) where T : new()
 		{
 			string text = BASE_PATH + folderName + fileName;
 			T val = default(T);
-			if (File.Exists(text))
+			bool fileExists = File.Exists(text);
+			if (fileExists)
 			{
 				string json = _ReadTextFile(text);
 				try
@@ -304,6 +306,10 @@ namespace WelsaRix
 			if (val == null)
 			{
 				val = new T();
+				if (fileExists)
+				{
+					return val;
+				}
 				_Serialize(val, folderName, fileName);
 			}
 			if (manageStore)
