@@ -44,9 +44,9 @@ namespace WelsaRix
         public void SortMessages(IngameMessages msg)
         {
             _ingameMessages = msg;
-            // Resets only the shown cursor; _downloadedImages is not reset here, so a second call
-            // resumes downloading from the old index rather than from zero.
+            // Resets both cursors, so a second call downloads the new list from index zero.
             _showedMessages = 0;
+            _downloadedImages = 0;
             if (_ingameMessages.data != null && _ingameMessages.data.Count > 0)
             {
                 _toBeShownIGM_ID = new List<int>();
@@ -139,10 +139,21 @@ namespace WelsaRix
             // The completion callback reads _currentID, not data.id, so it relies on only one
             // download running at once.
             _currentID = data.id;
-            // With no images the chain stops here and _downloadedImages never moves past this
-            // message, so later messages are never downloaded.
-            if (data.images == null)
+            // With no images this message is skipped and the chain moves on to the next one.
+            if (data.images == null || data.images.Count == 0)
+            {
+                _downloadedImages++;
+                _DownloadImages();
                 yield break;
+            }
+            // An image downloaded for an earlier list is not fetched again; the message is queued.
+            if (imagesDownloaded.ContainsKey(data.id))
+            {
+                _toBeShownIGM_ID.Add(_downloadedImages);
+                _downloadedImages++;
+                _DownloadImages();
+                yield break;
+            }
 
             DownloadManager.Instance.Download(new DownloadFileData(data.images[0].publicUrl, String.Empty, -1, String.Empty,
                 ContentType.Other, (arg) =>
