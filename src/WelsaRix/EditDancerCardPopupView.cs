@@ -81,6 +81,8 @@ namespace WelsaRix
         private string _previousFlag = string.Empty;
         private string _previousPlayerName = string.Empty;
         private RectTransform _previousRectTransformGrid;
+        private Vector2 _previousGridSize;
+        private float _previousGridPositionY;
         private Text _placeholderText;
         private Texture[] _flagArray;
         private UnityAction _onPreHideFTUETask;
@@ -154,6 +156,8 @@ namespace WelsaRix
 
             // Save the rectTransform width size for the avatar grid
             _previousRectTransformGrid = _avatarGrid.GetComponent<RectTransform>();
+            _previousGridSize = _previousRectTransformGrid.sizeDelta;
+            _previousGridPositionY = _previousRectTransformGrid.position.y;
 
             // Events
             _EventInitialize();
@@ -215,8 +219,8 @@ namespace WelsaRix
             // takes the flag grid's size and position to fill the space.
             if (_getMoreAvatars.IsActive())
             {
-                rtAvatar.sizeDelta = new Vector2(_previousRectTransformGrid.sizeDelta.x, _previousRectTransformGrid.sizeDelta.y);
-                rtAvatar.SetPositionY(_previousRectTransformGrid.position.y);
+                rtAvatar.sizeDelta = new Vector2(_previousGridSize.x, _previousGridSize.y);
+                rtAvatar.SetPositionY(_previousGridPositionY);
             }
             else
             {
@@ -227,7 +231,12 @@ namespace WelsaRix
 
         protected override void _OnPreShow(ControllerView contrViewToHide)
         {
-            if (_previousRectTransformGrid == null) _previousRectTransformGrid = _avatarGrid.GetComponent<RectTransform>();
+            if (_previousRectTransformGrid == null)
+            {
+                _previousRectTransformGrid = _avatarGrid.GetComponent<RectTransform>();
+                _previousGridSize = _previousRectTransformGrid.sizeDelta;
+                _previousGridPositionY = _previousRectTransformGrid.position.y;
+            }
 
             _HandleFirstConnection();
 
