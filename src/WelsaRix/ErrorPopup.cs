@@ -9,7 +9,7 @@ namespace WelsaRix
     public class ErrorPopup : ControllerView
     {
         [Header("View")]
-        private Text _errorTextMsg;
+        [SerializeField] private Text _errorTextMsg;
 
         public Text ErrorTextMsg { get { return (_errorTextMsg); } }
 
