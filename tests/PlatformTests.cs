@@ -163,6 +163,7 @@ namespace Game.Tests
                 app.Tap("Canvas/HomeView/_infoButton");
                 app.Tap(Toggle); // signed in at the start: off first
                 app.RunUntil(() => !app.Shows(V.LoadingView), 5f, "signed out");
+                Assert.False(FirstPartyManager.Instance.HasSignIn);
                 int hellos = server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\""));
                 app.Tap(Toggle);
                 app.RunUntil(() => server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\",") && l.Contains("\"firstPartyId\":\"local-player\"")) > hellos, 5f, "hello again");

@@ -120,6 +120,7 @@ using GooglePlayGames;
 				});
 			} else {
 				PlayGamesPlatform.Instance.SignOut();
+				_isSignIn = false;
 				DNAManager.Instance.SendPlayerLogin();
 				onComplete();
 			}           
