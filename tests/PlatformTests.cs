@@ -231,16 +231,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WebView_PageThatFailsToLoad_KeepsTheLoadingViewWithoutClose()
+        public void WebView_PageThatFailsToLoad_HidesTheLoadingViewAndShowsClose()
         {
             using (AppHarness app = AppHarness.Fresh())
             {
                 app.StartToHome();
+                app.FinishFirstRun();
                 app.Link(app.Server.BaseUrl + "no-such-page");
                 app.RunUntil(() => app.WebView() != null && !app.WebView().IsLoading, 5f, "load ended");
-                app.Run(0.5f);
-                Assert.False(app.Active(WebClose));
-                Assert.True(app.Shows(V.LoadingView));
+                app.RunUntil(() => !app.Shows(V.LoadingView), 5f, "loading view hidden");
+                Assert.True(app.Active(WebClose));
             }
         }
 

@@ -128,13 +128,9 @@ public class GenericWebViewPopUp : ControllerView
 
 	private void _OnLoadCompleted( UniWebView webview, bool success, string err )
 	{
-		// The loader and close button appear only on success, so a failed load leaves the loading
-		// view up with no close button.
-		if ( success )
-		{
-			UIManager.Instance.HideView( ControllerViewID.LoadingView );
-			_closeViewbutton.SetActive( true );
-		}
+		// The loader is hidden and the close button shown whether or not the load succeeds.
+		UIManager.Instance.HideView( ControllerViewID.LoadingView );
+		_closeViewbutton.SetActive( true );
 	}
 
 	public void SetupUrl(string url)
