@@ -81,7 +81,7 @@ public class GridContainerShop : BaseObjectCoverflowScroll {
                         }
 
                         // On calcule la size plus grace a l'espace restant
-                        int nbItem = _shopItemArray.Count;
+                        int nbItem = _MAX_ELEMENT_PER_LINE;
 
                         if (shopItem.ContainAvatar) {
                             // Avatars are always sized as one third of the row, however many
@@ -92,6 +92,9 @@ public class GridContainerShop : BaseObjectCoverflowScroll {
                         float sizeForItemReal = (sizeForItem / (nbItem)) - _horizontalLayoutGroup.spacing * (nbItem - 1);
                         _shopItemArray[i].SetData(currentData, sizeForItemReal);
                     }
+                } else {
+                    // A header or separator ends the row, so what follows it stays in its own row.
+                    _currentPlaceItem = _MAX_ELEMENT_PER_LINE + 1;
                 }
             }
         }
