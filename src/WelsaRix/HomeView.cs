@@ -402,7 +402,7 @@ namespace WelsaRix
             hl.Reset();
         }
         /// <summary>
-        /// Counts consecutive play days from a Unix-seconds timestamp, using DayOfYear. Example: a
+        /// Counts consecutive play days from a Unix-seconds timestamp, using calendar dates. Example: a
         /// stamp from Dec 31 of a 365-day year and a visit on Jan 1 gives 1 through the year-end
         /// check. A gap of 2 or more days, or a first visit (stamp 0), resets the stamp but keeps
         /// the counter. A visit on the same day (difference 0) changes nothing.
@@ -421,10 +421,9 @@ namespace WelsaRix
             // the day count follows local clock days.
             System.DateTime dateTimeNow = System.DateTime.Now;
 
-            // In different years this raw difference can be negative or wrong; only the Dec 31 to
-            // Jan 1 case is corrected below. A negative value falls through both branches and
-            // saves nothing.
-            int numberOfDayConstecutiveDay = dateTimeNow.DayOfYear - dateTimeBeforeConsecutiveDay.DayOfYear;
+            // Whole calendar days between the two dates, counted across years. A negative value
+            // falls through both branches and saves nothing.
+            int numberOfDayConstecutiveDay = (dateTimeNow.Date - dateTimeBeforeConsecutiveDay.Date).Days;
 
             if(dateTimeNow.Year != dateTimeBeforeConsecutiveDay.Year)
             {
