@@ -681,7 +681,7 @@ namespace WelsaRix
 		}
 
 		/// <summary>
-		/// Reuses child buttons of the lines and instantiates only past the existing count, then
+		/// Reuses child buttons of the lines and instantiates only past each line's count, then
 		/// picks a highlighted coach. Returns the coach count, even when a missing line ends the
 		/// build early.
 		/// </summary>
@@ -724,16 +724,16 @@ namespace WelsaRix
 					}
 
 					GameObject button;
-					// Children are reused by one running index, so this assumes reusable items sit
-					// under the line in the same order.
-					if (coachInView + 1 > childCount || childCount == 0)
+					// Children are reused by their index within the line, so this assumes reusable
+					// items sit under the line in the same order.
+					if (i + 1 > line.transform.childCount || line.transform.childCount == 0)
 					{
 						button = Instantiate(_coachItemPrefab);
 						instanciateCoach = true;
 					}
 					else
 					{
-						button = line.transform.GetChild(coachInView).gameObject;
+						button = line.transform.GetChild(i).gameObject;
 						button.SetActive(true);
 						instanciateCoach = false;
 					}
