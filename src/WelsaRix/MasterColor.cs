@@ -50,6 +50,11 @@ namespace WelsaRix
 				}
 			}
 		}
+
+		private void OnDestroy()
+		{
+			EventManager.Instance.UnregisterEvent(this);
+		}
 		#endregion
 	}
 }

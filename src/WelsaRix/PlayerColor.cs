@@ -48,6 +48,11 @@ namespace WelsaRix
 				graphics[i].color = new Color32(c.r, c.g, c.b, c.a);
 			}
 		}
+
+		private void OnDestroy()
+		{
+			EventManager.Instance.UnregisterEvent(this);
+		}
 		#endregion
 	}
 }
