@@ -49,6 +49,7 @@ namespace WelsaRix
         private void OnEnable()
         {
             _activateOnce = false;
+            _indexArray = 0;
 
             SongData songInst = SongData.Instance;
 
@@ -100,8 +101,7 @@ namespace WelsaRix
 
         private IEnumerator _ScrollingCoverDelay()
         {
-            // _indexArray is never reset, so on a later enable the cascade ends at once and no
-            // covers animate again.
+            // _indexArray is reset in OnEnable, so each enable runs the cascade from the first cover.
             if (_indexArray >= _objectScrollingCover.Length)
             {
                 yield return null;
