@@ -258,10 +258,9 @@ namespace WelsaRix
                     {
                         flags |= ResourcePool.Flags.callOnUnspawn;
                     }
-                    // The scan stops at the first component that has either method, so a
-                    // callOnUnspawn found on a later component is missed when an earlier component
-                    // has only OnSpawned.
-                    if ((flags & ResourcePool.Flags.callOnSpawn) > 0 || (flags & ResourcePool.Flags.callOnUnspawn) > 0)
+                    // The scan stops once both methods have been found, on the same component or
+                    // on different ones.
+                    if ((flags & ResourcePool.Flags.callOnSpawn) > 0 && (flags & ResourcePool.Flags.callOnUnspawn) > 0)
                     {
                         break;
                     }
