@@ -121,6 +121,8 @@ namespace Game.Tests
 
                 app.Phone.Execute("type Canvas/SearchView/_inputField comet GRAN", false);
                 Assert.Equal(new[] { "CardboardComet" }, Results(app));
+                app.Phone.Execute("type Canvas/SearchView/_inputField teacup thunder", false);
+                Assert.Equal(new[] { "TeacupThunder" }, Results(app));
                 app.Phone.Execute("type Canvas/SearchView/_inputField comet thunder", false);
                 Assert.Empty(Results(app));
                 Assert.Equal(1, app.View<SearchView>().GetComponent<Animator>().GetInteger("ResultFound"));

@@ -75,6 +75,9 @@ namespace WelsaRix
             });
 
             UIManager.Instance.AddDelayedButtonClickAction(_clearTextBtn, () => _ClearText());
+
+            // Listeners are added once here, so repeated shows do not add duplicate handlers.
+            EventCallback();
         }
 
         public override ControllerViewID[] GetModulesToShow() { return _modulesToShow; }
@@ -100,10 +103,6 @@ namespace WelsaRix
 
             // A shared list is kept, so a search always runs against the current sorted catalogue.
             _allSongDatas = SongData.Instance.SortedSongInfo;
-
-            // Listeners are added on each show and never removed here, so repeated shows add
-            // duplicate handlers.
-            EventCallback();
 
             // Restores the text left when going to the lobby. Setting the text can fire
             // onValueChanged, which searches once more.
@@ -288,9 +287,9 @@ namespace WelsaRix
 
             bool hasBeenDeleted = false;
 
-            // A shorter query than last time means text was deleted. The earlier narrowed list may
-            // then miss matches, so the full catalogue is searched again.
-            if (!string.IsNullOrEmpty(_searchSongValue) && _searchSongValue.Length > _inputField.text.Length)
+            // A query that does not extend the last one means the earlier narrowed list may miss
+            // matches, so the full catalogue is searched again.
+            if (!string.IsNullOrEmpty(_searchSongValue) && !_inputField.text.StartsWith(_searchSongValue, StringComparison.Ordinal))
             {
                 hasBeenDeleted = true;
             }
