@@ -165,7 +165,10 @@ namespace WelsaRix
 
                 _HandleIntroPrice();
 
-                InitiliazeAvatarItem();
+                if (_shopItem.ContainAvatar)
+                {
+                    InitiliazeAvatarItem();
+                }
 
                 // Flags a one-time layout rebuild in the next Update, once the coin price block
                 // has been shown.
@@ -382,8 +385,8 @@ namespace WelsaRix
             if (!_shopItem.IsIntroPrice())
                 return;
 
-            // The intro price badge is made only once per tile, so a recycled tile keeps the text
-            // of the first intro offer it showed.
+            // The intro price badge is made only once per tile; its text is set for each intro
+            // offer the tile shows.
             if (_introducPriceCreated == null)
             {
                 _introducPriceCreated = Instantiate(_introducPricePrefab);
@@ -395,6 +398,7 @@ namespace WelsaRix
                 float width = Mathf.Abs(transform.parent.GetComponent<RectTransform>().sizeDelta.x);
                 _introducPriceContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(width, 140f);
             }
+            _introducPriceCreated.infoPriceText.SetText(_shopItem.introPriceText);
         }
 
         /// <summary>
@@ -824,11 +828,11 @@ namespace WelsaRix
 
             HoustonPrimaryTrade housTrade;
 
-            // If the trade is missing, this only logs; housTrade stays null and the product_id
-            // read below throws.
+            // If the trade is missing, this logs and skips the tracking.
             if (!ShopManager.Instance.HoustPrimTradesById.TryGetValue(_shopItem.id, out housTrade))
             {
                 Debug.LogError("ShopItem DNA Tracking: can't find primary trade corresponding to shop item id " + _shopItem.id);
+                return;
             }
 
             string promotions = string.Empty;
