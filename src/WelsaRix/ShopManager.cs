@@ -675,14 +675,15 @@ namespace WelsaRix
 		/// <summary>
 		/// Type flags are ORed across every item pack in the trade, and only the first recognised
 		/// "type" param of each item counts. When a primary trade has no get data, VIP pass data is
-		/// built from its product id first. A secondary trade without get data still reaches the
-		/// items access below.
+		/// built from its product id first. A trade still without get data gives None.
 		/// </summary>
 		private ShopItemType _GetShopItemTypes(WSManager.HoustonBaseTrade trade)
 		{
 			if(trade.@get == null || trade.@get.items == null)
 			{
 				_AddNewVIPpassTradeData(trade as WSManager.HoustonPrimaryTrade);
+				if(trade.@get == null || trade.@get.items == null)
+					return ShopItemType.None;
 			}
 
 			ShopItemType itemType = ShopItemType.None;
@@ -1055,11 +1056,18 @@ namespace WelsaRix
 
 			// Hide the original trad
 			originalShopItem.hidden = true;
-			originalShopItem.category.items.Remove(originalShopItem);
+			List<ShopItem> originalList = originalShopItem.category.items;
 
 			// show the promoted trad
 			promoShopItem.hidden = false;
-			promoShopItem.category.items.Add(promoShopItem);
+			if(promoShopItem.category != null)
+				promoShopItem.category.items.Remove(promoShopItem);
+			int originalIndex = originalList.IndexOf(originalShopItem);
+			if(originalIndex != -1)
+				originalList[originalIndex] = promoShopItem;
+			else
+				originalList.Add(promoShopItem);
+			promoShopItem.category = originalShopItem.category;
 
 			promoShopItem.originalItem = originalShopItem;
 
