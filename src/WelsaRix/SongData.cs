@@ -453,7 +453,7 @@ namespace WelsaRix {
             if (state.state != DownloadState.End) {
                 Debug.LogWarning(state.Id +" big cover dl retry");
                 // A failed cover retries with no limit as well.
-                _DownloadSongBigCover(state.Id);
+                _DownloadSongBigCover(GetSongIdByBigCoverID(state.Id));
                 return;
             }
             // The state id is the big cover id, for example "abc_BC", so the suffix is stripped to
