@@ -82,9 +82,9 @@ namespace WelsaRix
             for ( int i = 0; i < inputsPosition.Count; ++i )
             {
                 Vector2 clickPos = inputsPosition[i];
-                // The touch is converted to world space and then compared with screen corners, so
-                // the two only agree when the main camera maps world units one to one onto pixels.
-                Vector3 clickWorldPos = Camera.main.ScreenToWorldPoint ( clickPos );
+                // The touch stays in screen pixels, the same space as the screen corners it is
+                // compared with.
+                Vector3 clickWorldPos = clickPos;
                 List<Vector2> rectBounds = _GetScreenCoordinateOfUIRect(_rectTransform);
                 for (int r=0; r < rectBounds.Count; ++r)
                 {
