@@ -528,6 +528,8 @@ namespace WelsaRix
 				WSManager.HoustonPrimaryTrade primTrade = store.primaryStore[i];
 
 				bool localFilterTrade = false;
+				if(primTrade.@for == null)
+					continue;
 				if(string.IsNullOrEmpty(primTrade.@for.product_id) == true && localFilterTrade == false)
 					continue;
 				

@@ -279,8 +279,11 @@ namespace WelsaRix
 
             public override void SetForData(ShopManager.ShopItem shopItem)
             {
-                shopItem.label = @for.title;
-                shopItem.description = @for.description;
+                if (@for != null)
+                {
+                    shopItem.label = @for.title;
+                    shopItem.description = @for.description;
+                }
                 shopItem.price = GetPrice();
                 shopItem.formatedPrice = GetFormatedPrice();
                 shopItem.quantity = GetItemQuantity();
@@ -455,6 +458,7 @@ namespace WelsaRix
         private const int _houstonProduct = 491;
         private Dictionary<string, PrimaryTradeForType> _houstString2TradeTypes = new Dictionary<string, PrimaryTradeForType>();
         private Credentials _credentials;
+        private HTTPRequest _currentRequest;
         private static WSManager s_instance;
         public static WSManager Instance { get { return s_instance; } }
 
@@ -507,6 +511,7 @@ namespace WelsaRix
 			// fire first on a slow reply.
 			Deferred<T> deferr = AppCoreManager.Instance.CreatePromise<T>(15f, "ws");
             HTTPRequest request = new HTTPRequest(new Uri(host + url), (req, resp) => _OnRequestFinished(req, resp, reqParams, deferr));
+            _currentRequest = request;
             request.ConnectTimeout = TimeSpan.FromSeconds(5);
             request.Timeout = TimeSpan.FromSeconds(15);
             // A custom verifier forces the platform SSL stack, overriding any per-request
@@ -538,6 +543,7 @@ namespace WelsaRix
         {
 			Deferred<T> deferr = AppCoreManager.Instance.CreatePromise<T>(15f, "ws");
             HTTPRequest request = new HTTPRequest(new Uri(host + url), method, (req, resp) => _OnRequestFinished(req, resp, reqParams, deferr));
+            _currentRequest = request;
             request.ConnectTimeout = TimeSpan.FromSeconds(5);
             request.Timeout = TimeSpan.FromSeconds(15);
             _ManageRequestParams(request, reqParams);
@@ -673,8 +679,9 @@ namespace WelsaRix
 
         public void AbortRequest()
         {
-            HTTPRequest req = null;
-            req.Abort();
+            HTTPRequest req = _currentRequest;
+            if (req != null)
+                req.Abort();
         }
 
         private void _SetTranslationTools()
@@ -698,7 +705,7 @@ namespace WelsaRix
 
             try
             {
-                return Convert.ToDouble(txt);
+                return Convert.ToDouble(txt, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
