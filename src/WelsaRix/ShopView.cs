@@ -409,12 +409,11 @@ namespace WelsaRix
                         // children.
                         if (tab.shopTabContainsType == _tabToOpen)
                         {
-                            // To fix BUGDASH-752349 on artist month
+                            // A tab whose button is not there yet gives no tab to open.
                             if (_tabsBtnContainer.transform.childCount <= tabIndex)
                             {
                                 return null;
                             }
-                            // End DIRTY PATCH
                             tabBtnToOpen = _tabsBtnContainer.transform.GetChild(tabIndex);
                             _indexTabToOpen = tabIndex;
                             break;
