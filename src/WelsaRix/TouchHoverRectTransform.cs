@@ -84,7 +84,6 @@ namespace WelsaRix
                 Vector2 clickPos = inputsPosition[i];
                 // The touch stays in screen pixels, the same space as the screen corners it is
                 // compared with.
-                Vector3 clickWorldPos = clickPos;
                 List<Vector2> rectBounds = _GetScreenCoordinateOfUIRect(_rectTransform);
                 for (int r=0; r < rectBounds.Count; ++r)
                 {
@@ -92,8 +91,8 @@ namespace WelsaRix
                     // index 0 and 2 span the rect; the inner loop repeats the same test.
                     Vector2 lowerLeftScreen = new Vector2 ( rectBounds[0].x, rectBounds[0].y );
                     Vector2 upperRightScreen = new Vector2 ( rectBounds[2].x, rectBounds[2].y );
-                    if ( lowerLeftScreen.x < clickWorldPos.x && upperRightScreen.x > clickWorldPos.x
-                         && lowerLeftScreen.y < clickWorldPos.y && upperRightScreen.y > clickWorldPos.y )
+                    if ( lowerLeftScreen.x < clickPos.x && upperRightScreen.x > clickPos.x
+                         && lowerLeftScreen.y < clickPos.y && upperRightScreen.y > clickPos.y )
                     {
                         return (true);
                     }
