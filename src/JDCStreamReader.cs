@@ -15,34 +15,34 @@ public class JDCStreamReader
 	{
 		// The compressed size is framed in 17 bits, so 131071 is the largest length a receiver can
 		// read back. A larger message is logged here and not framed; an empty array is returned.
-		byte[] array = JDCZlibWrapper.Instance.DoCompress(messageString);
-		if (array.Length > 131071)
+		byte[] compressed = JDCZlibWrapper.Instance.DoCompress(messageString);
+		if (compressed.Length > 131071)
 		{
 			UnityEngine.Debug.Log("Message is too big to send: " + messageString);
 			return new byte[0];
 		}
 		// The header packs the payload length into the low 17 bits and compressionStrategy above
 		// them. For example, 100 bytes with strategy 2 gives 100 | (2 << 17) = 262244.
-		int num = array.Length;
-		num |= compressionStrategy << 17;
+		int header = compressed.Length;
+		header |= compressionStrategy << 17;
 		string aString = string.Empty;
 		// The packed value is written as base-36 text and left-padded with '0' to exactly
 		// CONTENT_LENGTH_BYTES characters.
-		BasicFunc.numConvertToString(num, ref aString, 36);
-		string value = "0000".Substring(0, 4 - aString.Length) + aString;
+		BasicFunc.numConvertToString(header, ref aString, 36);
+		string value = "0000".Substring(0, CONTENT_LENGTH_BYTES - aString.Length) + aString;
 		byte[] bytes = Encoding.UTF8.GetBytes(value);
 		// The frame is the 4-byte text header followed immediately by the compressed payload.
-		byte[] array2 = new byte[4 + array.Length];
-		Array.Copy(bytes, 0, array2, 0, bytes.Length);
-		Array.Copy(array, 0, array2, bytes.Length, array.Length);
-		return array2;
+		byte[] frame = new byte[CONTENT_LENGTH_BYTES + compressed.Length];
+		Array.Copy(bytes, 0, frame, 0, bytes.Length);
+		Array.Copy(compressed, 0, frame, bytes.Length, compressed.Length);
+		return frame;
 	}
 
 	public string messageParse(byte[] message, int length)
 	{
-		int num;
-		bool flag;
-		return messageParse(message, 0, length, out num, out flag);
+		int totalLen;
+		bool readSuccess;
+		return messageParse(message, 0, length, out totalLen, out readSuccess);
 	}
 
 	/// <summary>
@@ -54,26 +54,26 @@ public class JDCStreamReader
 	{
 		totalLen = 0;
 		readSuccess = false;
-		int num = messageLength - startIndex;
+		int available = messageLength - startIndex;
 		// With fewer than 4 bytes the header cannot be read, so totalLen stays 0.
-		if (num < 4)
+		if (available < CONTENT_LENGTH_BYTES)
 		{
 			return string.Empty;
 		}
-		byte[] array = new byte[4];
-		Array.Copy(message, startIndex, array, 0, 4);
-		string s = Encoding.Default.GetString(array);
-		int num2 = BasicFunc.stringConvertToNumber(s, 36);
+		byte[] headerBytes = new byte[CONTENT_LENGTH_BYTES];
+		Array.Copy(message, startIndex, headerBytes, 0, CONTENT_LENGTH_BYTES);
+		string headerText = Encoding.Default.GetString(headerBytes);
+		int header = BasicFunc.stringConvertToNumber(headerText, 36);
 		// Mask off the strategy bits above bit 16 and keep only the payload length.
-		int num4 = num2 & 0x1FFFF;
+		int payloadLength = header & 0x1FFFF;
 		// totalLen is set before the completeness check, so a caller holding a partial frame still
 		// learns how many bytes it needs.
-		totalLen = num4 + 4;
-		if (num4 <= num - 4)
+		totalLen = payloadLength + CONTENT_LENGTH_BYTES;
+		if (payloadLength <= available - CONTENT_LENGTH_BYTES)
 		{
-			byte[] array2 = new byte[num4];
-			Array.Copy(message, startIndex + 4, array2, 0, num4);
-			string result = JDCZlibWrapper.Instance.DoDeCompress(array2);
+			byte[] payload = new byte[payloadLength];
+			Array.Copy(message, startIndex + CONTENT_LENGTH_BYTES, payload, 0, payloadLength);
+			string result = JDCZlibWrapper.Instance.DoDeCompress(payload);
 			readSuccess = true;
 			return result;
 		}
