@@ -133,23 +133,23 @@ public static class BasicFunc
     }
 
     /// <summary>
-    /// Prepends the digits of number in base format to result, so result should start empty. For
+    /// Prepends the digits of number in base radix to result, so result should start empty. For
     /// example, 255 in base 16 gives "FF", and 16 gives "10". Zero gives "0".
     /// </summary>
-    public static void numConvertToString(int number, ref string result, int format)
+    public static void numConvertToString(int number, ref string result, int radix)
     {
-        int num = number % format;
-        result = array[num] + result;
-        int num2 = number / format;
-        if (num2 >= format)
+        int digit = number % radix;
+        result = digits[digit] + result;
+        int quotient = number / radix;
+        if (quotient >= radix)
         {
-            numConvertToString(num2, ref result, format);
+            numConvertToString(quotient, ref result, radix);
         }
         else
         {
-            if (num2 > 0)
+            if (quotient > 0)
             {
-                result = array[num2] + result;
+                result = digits[quotient] + result;
             }
         }
     }
@@ -159,22 +159,22 @@ public static class BasicFunc
     /// character outside 0-9 and A-Z is logged and the method returns 0. An empty string also gives
     /// 0.
     /// </summary>
-    public static int stringConvertToNumber(string source, int format)
+    public static int stringConvertToNumber(string source, int radix)
     {
         char[] chars = source.ToCharArray();
-        int num = 0;
+        int total = 0;
         try
         {
             for (int i = 0; i < chars.Length; i++)
             {
                 string value = chars[i].ToString().ToUpper();
-                int num2 = System.Array.IndexOf(array, value);
-                if (num2 >= 0)
+                int digit = System.Array.IndexOf(digits, value);
+                if (digit >= 0)
                 {
-                    // Positional weight of this digit: format raised to the number of digits after
+                    // Positional weight of this digit: radix raised to the number of digits after
                     // it.
-                    double value2 = System.Math.Pow((double)format, System.Convert.ToDouble(chars.Length - i - 1));
-                    num += num2 * System.Convert.ToInt32(value2);
+                    double weight = System.Math.Pow(radix, System.Convert.ToDouble(chars.Length - i - 1));
+                    total += digit * System.Convert.ToInt32(weight);
                 }
                 else
                 {
@@ -188,7 +188,7 @@ public static class BasicFunc
             Debug.Log("stringConvertToNumber error : " + message);
             return 0;
         }
-        return num;
+        return total;
     }
 
     public static string readStringFromFile(string path)
@@ -202,13 +202,11 @@ public static class BasicFunc
 
     public static long getCurrentTime()
     {
-        DateTime time1 = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, 0));//当地时区
-        DateTime time2 = DateTime.Now;
+        DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, 0));//当地时区
+        DateTime now = DateTime.Now;
         // Both ends are local times, so the result is milliseconds since the epoch counted in
         // local time. Half milliseconds round away from zero.
-        long long1 = (long)System.Math.Round((time2 - time1).TotalMilliseconds, System.MidpointRounding.AwayFromZero);
-
-        return long1;
+        return (long)System.Math.Round((now - epoch).TotalMilliseconds, System.MidpointRounding.AwayFromZero);
     }
 
     public static void AddButtonEvent(this UnityEngine.UI.Button btn, BasicFunc.ButtonClickFunc func )
@@ -224,7 +222,7 @@ public static class BasicFunc
     /// <summary>
     /// Digit symbols, where each index is the digit's value. This limits the base to 36.
     /// </summary>
-    private static string[] array = new string[]{
+    private static string[] digits = new string[]{
         "0",
         "1",
         "2",
