@@ -62,10 +62,10 @@ public class JDCZlibWrapper : Manager
 			long resultSize = 0L;
 			if (JDCZlibCompress(source, ref resultAddress, ref resultSize))
 			{
-				IntPtr source2 = new IntPtr(resultAddress);
-				byte[] array = new byte[resultSize];
-				Marshal.Copy(source2, array, 0, (int)resultSize);
-				return array;
+				IntPtr resultPointer = new IntPtr(resultAddress);
+				byte[] result = new byte[resultSize];
+				Marshal.Copy(resultPointer, result, 0, (int)resultSize);
+				return result;
 			}
 			return null;
 		}

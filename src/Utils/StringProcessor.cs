@@ -86,12 +86,12 @@ namespace Utils
 
 		public static string FormatThousands(string value)
 		{
-			int value2 = 0;
+			int parsed = 0;
 			// On a failed parse the input comes back as it was, so non-numeric text is still
 			// shown.
-			if (int.TryParse(value, out value2))
+			if (int.TryParse(value, out parsed))
 			{
-				return FormatThousands(value2);
+				return FormatThousands(parsed);
 			}
 			Debug.Log("Cannot format string, are you sure you're passing a right int ?");
 			return value;
@@ -150,8 +150,8 @@ namespace Utils
 			TimeSpan timeSpan = TimeSpan.FromSeconds(seconds);
 			// From one day up, hours are the full total, e.g. 90000 seconds shows 25 rather than
 			// 1.
-			int num = (timeSpan.Days > 0) ? ((int)timeSpan.TotalHours) : timeSpan.Hours;
-			string text = string.Format(format, num, timeSpan.Minutes, timeSpan.Seconds);
+			int hours = (timeSpan.Days > 0) ? ((int)timeSpan.TotalHours) : timeSpan.Hours;
+			string text = string.Format(format, hours, timeSpan.Minutes, timeSpan.Seconds);
 			if (removeZeroes)
 			{
 				// This strips every "00:", not only a leading one, so "01:00:05" becomes "0105".

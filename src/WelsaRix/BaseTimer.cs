@@ -48,12 +48,12 @@ namespace WelsaRix
 		public float GetInvertedTimer(float maxValue, bool roundValue)
 		{
 			// Remaining time counts from the rounded elapsed value, so it moves in whole seconds.
-			float num = Mathf.Abs((float)GetRoundTimer() - maxValue);
+			float remaining = Mathf.Abs((float)GetRoundTimer() - maxValue);
 			if (roundValue)
 			{
-				num = (int)Math.Round(num, MidpointRounding.AwayFromZero);
+				remaining = (int)Math.Round(remaining, MidpointRounding.AwayFromZero);
 			}
-			return num;
+			return remaining;
 		}
 
 		protected void PauseTimer(bool pause)

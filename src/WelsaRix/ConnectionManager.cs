@@ -1572,8 +1572,8 @@ namespace WelsaRix
         {
             // The categories reply is a bare JSON array, which JsonUtility cannot parse, so it is
             // wrapped in an object under rootCategories first.
-            string json2 = "{\"rootCategories\":" + json + "}";
-            RootSongCategories songCategories = JsonUtility.FromJson<RootSongCategories>(json2);
+            string rootJson = "{\"rootCategories\":" + json + "}";
+            RootSongCategories songCategories = JsonUtility.FromJson<RootSongCategories>(rootJson);
             _ResolvePromiseResponse<RootSongCategories>(FuncID.getCategories, songCategories);
         }
 
@@ -1813,12 +1813,12 @@ namespace WelsaRix
             string osVersion = system.CallStatic<string>("getProperty", "os.version");  // OS version
             string releaseVersion = versions.GetStatic<string>("INCREMENTAL");          // Firmware Version
             int sdkNumber = versions.GetStatic<int>("SDK_INT");                         // API Level
-            string device1 = build.GetStatic<string>("DEVICE");                         // Device
+            string deviceName = build.GetStatic<string>("DEVICE");                         // Device
             string model = build.GetStatic<string>("MODEL");                            // Model
 
             // The device details are escaped as one value, so their colons and semicolons stay
             // inside the device parameter.
-            device.Append(WWW.EscapeURL(String.Format("android version:{0}({1});android API Level:{2};device:{3};model:{4}", osVersion, releaseVersion, sdkNumber, device1, model)));
+            device.Append(WWW.EscapeURL(String.Format("android version:{0}({1});android API Level:{2};device:{3};model:{4}", osVersion, releaseVersion, sdkNumber, deviceName, model)));
             platform = "android";
             UnityEngine.Debug.Log("ConnectionManager CSTS cstsuid = " + CSTS_ID);
             UnityEngine.Debug.Log("ConnectionManager CSTS platform = " + platform);

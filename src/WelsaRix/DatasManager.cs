@@ -287,12 +287,12 @@ namespace WelsaRix
 		/// </summary>
 		private T _Deserialize<T>(string folderName, string fileName, bool manageStore = true) where T : new()
 		{
-			string text = BASE_PATH + folderName + fileName;
+			string filePath = BASE_PATH + folderName + fileName;
 			T val = default(T);
-			bool fileExists = File.Exists(text);
+			bool fileExists = File.Exists(filePath);
 			if (fileExists)
 			{
-				string json = _ReadTextFile(text);
+				string json = _ReadTextFile(filePath);
 				try
 				{
 					val = JsonUtility.FromJson<T>(json);
@@ -358,8 +358,8 @@ namespace WelsaRix
 			List<SaveDatas> saveDatas = datasToSave.saveDatas;
 			for (int i = 0; i < datasToSave.saveDatas.Count; i++)
 			{
-				SaveDatas saveDatas2 = saveDatas[i];
-				_Serialize(saveDatas2.objectToSave, saveDatas2.folderPath, saveDatas2.fileName);
+				SaveDatas saveData = saveDatas[i];
+				_Serialize(saveData.objectToSave, saveData.folderPath, saveData.fileName);
 			}
 		}
 

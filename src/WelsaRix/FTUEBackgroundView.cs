@@ -329,10 +329,10 @@ public class FTUEBackgroundView : ControllerView
 		GameObject newgameObject = currentPageInfo.gameObject;
 		BasicFunc.SetParent( newgameObject, this._zone.gameObject );
 
-		Canvas canvasComponent3 = newgameObject.GetComponent<Canvas>();
+		Canvas canvas = newgameObject.GetComponent<Canvas>();
 		// One sorting order above this overlay, so the extra info draws over the dark blockers.
 		// The attached object must have its own Canvas.
-		canvasComponent3.sortingOrder = _selfCanvas.sortingOrder + 1;
+		canvas.sortingOrder = _selfCanvas.sortingOrder + 1;
 
 		newgameObject.SetActive( true );
 	}

@@ -16,12 +16,12 @@ namespace WelsaRix
 			{
 				using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					using (AndroidJavaObject androidJavaObject2 = androidJavaObject.Call<AndroidJavaObject>("getApplicationContext", new object[0]))
+					using (AndroidJavaObject context = androidJavaObject.Call<AndroidJavaObject>("getApplicationContext", new object[0]))
 					{
-						using (AndroidJavaObject androidJavaObject3 = androidJavaObject2.Call<AndroidJavaObject>("getPackageManager", new object[0]))
+						using (AndroidJavaObject packageManager = context.Call<AndroidJavaObject>("getPackageManager", new object[0]))
 						{
-							string packageName = androidJavaObject2.Call<string>("getPackageName", new object[0]);
-							using (AndroidJavaObject androidJavaObject4 = androidJavaObject3.Call<AndroidJavaObject>("getPackageInfo", new object[]
+							string packageName = context.Call<string>("getPackageName", new object[0]);
+							using (AndroidJavaObject packageInfo = packageManager.Call<AndroidJavaObject>("getPackageInfo", new object[]
 							{
 								packageName,
 								0
@@ -29,9 +29,9 @@ namespace WelsaRix
 							{
 								// firstInstallTime is milliseconds since the Unix epoch, so
 								// 86400000 becomes 1970-01-02 00:00 UTC.
-								long num = androidJavaObject4.Get<long>("firstInstallTime");
+								long firstInstallMs = packageInfo.Get<long>("firstInstallTime");
 								DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-								dateTime = dateTime.AddMilliseconds((double)num);
+								dateTime = dateTime.AddMilliseconds(firstInstallMs);
 								result = dateTime;
 							}
 						}
