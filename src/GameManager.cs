@@ -354,7 +354,7 @@ public class GameManager : Manager
     /// </summary>
     private void _CalculateMaxScore(int totalMoveCount, int numberOfGoldMoves)
     {
-        int scoreChange = (int)ON_FIRE_RATING_SCORES[3];
+        int scoreChange = ON_FIRE_RATING_SCORES[3];
         // Integer division. This is the count of perfect-rated moves needed to fill the gauge up
         // to ON_FIRE_THRESHOLD, starting from empty.
         int numberOfPerfectsRequiredForOnFire = ON_FIRE_THRESHOLD / scoreChange;
@@ -663,7 +663,7 @@ public class GameManager : Manager
 
     private void _ProcessScoreResult(ref ScoreResult scoreResult, bool isGoldMove)
     {
-        int scoreChange = (int)(ON_FIRE_RATING_SCORES[scoreResult.rating]);
+        int scoreChange = ON_FIRE_RATING_SCORES[scoreResult.rating];
         // The gauge moves by -2, -2, +1 or +2 for ratings bad through perfect, and is held within
         // 0..ON_FIRE_MAX_GAUGE (0..20).
         _onFireGauge = (int)BasicFunc.clamp(_onFireGauge + scoreChange, 0, ON_FIRE_MAX_GAUGE);

@@ -284,7 +284,7 @@ public class ScrollerCoverflowController : UIBehaviour, IEnhancedScrollerDelegat
 		// pull-back overwrote the rect's own velocity tracking.
 		if(_dragging && _scrollerVerticalCoverflow.inertia && value <= maxSpace)
 		{
-			Vector2 velocity = (Vector2)((_containerRectTranform.anchoredPosition - _prevPosition) / dt);
+			Vector2 velocity = (_containerRectTranform.anchoredPosition - _prevPosition) / dt;
 			_prevPosition = _containerRectTranform.anchoredPosition;
 			_scrollerVerticalCoverflow.velocity = Vector2.Lerp(_scrollerVerticalCoverflow.velocity, velocity, dt * 10f);
 		}

@@ -985,7 +985,7 @@ namespace WelsaRix
                 appCoreDatas.SetHostonTier(hello.tier);
                 appCoreDatas.PayedForGame = dancercard.payedForGame;
                 // The server time arrives in milliseconds and is stored in seconds.
-                appCoreDatas.ServerTime = (double)hello.serverTime / 1000; // unix timestamp is in millis    
+                appCoreDatas.ServerTime = hello.serverTime / 1000; // unix timestamp is in millis    
 
                 #region "Date fixed"
                 {

@@ -2873,7 +2873,7 @@ namespace WelsaRix
 				EventTrigger checkEventTrigger = selectableObject.GetComponent<EventTrigger>();
 				if(checkEventTrigger == null)
 				{
-					EventTrigger eventTrigger = (EventTrigger)selectableObject.gameObject.AddComponent<EventTrigger>();
+					EventTrigger eventTrigger = selectableObject.gameObject.AddComponent<EventTrigger>();
 					eventTrigger.AddEventListener(eventTriggerType, (BaseEventData BaseEventData) => { callback(); });
 				}
 				else

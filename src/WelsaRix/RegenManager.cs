@@ -106,7 +106,7 @@ namespace WelsaRix
             int rest = (appCoreDatas.CoinRegenValue.regenCoinsCap -  appCoreDatas.CoinOffered) / appCoreDatas.CoinRegenValue.regenTickAmount;
             if (rest != 0)
                 rest--;
-            float totalTimeLeftRegen = (float)(timeLeftBeforeRegen +  rest * (int)(appCoreDatas.CoinRegenValue.regenTickFrequency / 1000.0));
+            float totalTimeLeftRegen = timeLeftBeforeRegen +  rest * (int)(appCoreDatas.CoinRegenValue.regenTickFrequency / 1000.0);
 
             return totalTimeLeftRegen;
         }
