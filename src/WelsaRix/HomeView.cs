@@ -458,8 +458,7 @@ namespace WelsaRix
         {
             var origin = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
             TimeSpan diff = target - origin;
-            long origin2 = (long)diff.TotalSeconds;
-            return origin2;
+            return (long)diff.TotalSeconds;
         }
 
         private void _DoWhenMemoryAvailable(UnityEngine.Events.UnityAction action)
