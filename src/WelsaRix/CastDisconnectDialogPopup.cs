@@ -59,7 +59,7 @@ namespace WelsaRix
                 {
                     UIManager uim = UIManager.Instance;
                     Localization.LocalizationManager loz = Localization.LocalizationManager.Instance;
-                    string popupText = loz.GetLocalizedString(3205);
+                    string popupText = loz.GetLocalizedString(Localization.LocalizationManager.CC_CHROMECAST_DISCONNECTED);
                     if (selectedDevice != null)
                     {
                         popupText = popupText + "\n" + selectedDevice.DeviceName;
@@ -106,7 +106,7 @@ namespace WelsaRix
 
         private void _ButtonSetup()
         {
-            _disconnectedButtonGeneric.buttonTxt.SetText(Localization.LocalizationManager.Instance.GetLocalizedString(3125));
+            _disconnectedButtonGeneric.buttonTxt.SetText(Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.CC_CHROMECAST_DISCONNECT_BUTTON));
             UIManager.Instance.PlayButtonAnimation(_disconnectedButtonGeneric.buttonPopupType.ToString(), _disconnectedButtonGeneric.buttonAnimator);
         }
     }

@@ -108,7 +108,7 @@ namespace WelsaRix
                 _HandleRegenTick();
 				List<object> paramRegenFull = new List<object>();
 				paramRegenFull.Add(RegenManager.Instance.GetFullRegenTimeString());
-				_SetFullIn(LocalizationManager.Instance.GetLocalizedString(3420, paramRegenFull));
+				_SetFullIn(LocalizationManager.Instance.GetLocalizedString(LocalizationManager.REGEN_FULL_IN, paramRegenFull));
                 yield return new WaitForSeconds(.2f);
             }
         }

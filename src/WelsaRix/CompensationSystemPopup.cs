@@ -112,7 +112,7 @@ namespace WelsaRix
 					AudioManagerScript.Instance.Play(SoundIDEnum.Snap);
 				});
 			}
-			string coinWord = LocalizationManager.Instance.GetLocalizedString(2043, null);
+			string coinWord = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_COIN, null);
 
 			if(_compensationInfo.songsUnlocked != 0)
 			{
@@ -122,7 +122,7 @@ namespace WelsaRix
 				// with the coin word in the second.
 				values.Add(_compensationInfo.songsUnlocked / 1000);
 				values.Add(_compensationInfo.songsUnlocked + " " + coinWord.ToLower());
-				string remburseSongsUnlockedTxt = LocalizationManager.Instance.GetLocalizedString(2727,values);
+				string remburseSongsUnlockedTxt = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.RB_PP_UNLOCKED_SONGS,values);
 				_remburseSongsUnlockedTxt.SetText(remburseSongsUnlockedTxt);
 			}
 			if(_compensationInfo.purchasedJD16Bundle != 0)
@@ -130,7 +130,7 @@ namespace WelsaRix
 				_rembourseJD2016Txt.gameObject.SetActive (true);
 				List<object> values = new List<object>();
 				values.Add(_compensationInfo.purchasedJD16Bundle + " " + coinWord.ToLower());
-				string rembourseJD2016Txt = LocalizationManager.Instance.GetLocalizedString(2728,values);
+				string rembourseJD2016Txt = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.RB_PP_JD2016_PACK,values);
 				_rembourseJD2016Txt.SetText(rembourseJD2016Txt);
 			}
 			if(_compensationInfo.avatarsUnlocked != 0)
@@ -140,7 +140,7 @@ namespace WelsaRix
 				// Integer division by 100: for example, 350 gives 3 alongside the full 350 coins.
 				values.Add(_compensationInfo.avatarsUnlocked / 100);
 				values.Add(_compensationInfo.avatarsUnlocked + " " + coinWord.ToLower());
-				string remburseGoldDiamondTxt = LocalizationManager.Instance.GetLocalizedString(2729, values);
+				string remburseGoldDiamondTxt = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.RB_PP_GOLD_DIAMOND_AVATARS, values);
 				_remburseGoldDiamondTxt.SetText(remburseGoldDiamondTxt);
 			}
 		}

@@ -965,7 +965,7 @@ namespace WelsaRix
                 // The random suffix is in the range 100 to 999, because Range excludes the upper
                 // bound of 1000.
                 int randomNumber = UnityEngine.Random.Range(100, BUFFER_SIZE);
-                string playerName = Localization.LocalizationManager.Instance.GetLocalizedString(2934, null);
+                string playerName = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.DC_CREATION_PLAYER_NAME, null);
                 // A new player with no name gets the first-party user name, or else a localized
                 // default name plus the random suffix.
                 string firstPartyUserName = string.IsNullOrEmpty(appCoreDatas.firstPartyUserName) ? playerName + " " + randomNumber : appCoreDatas.firstPartyUserName;
@@ -1059,8 +1059,8 @@ namespace WelsaRix
             {
                 return true;
             }
-            string displayRestart = Localization.LocalizationManager.Instance.GetLocalizedString(3138, null);
-            string popupTitle = Localization.LocalizationManager.Instance.GetLocalizedString(3291, null);
+            string displayRestart = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.NET_UNABLE_TO_RECONNECT, null);
+            string popupTitle = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.PP_PROTOCOL_SHOULD_UPDATE, null);
             MetaPopup popup = UIManager.Instance.GetController<MetaPopup>(ControllerViewID.MetaPopup);
             popup.SetErrorPopup(popupTitle, () =>
             {

@@ -2983,7 +2983,7 @@ namespace WelsaRix
 												else
 												{
 													MetaPopup metaPop = GetController<MetaPopup>( ControllerViewID.MetaPopup );
-													string textToLocalize = LocalizationManager.Instance.GetLocalizedString( 3304);
+													string textToLocalize = LocalizationManager.Instance.GetLocalizedString( LocalizationManager.PP_ERROR_HOUSTON);
 													metaPop.SetErrorPopup( textToLocalize);
 													ShowView( metaPop);
 												}

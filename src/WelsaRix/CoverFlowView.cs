@@ -961,8 +961,8 @@ namespace WelsaRix
             }
 
             MetaPopup meta = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
-            string button1 = Localization.LocalizationManager.Instance.GetLocalizedString(3298);
-            string button2 = Localization.LocalizationManager.Instance.GetLocalizedString(2831);
+            string button1 = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.COFW_PP_TITLE_CONGRATULATIONS);
+            string button2 = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.COFW_PP_CONGRATULATIONS);
 
             meta.SetOneButtonPopup(
                 button2,
@@ -1016,7 +1016,7 @@ namespace WelsaRix
             }
 
             ftueExtraInfo.originalParentObj = this.gameObject;
-            string bonusString = Localization.LocalizationManager.Instance.GetLocalizedString(2833);
+            string bonusString = Localization.LocalizationManager.Instance.GetLocalizedString(Localization.LocalizationManager.CVF_FTUE_FREESONG);
 
             ftueExtraInfo.Set(bonusString, () =>
                 {

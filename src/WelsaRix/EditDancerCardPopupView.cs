@@ -387,14 +387,14 @@ namespace WelsaRix
 
         void _HandleStepOneFTUE()
         {
-            _FTUEText.SetLocId(2830);
+            _FTUEText.SetLocId(LocalizationManager.DCARD_FTUE_TEXT_PLAYER_NAME);
             _animatorEditDC.SetTrigger(FTUE_NICKNAME);
             _FTUENameInputField.Select();
         }
 
         void _HandleStepTwoFTUE()
         {
-            _FTUEText.SetLocId(3189);
+            _FTUEText.SetLocId(LocalizationManager.DCARD_FTUE_TEXT_AVATAR_FLAG);
             _avatarToggle.isOn = true;
             _animatorEditDC.SetTrigger(FTUE_AVATAR_FLAG);
         }

@@ -189,8 +189,8 @@ public class HeaderView : ControllerView
 		
 		var uiManager = UIManager.Instance;
 		LocalizationManager localizationManager = LocalizationManager.Instance;
-		string titleKey = localizationManager.GetLocalizedString(2778);
-		string txtKey = localizationManager.GetLocalizedString(2773);
+		string titleKey = localizationManager.GetLocalizedString(LocalizationManager.META_PP_CLOSE_IN);
+		string txtKey = localizationManager.GetLocalizedString(LocalizationManager.META_PP_TITLE_WHAT_WANNA_DO);
 		
 		var popup = new MetaPopup.CoutdownTimer();
 		popup.textToUpdate = titleKey;
@@ -199,9 +199,9 @@ public class HeaderView : ControllerView
 		GenericButton quitSongButton = null;
 		// Only the room master gets the quit-song button. Others can only leave the room.
 		if (AppCoreDatas.Instance.PlayerIsMaster)
-			quitSongButton = uiManager.CreateTemplateButton(quitSong, localizationManager.GetLocalizedString(2674),GenericButton.ButtonPopupType.No);
+			quitSongButton = uiManager.CreateTemplateButton(quitSong, localizationManager.GetLocalizedString(LocalizationManager.META_PP_LEAVE_MAP),GenericButton.ButtonPopupType.No);
 
-		var quitRoomButton = uiManager.CreateTemplateButton(quitRoom, localizationManager.GetLocalizedString(2672), GenericButton.ButtonPopupType.QuitRoom);
+		var quitRoomButton = uiManager.CreateTemplateButton(quitRoom, localizationManager.GetLocalizedString(LocalizationManager.META_PP_LEAVE_ROOM), GenericButton.ButtonPopupType.QuitRoom);
 
 		popupGeneric.SetCountdownPopup(txtKey, quitSongButton, quitRoomButton, titleKey, popup);
 		popupGeneric.CloseTouchedScreen = true;
@@ -216,14 +216,14 @@ public class HeaderView : ControllerView
 		
 		LocalizationManager localizationManager = LocalizationManager.Instance;
 		var replace = new List<object> { AppCoreDatas.Instance.roomNumber };
-		string titleKey = localizationManager.GetLocalizedString(2778);
+		string titleKey = localizationManager.GetLocalizedString(LocalizationManager.META_PP_CLOSE_IN);
 		string txtKey = localizationManager.GetLocalizedString(locIDText, replace);
 		var songId = GameManager.Instance.CurrentSongID;
 		var songData = SongData.Instance;
 		// The master is also warned when the current song is paid with coins.
 		if(AppCoreDatas.Instance.PlayerIsMaster && songData.GetSongType(songId) == SongData.SongType.PayCoins)
 		{
-			string textLocalized2 = localizationManager.GetLocalizedString(2941);
+			string textLocalized2 = localizationManager.GetLocalizedString(LocalizationManager.META_PP_WARNING);
 			txtKey += "\n \n" + textLocalized2;
 		}
 		

@@ -293,8 +293,8 @@ namespace WelsaRix
             List<GenericButton> genericButtonList = new List<GenericButton>();
 
             // Create Instance - Reuse instance
-            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackNo, localInst.GetLocalizedString(2688), GenericButton.ButtonPopupType.No));
-            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackYes, localInst.GetLocalizedString(2689), GenericButton.ButtonPopupType.QuitRoom));
+            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackNo, localInst.GetLocalizedString(LocalizationManager.META_PP_NO), GenericButton.ButtonPopupType.No));
+            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackYes, localInst.GetLocalizedString(LocalizationManager.META_PP_YES), GenericButton.ButtonPopupType.QuitRoom));
 
             _HandleBodyImg();
             _SetMessage(message, titleText);
@@ -334,7 +334,7 @@ namespace WelsaRix
             // Create Instance - Reuse instance
             List<GenericButton> genericButtonList = new List<GenericButton>();
 
-            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackOk, localInst.GetLocalizedString(2657), GenericButton.ButtonPopupType.Ok));
+            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackOk, localInst.GetLocalizedString(LocalizationManager.META_PP_OK), GenericButton.ButtonPopupType.Ok));
 
             _SetMessage(message, titleText);
             _HandleBodyImg();
@@ -383,7 +383,7 @@ namespace WelsaRix
 
             List<GenericButton> genericButtonList = new List<GenericButton>();
 
-            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackOk, localInst.GetLocalizedString(2657), GenericButton.ButtonPopupType.Ok));
+            genericButtonList.Add(uiMgr.CreateTemplateButton(callbackOk, localInst.GetLocalizedString(LocalizationManager.META_PP_OK), GenericButton.ButtonPopupType.Ok));
         
             _SetMessage(message, titleText);
             _HandleBodyImg();
@@ -409,8 +409,8 @@ namespace WelsaRix
             LocalizationManager localInst = LocalizationManager.Instance;
 
             // Create Instance - Reuse instance
-            GenericButton buttonTemplateNo = uiMgr.CreateTemplateButton(callbackNo, localInst.GetLocalizedString(2688), GenericButton.ButtonPopupType.No);
-            GenericButton buttonTemplateYes = uiMgr.CreateTemplateButton(callbackYes, localInst.GetLocalizedString(2689), GenericButton.ButtonPopupType.Yes);
+            GenericButton buttonTemplateNo = uiMgr.CreateTemplateButton(callbackNo, localInst.GetLocalizedString(LocalizationManager.META_PP_NO), GenericButton.ButtonPopupType.No);
+            GenericButton buttonTemplateYes = uiMgr.CreateTemplateButton(callbackYes, localInst.GetLocalizedString(LocalizationManager.META_PP_YES), GenericButton.ButtonPopupType.Yes);
 
             SetCountdownPopup(message, buttonTemplateNo, buttonTemplateYes, titleText, coutdownTimObjs);
         }

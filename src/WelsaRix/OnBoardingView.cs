@@ -521,7 +521,7 @@ namespace WelsaRix
                 UIManager uim = UIManager.Instance;
                 MetaPopup meta = uim.GetController<MetaPopup>(ControllerViewID.MetaPopup);
 
-                string text = LocalizationManager.Instance.GetLocalizedString(2958);
+                string text = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.CC_NO_CHROMECAST_DETECTED);
                 meta.SetOneButtonPopup(text, delegate ()
                 {
                     uim.HideView(meta, null, null);
@@ -641,7 +641,7 @@ namespace WelsaRix
             _qrCodeStep.Reset();
 
 			_isOnboardingConnectError = true;
-			_joinFeedbackText.SetLocId(3316);
+			_joinFeedbackText.SetLocId(LocalizationManager.PP_ERROR_ONBOARDING);
 			_SetUIRoomNumber(string.Empty);
 			_RoomWrong();
         }
@@ -677,7 +677,7 @@ namespace WelsaRix
 
         private void _LoadingJoinRoom()
         {
-            _joinFeedbackText.SetLocId(2767);
+            _joinFeedbackText.SetLocId(LocalizationManager.PP_LOADING_ROOM);
             _backButtonContainer.gameObject.SetActive(false);
 
             // After 15 seconds, reports a timeout only if still pending, not paired and the popup
@@ -691,7 +691,7 @@ namespace WelsaRix
                 }
 
                 _isOnboardingConnectError = true;
-                _joinFeedbackText.SetLocId(3316);
+                _joinFeedbackText.SetLocId(LocalizationManager.PP_ERROR_ONBOARDING);
                 _errorTypeRoomJoin = DNAManager.JoinRoomFail.Timeout;
                 _RoomWrong();
             });
@@ -721,9 +721,9 @@ namespace WelsaRix
             string newMasterNickname = controllerChange.newController.name;
 
             if (controllerChanged)
-                _masterFeedbackText.SetLocId(2683);
+                _masterFeedbackText.SetLocId(LocalizationManager.PP_YOURE_ROOM_MASTER);
             else
-                _masterFeedbackText.SetLocId(2932, new List<object> { newMasterNickname });
+                _masterFeedbackText.SetLocId(LocalizationManager.PP_OTHER_PLAYER_IS_ROOM_MASTER, new List<object> { newMasterNickname });
 
             return true;
         }
@@ -736,7 +736,7 @@ namespace WelsaRix
             _teachMeAgainBtn.gameObject.SetActive(false);
             _backButtonContainer.gameObject.SetActive(false);
 
-            _joinFeedbackText.SetLocId(2765);
+            _joinFeedbackText.SetLocId(LocalizationManager.PP_YOURE_IN_DANCE_ROOM);
             _statesAnimator.SetTrigger("Success");
             _statesAnimator.SetTrigger("ShowResult");
 
@@ -756,7 +756,7 @@ namespace WelsaRix
             // entered.
             if (!_isOnboardingConnectError)
             {
-                _joinFeedbackText.SetLocId(2768);
+                _joinFeedbackText.SetLocId(LocalizationManager.PP_WRONG_ROOM_NUMBER);
                 if (DNAManager.Instance.roomIDEntry == DNAManager.RoomIDEntry.Manual)
                 {
                     _errorTypeRoomJoin = DNAManager.JoinRoomFail.InputWrongRoomNbr;

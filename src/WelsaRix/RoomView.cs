@@ -56,12 +56,12 @@ namespace WelsaRix
 			Localization.LocalizationManager localManager = Localization.LocalizationManager.Instance;
 			UIManager uim = UIManager.Instance;
 			MetaPopup metaPopup	= uim.GetController<MetaPopup>( ControllerViewID.MetaPopup );
-			string msg = localManager.GetLocalizedString( 2777, new List<object>{ AppCoreDatas.Instance.roomNumber } );
+			string msg = localManager.GetLocalizedString( Localization.LocalizationManager.META_PP_TITLE_QUIT_ROOM, new List<object>{ AppCoreDatas.Instance.roomNumber } );
 			// During a dance, the leave confirmation is a 5-second countdown popup; elsewhere it
 			// is a plain warning popup.
 			if ( uim.CurrentPage == ControllerViewID.DanceView )
 			{
-				string textToUpdate = localManager.GetLocalizedString( 2778 );
+				string textToUpdate = localManager.GetLocalizedString( Localization.LocalizationManager.META_PP_CLOSE_IN );
 				MetaPopup.CoutdownTimer timer	= new MetaPopup.CoutdownTimer();
 				timer.textToUpdate				= textToUpdate;
 				timer.timeDuration = 5f;

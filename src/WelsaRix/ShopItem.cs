@@ -515,14 +515,14 @@ namespace WelsaRix
                 // earlier binding does not fire twice.
                 _bannerAnimator.ResetTrigger(BANNER_TRIGGER_SPE_OFFER_PRICE);
                 _bannerAnimator.SetTrigger(BANNER_TRIGGER_SPE_OFFER_PRICE);
-                _bannerName.SetLocId(2994);
+                _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_SPECIAL_OFFER);
                 return;
             }
             if (_shopItem.quantityPromo)
             {
                 _bannerAnimator.ResetTrigger(BANNER_TRIGGER_SPE_OFFER_QUANTITY);
                 _bannerAnimator.SetTrigger(BANNER_TRIGGER_SPE_OFFER_QUANTITY);
-                _bannerName.SetLocId(2994);
+                _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_SPECIAL_OFFER);
                 return;
             }
 
@@ -542,19 +542,19 @@ namespace WelsaRix
             {
                 case ShopManager.ShopTag.Best:
                     _bannerAnimator.SetTrigger(BANNER_TRIGGER_BEST_VAL);
-                    _bannerName.SetLocId(2992); //BEST VALUE
+                    _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_BEST_VALUE); //BEST VALUE
                     break;
                 case ShopManager.ShopTag.Hot:
                     _bannerAnimator.SetTrigger(BANNER_TRIGGER_HOT);
-                    _bannerName.SetLocId(2990); //HOT OFFER
+                    _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_HOT); //HOT OFFER
                     break;
                 case ShopManager.ShopTag.New:
                     _bannerAnimator.SetTrigger(BANNER_TRIGGER_NEW);
-                    _bannerName.SetLocId(2993); //NEW OFFER
+                    _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_NEW); //NEW OFFER
                     break;
                 case ShopManager.ShopTag.Popular:
                     _bannerAnimator.SetTrigger(BANNER_TRIGGER_POPULAR);
-                    _bannerName.SetLocId(2991); //POPULAR
+                    _bannerName.SetLocId(LocalizationManager.PROMO_BANNER_POPULAR); //POPULAR
                     break;
                 case ShopManager.ShopTag.None:
                     if (_shopItem.ContainAvatar)
@@ -592,7 +592,7 @@ namespace WelsaRix
             // Create localized string (generic string + price)
             List<object> itemTypes = new List<object>();
             itemTypes.Add(_shopItem.pricePromo ? _shopItem.ComputeFormatedPromoPrice() : _shopItem.ComputeFormatedPrice());
-            string localizedString = LocalizationManager.Instance.GetLocalizedString(2779, itemTypes);
+            string localizedString = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_BUY_THIS_ITEM, itemTypes);
 
             if (_shopItem.ContainAvatar)
             {
@@ -610,7 +610,7 @@ namespace WelsaRix
                     spaceString = isWhiteSpace ? " " : string.Empty;
 
                     string textLocalisation = string.Empty;
-                    textLocalisation = LocalizationManager.Instance.GetLocalizedString(2043) + spaceString + "?";
+                    textLocalisation = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_COIN) + spaceString + "?";
 
                     if (isWhiteSpace)
                     {
@@ -627,7 +627,7 @@ namespace WelsaRix
             }
             else if (_shopItem.ContainPassVIP)
             {
-                string passVipLabel = LocalizationManager.Instance.GetLocalizedString(2947);
+                string passVipLabel = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_DESCRIPTION_VIP_PASS);
                 _shopPopupConfirmationBuy.SetPopup(localizedString, passVipLabel, _shopItem.label, TexturePopupToDisplay, _shopItem);
             }
             else
@@ -721,11 +721,11 @@ namespace WelsaRix
 
                 AudioManagerScript.Instance.Play(SoundIDEnum.Shop_Purchase_Complete, 1.0f);
 
-                string localizedStringSuccessBuy = LocalizationManager.Instance.GetLocalizedString(3139);
+                string localizedStringSuccessBuy = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_PURCHASE_COMPLETE);
 
                 if(_shopItem.ContainPassVIP)
                 {
-                    string passVipLabel = LocalizationManager.Instance.GetLocalizedString(2947);
+                    string passVipLabel = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_DESCRIPTION_VIP_PASS);
                     _shopPopupConfirmationBuy.SetPopup(localizedStringSuccessBuy, passVipLabel, _shopItem.label, TexturePopupToDisplay, _shopItem);
                     displayedPopup = _shopPopupConfirmationBuy;
                     // Clears the earlier buy callback so closing the success popup does not start
@@ -748,7 +748,7 @@ namespace WelsaRix
                         {
                             List<int> idPopUpLoc = new List<int>();
 
-                            string localisedStringTwoChoice = LocalizationManager.Instance.GetLocalizedString(3352);
+                            string localisedStringTwoChoice = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_EQUIP_AVATAR);
                             idPopUpLoc.Add(2688);
                             idPopUpLoc.Add(2689);
 
@@ -791,11 +791,11 @@ namespace WelsaRix
                 // Avatar failures with no purchase use string 3141; all other failures use 3140.
                 if (_shopItem.ContainAvatar && purchase == null)
                 {
-                    localizedStringErrorBuy = LocalizationManager.Instance.GetLocalizedString(3141);
+                    localizedStringErrorBuy = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_NOT_ENOUGHT_COIN);
                 }
                 else
                 {
-                    localizedStringErrorBuy = LocalizationManager.Instance.GetLocalizedString(3140);
+                    localizedStringErrorBuy = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.PP_ERROR_OCCURED);
                 }
 
                 metaPopup.SetErrorPopup(localizedStringErrorBuy, null, string.Empty);

@@ -297,7 +297,7 @@ namespace WelsaRix {
         private void _ManageLocalCategories(){
             SongCategory myFav = new SongCategory ();
             myFav.id = CAROUSEL_CATEGORY_NAME_FAVORITES;
-            myFav.name = LocalizationManager.Instance.GetLocalizedString(2936, null);
+            myFav.name = LocalizationManager.Instance.GetLocalizedString(LocalizationManager.CVF_VW_FAVORITES_CAT, null);
             myFav.pos = -1;
             // The category shares the favoriteSongIds list object, so edits to that list show up
             // in the category without a copy.

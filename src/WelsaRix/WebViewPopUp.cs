@@ -109,7 +109,7 @@ namespace WelsaRix
 
             _objectList.Add(_toogleGooglePlay);
             var text = _toogleGooglePlay.GetComponentInChildren<LocalizedText>();
-            text.SetLocId(3299);
+            text.SetLocId(LocalizationManager.PP_WEBVIEW_GGP);
             _isGGPactivated = gpgText;
             // The new state is derived from the stored setting, not the Toggle, so each click
             // inverts what is saved.
