@@ -122,21 +122,9 @@ namespace WelsaRix
 
             // Any state other than End retries the same id once. The retry looks the URL up again in
             // _avatarsUrlById. A second failure leaves the id unsaved, so a later init fetches it again.
-            if (sd.state != DownloadState.End)
+            if (sd.state != DownloadState.End && _retriedAvatarIds.Add(sd.Id))
             {
-                if (_retriedAvatarIds.Add(sd.Id))
-                {
-                    _DownloadAvatar(sd.Id);
-                    return;
-                }
-
-                _retriedAvatarIds.Remove(sd.Id);
-                _nbAvatarsToDownload--;
-                if (_nbAvatarsToDownload == 0)
-                {
-                    _avatarsUrlById.Clear();
-                    _avatarsUrlById = null;
-                }
+                _DownloadAvatar(sd.Id);
                 return;
             }
 
@@ -147,6 +135,12 @@ namespace WelsaRix
             {
                 _avatarsUrlById.Clear();
                 _avatarsUrlById = null;
+            }
+
+            // A second failure is counted above but not saved.
+            if (sd.state != DownloadState.End)
+            {
+                return;
             }
 
             // set avatar save
