@@ -219,7 +219,7 @@ namespace WelsaRix
             // takes the flag grid's size and position to fill the space.
             if (_getMoreAvatars.IsActive())
             {
-                rtAvatar.sizeDelta = new Vector2(_previousGridSize.x, _previousGridSize.y);
+                rtAvatar.sizeDelta = _previousGridSize;
                 rtAvatar.SetPositionY(_previousGridPositionY);
             }
             else
