@@ -64,6 +64,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AvatarTab_EveryAvatarOwned_ShowsTheAllOwnedNotice()
+        {
+            using (GameServer server = AppHarness.StartServerWithReturningPlayer(unlockedAvatars: new[] { 1, 2, 3, 8, 9, 10, 11 }))
+            using (AppHarness app = AppHarness.OnNewPhone(server))
+            {
+                app.OpenCoverFlow();
+                app.Tap("Canvas/HeaderView/_shopButtonAnim");
+                app.RunUntil(() => app.Shows(ControllerViewID.ShopView) && UIManager.Instance.IsInputsActive, 15f, "shop shown");
+                app.RunUntil(() => Object.FindObjectsOfType<AllAvatarBroughtShop>().Any(c => c.gameObject.activeInHierarchy), 5f, "all-owned notice");
+                NoShopFaults();
+            }
+        }
+
+        [Fact]
         public void BuyCoinsOrVipWithRealMoney_BillingAnswersUnpaid_ErrorAndNothingGranted()
         {
             using (AppHarness app = AppHarness.OnNewPhone())

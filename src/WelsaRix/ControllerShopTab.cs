@@ -181,12 +181,12 @@ namespace WelsaRix {
             }
 
             // With nothing to show in an avatar tab, the all-owned notice is added; without any
-            // header, the second category's name is used as one, so such a tab needs at least two
-            // categories or the index throws.
+            // header, the second category's name is used as one, when the tab has a second
+            // category.
             if (numberItems == 0 && _shopTab.shopTabContainsType == ShopManager.ShopItemType.Avatar) {
                 // on vérifie l'existence du header avant
                 if (!vipMessageInDisplay) {
-                    ShopManager.ShopCategory cat = shopCategories[1];
+                    ShopManager.ShopCategory cat = shopCategories.Count > 1 ? shopCategories[1] : null;
                     if (cat != null) {
                         HeaderShopData header = new HeaderShopData() {
                             name = cat.name,
