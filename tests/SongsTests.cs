@@ -164,7 +164,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FailedDownload_ABundleTheServerRefuses_IsNotRecordedAsPresent()
+        public void FailedDownload_ABundleTheServerRefuses_IsNotRecordedAsPresent_AndIsAskedForTwiceOnly()
         {
             // A listed song whose bundle the server lacks.
             string catalogue = AppHarness.CopyCatalogue(c => c.Replace("\"songs\": [\n", "\"songs\": [\n{ \"id\": \"GhostParade\", \"name\": \"G\", \"artist\": \"A\" },\n"));
@@ -175,6 +175,8 @@ namespace Game.Tests
                 app.RunUntil(() => app.SavedSongs().Count(s => s.version == 1) == 4 && app.BundleRequests().Count(l => l.Contains("GhostParade/bundle.zip -> 404")) > 1, 10f, "ghost refused");
                 Assert.DoesNotContain(app.SavedSongs(), s => s.IDSong == "GhostParade" && s.version > 0);
                 Assert.False(Directory.Exists(Path.Combine(app.Options.DataPath, "SongData/GhostParade")));
+                app.Run(2f); // retried once, then left for the next song list
+                Assert.Equal(2, app.BundleRequests().Count(l => l.Contains("GhostParade/bundle.zip -> 404")));
             }
         }
 

@@ -79,6 +79,8 @@ namespace WelsaRix {
         private Dictionary<string, SongCategory> _catById = new Dictionary<string, SongCategory>();
         private Dictionary<string, SongInfo> _songInfoById = new Dictionary<string, SongInfo>();
         private List<SongInfo> _sortedSongInfo = new List<SongInfo>();
+        // The bundles and big covers whose download already failed once.
+        private HashSet<string> _retriedDownloadIds = new HashSet<string>();
         #endregion
 
         public const string CATEGORY_ALL = "All";
@@ -414,12 +416,18 @@ namespace WelsaRix {
 
         private void _OnDownload(object obj){
             DownloadStateData state = obj as DownloadStateData;
-            // Any state other than End queues the same download again with no retry limit. GetSong
-            // can return null for an unknown id, and that path would then fail on songInfo.
+            // Any state other than End queues the same download again once. A second failure
+            // leaves the song unsaved, so the next song list fetches it again. GetSong can return
+            // null for an unknown id, and that path would then fail on songInfo.
             if (state.state != DownloadState.End) {
-                _DownloadSong(state.Id);
+                if (_retriedDownloadIds.Add(state.Id)) {
+                    _DownloadSong(state.Id);
+                } else {
+                    _retriedDownloadIds.Remove(state.Id);
+                }
                 return;
             }
+            _retriedDownloadIds.Remove(state.Id);
             EventManager.Instance.SendEvent(EventSignal.SongDownloaded, state.Id);
 
             DatasManager.SongSave savedSong = FindInSongSaveList(state.Id);
@@ -451,11 +459,16 @@ namespace WelsaRix {
         private void _OnBigCoverDownload(object obj) {
             DownloadStateData state = obj as DownloadStateData;
             if (state.state != DownloadState.End) {
-                Debug.LogWarning(state.Id +" big cover dl retry");
-                // A failed cover retries with no limit as well.
-                _DownloadSongBigCover(GetSongIdByBigCoverID(state.Id));
+                // A failed cover is retried once as well.
+                if (_retriedDownloadIds.Add(state.Id)) {
+                    Debug.LogWarning(state.Id +" big cover dl retry");
+                    _DownloadSongBigCover(GetSongIdByBigCoverID(state.Id));
+                } else {
+                    _retriedDownloadIds.Remove(state.Id);
+                }
                 return;
             }
+            _retriedDownloadIds.Remove(state.Id);
             // The state id is the big cover id, for example "abc_BC", so the suffix is stripped to
             // get back the song id "abc".
             string songID = GetSongIdByBigCoverID(state.Id);
