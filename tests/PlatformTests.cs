@@ -165,12 +165,15 @@ namespace Game.Tests
                 app.RunUntil(() => !app.Shows(V.LoadingView), 5f, "signed out");
                 Assert.False(FirstPartyManager.Instance.HasSignIn);
                 int hellos = server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\""));
+                int disconnections = 0;
+                EventManager.Instance.RegisterEvent(this, EventSignal.Disconnected, o => disconnections++);
                 app.Tap(Toggle);
                 app.RunUntil(() => server.GetLog().Count(l => l.Contains("recv") && l.Contains("\"func\":\"hello\",") && l.Contains("\"firstPartyId\":\"local-player\"")) > hellos, 5f, "hello again");
                 app.RunUntil(() => !app.Shows(V.WebViewPopup) && !app.Shows(V.LoadingView), 5f, "settings closed");
                 app.Run(1f);
                 Assert.False(app.Shows(V.MetaPopup));
                 Assert.True(AppCoreDatas.Instance.IsGPGAllowed);
+                Assert.Equal(0, disconnections); // a sign-in is no lost link
             }
         }
 

@@ -114,7 +114,7 @@ using GooglePlayGames;
         {
 			if (isOn) {
 				SignIn(()=>{
-					EventManager.Instance.SendEvent(EventSignal.Disconnected, null);
+					MasterNetManager.Instance.ManageReboot(MasterNetManager.States.ConnectedGameServer, false);
 					DNAManager.Instance.SendPlayerLogin();
 					onComplete();
 				});

@@ -226,8 +226,8 @@ namespace WelsaRix
             {
                 home.SetAsUnconnected();
             }
-            // Sent while the link is still open (the sign-in does), it asks for a new link: the
-            // error popup comes only if that one can't be had.
+            // Sent while the socket still says it is open, it asks for a new link: the error
+            // popup comes only if that one can't be had.
             if (ConnectionManager.Instance.Connected)
             {
                 ManageReboot(States.ConnectedGameServer, false);
