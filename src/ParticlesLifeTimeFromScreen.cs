@@ -24,8 +24,8 @@ public class ParticlesLifeTimeFromScreen : MonoBehaviour
 		// restarted particles.
 		_particles.Clear();
 		_particles.Stop();
+		_ratio = (float)Screen.width / Screen.height;
 		Debug.LogError ( "RATIO " + _ratio );
-		// _ratio is never set here, so this lifetime is zero unless something else assigns it.
 		_particles.startLifetime = screenWidthFactor * _ratio;
         _particles.Play();
     }
