@@ -247,9 +247,9 @@ public class GameManager : Manager
 
     public int GetStarNumber()
     {
-        // Returns the score threshold of the first star level (from 1 up) that the score reaches,
-        // not a star count. Any score of 2000 or more returns 2000.
-        for (int i = 0; i < AppCoreDatas.Instance.maxStars; i++)
+        // Returns the score threshold of the highest star level that the score reaches, not a
+        // star count.
+        for (int i = AppCoreDatas.Instance.maxStars - 1; i >= 0; i--)
         {
             if (_score >= GameRule.GetScoreByStar(i + 1))
             {
