@@ -153,11 +153,11 @@ public class ParticulesCurve : MonoBehaviour {
 				_state = State.Play;
 			}
 		} else if (_state == State.Play && nbParticles == 0) {
+			_partSystem.Stop ();
+			_state = State.Stop;
 			if (_callbackFinishedParticle != null) {
 				_callbackFinishedParticle ();
 			}
-			_partSystem.Stop ();
-			_state = State.Stop;
 		}
 
 		for(int  i = 0 ; i < nbParticles ; ++i){
