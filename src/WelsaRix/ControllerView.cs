@@ -2330,7 +2330,7 @@ namespace WelsaRix
 				}
 			}
 
-			public void GetFTUECustomStateValue( FTUECustomState customState, string noFTUEVal, string value )
+			public void GetFTUECustomStateValue( FTUECustomState customState, string noFTUEVal, out string value )
 			{
 				if( _DEBUG_noFtue )
 				{
