@@ -27,6 +27,12 @@ namespace Game.Tests
             StartToHome();
             FinishFirstRun();
             RunUntil(() => Shows(ControllerViewID.HeaderView), 5f, "cover flow with the header");
+            TapHeaderShop();
+        }
+
+        /// <summary>The header's shop button, then the shop once it takes touches.</summary>
+        public void TapHeaderShop()
+        {
             Tap("Canvas/HeaderView/_shopButtonAnim");
             RunUntil(() => Shows(ControllerViewID.ShopView) && UIManager.Instance.IsInputsActive, 15f, "shop shown");
         }

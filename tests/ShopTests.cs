@@ -70,8 +70,7 @@ namespace Game.Tests
             using (AppHarness app = AppHarness.OnNewPhone(server))
             {
                 app.OpenCoverFlow();
-                app.Tap("Canvas/HeaderView/_shopButtonAnim");
-                app.RunUntil(() => app.Shows(ControllerViewID.ShopView) && UIManager.Instance.IsInputsActive, 15f, "shop shown");
+                app.TapHeaderShop();
                 app.RunUntil(() => Object.FindObjectsOfType<AllAvatarBroughtShop>().Any(c => c.gameObject.activeInHierarchy), 5f, "all-owned notice");
                 NoShopFaults();
             }
